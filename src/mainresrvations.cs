@@ -88,11 +88,11 @@ public class mainresrvations : MonoBehaviour
             theplaning.editshowid = -1;
             pleaseremovesceneafterexitprops = 1;
         }
-        if (mainstats.editshowid != -1)
+        if (mainstatsnewv2.editshowid != -1)
         {            
             dontshowdesuet.isOn = false;
-            pleaseeditthisshowid = mainstats.editshowid;
-            mainstats.editshowid = -1;
+            pleaseeditthisshowid = mainstatsnewv2.editshowid;
+            mainstatsnewv2.editshowid = -1;
             pleaseremovesceneafterexitprops = 2;
         }
         lasttimegetdirtycount = Environment.TickCount;
@@ -884,7 +884,7 @@ public class mainresrvations : MonoBehaviour
             }
             if (pleaseremovesceneafterexitprops == 2)
             {
-                mainstats.pleaserefresh = true;
+                mainstatsnewv2.pleaserefresh = true;
                 SceneManager.UnloadSceneAsync(2);
             }
         }        

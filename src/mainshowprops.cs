@@ -591,7 +591,7 @@ public class mainshowprops : MonoBehaviour
 				{
 					phone = "+33" + phone.Substring(1, phone.Length - 1);
 				}
-				StartCoroutine(mainstats.sendSms(smstobesent[0], phone));
+				StartCoroutine(mainstatsnewv2.sendSms(smstobesent[0], phone));
 				smstobesent.RemoveAt(0);
 				smsnumbertobesent.RemoveAt(0);
 			}

@@ -29,7 +29,7 @@ public class oneshowitemref : MonoBehaviour
     public GameObject status;
     public UnityEngine.UI.Image[] statimgs;
 
-    public mainstats ms;
+    public mainstatsnewv2 ms;
     // Start is called before the first frame update
     void Start()
     {

@@ -998,7 +998,7 @@ public class pcloud : MonoBehaviour
     }
     return 0;
   }
-  public static bool checkstatus(string status, string[] functions)
+  public static bool checkstatus(string status, params string[] functions)
   {
     if (status == null) return false;
     if (functions == null) return false;

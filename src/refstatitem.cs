@@ -16,7 +16,7 @@ public class refstatitem : MonoBehaviour
     public TMPro.TMP_Text doitbuttontext;
     public string extra;
 
-    public mainstats ms;
+    public mainstatsnewv2 ms;
 
     public void ontoggle()
     {

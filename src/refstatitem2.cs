@@ -16,7 +16,7 @@ public class refstatitem2 : MonoBehaviour
     public TMPro.TMP_Text doittxt;
 
 
-    public mainstats ms;
+    public mainstatsnewv2 ms;
     public int userpos;
     public double prc;
     public string mode;

@@ -27,7 +27,7 @@ public class refstatline : MonoBehaviour
     public int scancount;
     public GameObject status;
     public UnityEngine.UI.Image[] statimgs;
-    public mainstats ms;
+    public mainstatsnewv2 ms;
 
     // Start is called before the first frame update
     void Start()

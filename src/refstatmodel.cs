@@ -3,7 +3,7 @@ using UnityEngine;
 public class refstatmodel : MonoBehaviour
 {
     public int pos;
-    public mainstats ms;
+    public mainstatsnewv2 ms;
     public UnityEngine.UI.Toggle tog;
     /// <summary>
     /// Suppresses the toggle callback while the toggle is reset by code.

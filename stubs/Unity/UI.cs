@@ -1,0 +1,310 @@
+// Stand-in for UnityEngine.UI: the controls keep their state (text, isOn, value, options) and fire
+// their change events when a setter changes the value, as Unity's do. Nothing is drawn.
+using System;
+using System.Collections.Generic;
+using UnityEngine.Events;
+
+namespace UnityEngine.UI
+{
+    public class UIBehaviour : MonoBehaviour
+    {
+    }
+
+    public class Graphic : UIBehaviour
+    {
+        public Color color = Color.white;
+        public bool raycastTarget = true;
+    }
+
+    public class MaskableGraphic : Graphic
+    {
+    }
+
+    public class Image : MaskableGraphic
+    {
+        public Sprite sprite;
+        public float fillAmount = 1f;
+    }
+
+    public class RawImage : MaskableGraphic
+    {
+        public Texture texture;
+    }
+
+    public enum FontStyle
+    {
+        Normal,
+        Bold,
+        Italic,
+        BoldAndItalic
+    }
+
+    public class Text : MaskableGraphic
+    {
+        [SerializeField] string m_Text = "";
+        public FontStyle fontStyle;
+        public int fontSize = 14;
+
+        public virtual string text
+        {
+            get { return m_Text; }
+            set { m_Text = value ?? ""; }
+        }
+    }
+
+    public class Selectable : UIBehaviour
+    {
+        public bool interactable = true;
+    }
+
+    public class Button : Selectable
+    {
+        public class ButtonClickedEvent : UnityEvent
+        {
+        }
+
+        public ButtonClickedEvent onClick = new ButtonClickedEvent();
+    }
+
+    public class Toggle : Selectable
+    {
+        public class ToggleEvent : UnityEvent<bool>
+        {
+        }
+
+        [SerializeField] bool m_IsOn;
+        public ToggleEvent onValueChanged = new ToggleEvent();
+
+        public bool isOn
+        {
+            get { return m_IsOn; }
+            set
+            {
+                if (m_IsOn == value)
+                {
+                    return;
+                }
+                m_IsOn = value;
+                onValueChanged.Invoke(value);
+            }
+        }
+
+        public void SetIsOnWithoutNotify(bool value)
+        {
+            m_IsOn = value;
+        }
+    }
+
+    public class InputField : Selectable
+    {
+        public enum InputType
+        {
+            Standard,
+            AutoCorrect,
+            Password
+        }
+
+        public enum ContentType
+        {
+            Standard,
+            Autocorrected,
+            IntegerNumber,
+            DecimalNumber,
+            Alphanumeric,
+            Name,
+            EmailAddress,
+            Password,
+            Pin,
+            Custom
+        }
+
+        public class OnChangeEvent : UnityEvent<string>
+        {
+        }
+
+        public class SubmitEvent : UnityEvent<string>
+        {
+        }
+
+        static Selectable focused;
+        static Selectable pendingFocus;
+
+        [SerializeField] string m_Text = "";
+        public InputType inputType;
+        public ContentType contentType;
+        public int characterLimit;
+        public Text textComponent;
+        public Graphic placeholder;
+        public OnChangeEvent onValueChanged = new OnChangeEvent();
+        public SubmitEvent onEndEdit = new SubmitEvent();
+
+        public string text
+        {
+            get { return m_Text; }
+            set
+            {
+                value = value ?? "";
+                if (m_Text == value)
+                {
+                    return;
+                }
+                m_Text = value;
+                if (textComponent != null)
+                {
+                    textComponent.text = value;
+                }
+                onValueChanged.Invoke(value);
+            }
+        }
+
+        public bool isFocused
+        {
+            get { return focused == (Object)this; }
+        }
+
+        // Focus moves at the end of the frame, as the event system does.
+        public void Select()
+        {
+            pendingFocus = this;
+        }
+
+        public void ActivateInputField()
+        {
+            Select();
+        }
+
+        internal static void Focus(Selectable s)
+        {
+            pendingFocus = s;
+        }
+
+        public static Selectable Focused
+        {
+            get { return focused; }
+        }
+
+        internal static void ApplyFocus()
+        {
+            if (pendingFocus != null)
+            {
+                focused = pendingFocus;
+                pendingFocus = null;
+            }
+        }
+    }
+
+    public class Dropdown : Selectable
+    {
+        public class OptionData
+        {
+            public string text;
+            public Sprite image;
+
+            public OptionData()
+            {
+            }
+
+            public OptionData(string text)
+            {
+                this.text = text;
+            }
+        }
+
+        public class DropdownEvent : UnityEvent<int>
+        {
+        }
+
+        [SerializeField] int m_Value;
+        public List<OptionData> options = new List<OptionData>();
+        public Text captionText;
+        public DropdownEvent onValueChanged = new DropdownEvent();
+
+        public int value
+        {
+            get { return m_Value; }
+            set
+            {
+                if (value == m_Value || options.Count == 0)
+                {
+                    return;
+                }
+                m_Value = Mathf.Clamp(value, 0, options.Count - 1);
+                RefreshShownValue();
+                onValueChanged.Invoke(m_Value);
+            }
+        }
+
+        public void SetValueWithoutNotify(int input)
+        {
+            m_Value = input;
+            RefreshShownValue();
+        }
+
+        public void RefreshShownValue()
+        {
+            if (captionText != null)
+            {
+                captionText.text = m_Value >= 0 && m_Value < options.Count ? options[m_Value].text : "";
+            }
+        }
+
+        public void ClearOptions()
+        {
+            options.Clear();
+            m_Value = 0;
+            RefreshShownValue();
+        }
+
+        public void AddOptions(List<string> list)
+        {
+            foreach (string s in list)
+            {
+                options.Add(new OptionData(s));
+            }
+            RefreshShownValue();
+        }
+
+        public void AddOptions(List<OptionData> list)
+        {
+            options.AddRange(list);
+            RefreshShownValue();
+        }
+    }
+
+    public class ScrollRect : UIBehaviour
+    {
+        public RectTransform content;
+        public float verticalNormalizedPosition = 1f;
+    }
+
+    public class HorizontalOrVerticalLayoutGroup : UIBehaviour
+    {
+        public bool childControlWidth;
+        public bool childControlHeight;
+    }
+
+    public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup
+    {
+    }
+
+    public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup
+    {
+    }
+
+    public class CanvasScaler : UIBehaviour
+    {
+        public Vector2 referenceResolution = new Vector2(800, 600);
+    }
+}
+
+namespace UnityEngine
+{
+    public class Canvas : Behaviour
+    {
+        public float scaleFactor = 1f;
+    }
+
+    public class ScriptableObject : Object
+    {
+    }
+}
