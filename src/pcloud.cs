@@ -8,7 +8,7 @@ using System.Text;
 using System.Security.Cryptography;
 public class pcloud : MonoBehaviour
 {
-   public static string endpoint = "https://tickets.example/p_/_pxyz2.php";
+   public static string endpoint = "https://booking.example/p_/_pxyz2.php";
 
   public delegate void _OnSuccess(string s);
   public delegate void _OnError(string s);

@@ -23,6 +23,20 @@ namespace UnityEngine
 
         public static int frameCount;
 
+        // Destroys every object and forgets every coroutine and pending action.
+        public static void Reset()
+        {
+            foreach (GameObject r in roots.ToList())
+            {
+                DestroyNow(r);
+            }
+            coroutines.Clear();
+            destroyQueue.Clear();
+            endOfFrame.Clear();
+            awoken.Clear();
+            started.Clear();
+        }
+
         // Registers the code that builds scene `index`, as a scene file would hold it.
         public static void RegisterScene(int index, Action build)
         {
