@@ -7,13 +7,15 @@ static partial class scenes
     {
         Engine.RegisterScene(0, login);
         Engine.RegisterScene(1, menu);
+        Engine.RegisterScene(2, showsandreservations);
+        Engine.RegisterScene(3, users);
+        Engine.RegisterScene(4, planning);
         Engine.RegisterScene(5, overlay);
-        for (int i = 0; i <= 11; i++)
-        {
-            if (!Engine.HasScene(i))
-            {
-                Engine.RegisterScene(i, () => { });
-            }
-        }
+        Engine.RegisterScene(6, statistics);
+        Engine.RegisterScene(7, reports);
+        Engine.RegisterScene(8, maintenance);
+        Engine.RegisterScene(9, scan);
+        Engine.RegisterScene(10, localserver);
+        Engine.RegisterScene(11, companies);
     }
 }

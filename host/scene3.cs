@@ -1,0 +1,9 @@
+// Scene 3: users.
+using UnityEngine;
+
+static partial class scenes
+{
+    static void users()
+    {
+    }
+}

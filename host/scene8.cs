@@ -1,0 +1,9 @@
+// Scene 8: maintenance checks.
+using UnityEngine;
+
+static partial class scenes
+{
+    static void maintenance()
+    {
+    }
+}

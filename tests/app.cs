@@ -1,0 +1,210 @@
+// Runs the program as the start command does: the stand-in server on a free port (a fresh process
+// for each test, from the default seed or a test's own), the host's scenes and frame loop against
+// it, with PlayerPrefs in a file of the test's own; then drives the screen as a user would.
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Text;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+public sealed class app : IDisposable
+{
+    public readonly string dir = Directory.CreateTempSubdirectory("program-test-").FullName;
+    public readonly StringWriter hostlog = new StringWriter();
+    public string server;
+    Process process;
+
+    public static string root
+    {
+        get
+        {
+            string d = AppContext.BaseDirectory;
+            while (!Directory.Exists(Path.Combine(d, "stubs", "server")))
+            {
+                d = Path.GetDirectoryName(d);
+            }
+            return d;
+        }
+    }
+
+    public string printer
+    {
+        get { return Path.Combine(dir, "printer.bin"); }
+    }
+
+    public string prefs
+    {
+        get { return Path.Combine(dir, "prefs.txt"); }
+    }
+
+    // `seed` replaces the default seed file when given.
+    public app(string seed = null)
+    {
+        startserver(seed);
+        start();
+    }
+
+    public void startserver(string seed = null)
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        server = "http://127.0.0.1:" + port;
+        string seedfile = Path.Combine(root, "stubs", "server", "seed.txt");
+        if (seed != null)
+        {
+            seedfile = Path.Combine(dir, "seed.txt");
+            File.WriteAllText(seedfile, seed);
+        }
+        string dll = Directory.GetFiles(Path.Combine(root, "stubs", "server", "bin"), "server.dll", SearchOption.AllDirectories)
+            .OrderByDescending(File.GetLastWriteTimeUtc).First();
+        var info = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, UseShellExecute = false };
+        foreach (string a in new[] { dll, "--port", port.ToString(), "--seed", seedfile, "--printer-file", printer, "--log", Path.Combine(dir, "server.log") })
+        {
+            info.ArgumentList.Add(a);
+        }
+        process = Process.Start(info);
+        process.StandardOutput.ReadLine();
+        process.BeginOutputReadLine();
+    }
+
+    public void stopserver()
+    {
+        if (process != null && !process.HasExited)
+        {
+            process.Kill();
+            process.WaitForExit();
+        }
+    }
+
+    // The host's start, with the settings of this test; scene 0 is up when it returns.
+    public void start()
+    {
+        player.setup(server, prefs, hostlog);
+        frames(3);
+    }
+
+    public string serverlog
+    {
+        get
+        {
+            string f = Path.Combine(dir, "server.log");
+            return File.Exists(f) ? File.ReadAllText(f) : "";
+        }
+    }
+
+    public void frames(int n)
+    {
+        for (int i = 0; i < n; i++)
+        {
+            player.frame();
+        }
+    }
+
+    // Runs frames until no web request has been in flight for a while.
+    public void idle()
+    {
+        screen.wait(player.frame, null);
+    }
+
+    public void until(Func<bool> condition, double seconds = 15)
+    {
+        for (int i = 0; i < seconds * 50; i++)
+        {
+            if (condition())
+            {
+                return;
+            }
+            player.frame();
+        }
+        Assert.Fail("timed out; screen:\n" + show() + "\nlog:\n" + hostlog);
+    }
+
+    public string show()
+    {
+        return screen.show();
+    }
+
+    public GameObject find(string name)
+    {
+        return Engine.AllObjects().LastOrDefault(g => g.name == name && g.activeInHierarchy);
+    }
+
+    public GameObject[] findall(string name)
+    {
+        return Engine.AllObjects().Where(g => g.name == name && g.activeInHierarchy).ToArray();
+    }
+
+    public T get<T>(string name)
+    {
+        GameObject go = find(name);
+        Assert.True(go != null, name + " is not on screen:\n" + show());
+        return go.GetComponent<T>();
+    }
+
+    public void click(string name)
+    {
+        screen.click(get<Component>(name) is var c && c.GetComponent<UnityEngine.UI.Button>() != null ? c.GetComponent<UnityEngine.UI.Button>() : (Component)c.GetComponent<UnityEngine.UI.Toggle>());
+        frames(1);
+    }
+
+    public void type(string name, string text)
+    {
+        GameObject go = find(name);
+        Assert.True(go != null, name + " is not on screen:\n" + show());
+        screen.type((Component)go.GetComponent<UnityEngine.UI.InputField>() ?? go.GetComponent<TMPro.TMP_InputField>(), text);
+        frames(1);
+    }
+
+    public void pick(string name, int index)
+    {
+        GameObject go = find(name);
+        Assert.True(go != null, name + " is not on screen:\n" + show());
+        screen.pick((Component)go.GetComponent<UnityEngine.UI.Dropdown>() ?? go.GetComponent<TMPro.TMP_Dropdown>(), index);
+        frames(1);
+    }
+
+    public string text(string name)
+    {
+        GameObject go = find(name);
+        Assert.True(go != null, name + " is not on screen:\n" + show());
+        return go.GetComponent<UnityEngine.UI.Text>()?.text ?? go.GetComponent<TMPro.TMP_Text>()?.text
+            ?? go.GetComponent<UnityEngine.UI.InputField>()?.text ?? go.GetComponent<TMPro.TMP_InputField>()?.text;
+    }
+
+    // Logs in from scene 0 and waits for the main menu.
+    public void login(string id = "admin@venue.example", string password = "admin")
+    {
+        until(() => find("id") != null);
+        type("id", id);
+        type("password", password);
+        click("loginbutton");
+        until(() => find("ownername") != null);
+        frames(2);
+    }
+
+    // Sends one request to the server as pcloud does and returns the decoded answer.
+    public string send(string command)
+    {
+        string crypted = "";
+        var sender = new GameObject("sender");
+        sender.AddComponent<pcloud>().CryptString(command, ref crypted);
+        UnityEngine.Object.DestroyImmediate(sender);
+        using var client = new HttpClient();
+        return client.GetStringAsync(server + "/p_/_pxyz2.php?r=" + crypted).Result;
+    }
+
+    public void Dispose()
+    {
+        Engine.Reset();
+        stopserver();
+    }
+}
