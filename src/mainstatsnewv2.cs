@@ -50,7 +50,7 @@ public class mainstatsnewv2 : MonoBehaviour {
 					// from Monday 00:00:00 to Sunday 23:59:59.
 					int dow = (int)DateTime.Now.DayOfWeek - 1;
 					if (dow < 0)
-						dow = 7;
+						dow = 6;
 
 					int numberOfDaysSinceWeedStartedAtMonday = dow;
 					int numberOfDaysUntilWeekEnds = 6 - numberOfDaysSinceWeedStartedAtMonday;
@@ -75,7 +75,7 @@ public class mainstatsnewv2 : MonoBehaviour {
 			case 4: {
 					int dow = (int)DateTime.Now.DayOfWeek - 1;
 					if (dow < 0)
-						dow = 7;
+						dow = 6;
 
 					int numberOfDaysSinceWeedStartedAtMonday = dow;
 					int numberOfDaysUntilWeekEnds = 6 - numberOfDaysSinceWeedStartedAtMonday;
@@ -1458,10 +1458,6 @@ public class mainstatsnewv2 : MonoBehaviour {
 			dtnd -= new TimeSpan(1, 0, 0, 0);
 		}
 
-		// Second 24-hour subtraction: the window used below for a24h and nb24h starts 48 hours
-		// before now.
-		dtm24h -= new TimeSpan(24, 0, 0);
-
 		double bigtotalamount = 0;
 		double bigbigtotalamount = 0;
 		uint bigtotalnbprinted = 0;
@@ -2274,14 +2270,14 @@ public class mainstatsnewv2 : MonoBehaviour {
 						int vs = rtoinfos.Length / 3;
 						if (vs > 0) {
 							for (int i = 0; i < vs; i++) {
-								rsi.histo.text += (rtoinfos[i * 3] == "1" ? "Oui" : "Non") + " " + rtoinfos[1] + " " + rtoinfos[2] + " ";
+								rsi.histo.text += (rtoinfos[i * 3] == "1" ? "Oui" : "Non") + " " + rtoinfos[i * 3 + 1] + " " + rtoinfos[i * 3 + 2] + " ";
 							}
 						}
 					} else {
 						int vs = rtoinfos.Length / 3;
 						if (vs > 0) {
 							for (int i = 0; i < vs; i++) {
-								rsi.histo.text += rtoinfos[1] + " " + rtoinfos[2] + " ";
+								rsi.histo.text += rtoinfos[i * 3 + 1] + " " + rtoinfos[i * 3 + 2] + " ";
 							}
 						}
 					}
