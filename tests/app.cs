@@ -172,6 +172,13 @@ public sealed class app : IDisposable
         frames(1);
     }
 
+    // A key press for one frame.
+    public void key(KeyCode code)
+    {
+        Input.PressKey(code);
+        frames(1);
+    }
+
     public string text(string name)
     {
         GameObject go = find(name);
