@@ -14,6 +14,7 @@ namespace UnityEngine
         internal static int buildingScene;
         static readonly Dictionary<int, Action> scenes = new Dictionary<int, Action>();
         static readonly HashSet<Component> awoken = new HashSet<Component>();
+        static readonly HashSet<Component> enabled = new HashSet<Component>();
         static readonly HashSet<Component> started = new HashSet<Component>();
         static readonly List<Coroutine> coroutines = new List<Coroutine>();
         static readonly List<Object> destroyQueue = new List<Object>();
@@ -34,6 +35,7 @@ namespace UnityEngine
             destroyQueue.Clear();
             endOfFrame.Clear();
             awoken.Clear();
+            enabled.Clear();
             started.Clear();
         }
 
@@ -161,6 +163,7 @@ namespace UnityEngine
             }
         }
 
+        // Awake once, then OnEnable if the component is enabled and has not had it yet.
         static void WakeComponent(Component c)
         {
             if (c.destroyed)
@@ -171,9 +174,34 @@ namespace UnityEngine
             {
                 Call(c, "Awake");
             }
-            if (!(c is Behaviour b) || b.enabled)
+            if ((!(c is Behaviour b) || b.enabled) && c.gameObject.activeInHierarchy && enabled.Add(c))
             {
                 Call(c, "OnEnable");
+            }
+        }
+
+        // OnDisable for a component that had OnEnable; its coroutines stop with its object.
+        static void Sleep(Component c, bool stopCoroutines)
+        {
+            if (enabled.Remove(c))
+            {
+                Call(c, "OnDisable");
+            }
+            if (stopCoroutines && c is MonoBehaviour m)
+            {
+                StopAllCoroutines(m);
+            }
+        }
+
+        internal static void BehaviourEnabled(Behaviour b, bool value)
+        {
+            if (value && b.gameObject.activeInHierarchy && !loading)
+            {
+                WakeComponent(b);
+            }
+            else if (!value)
+            {
+                Sleep(b, false);
             }
         }
 
@@ -185,26 +213,15 @@ namespace UnityEngine
             }
             foreach (GameObject o in AllUnder(g))
             {
-                if (o != g && !o.activeSelfField)
-                {
-                    continue;
-                }
                 if (active && o.activeInHierarchy)
                 {
                     Wake(o);
                 }
-                else if (!active)
+                else if (!active && !o.activeInHierarchy)
                 {
                     foreach (Component c in o.components.ToList())
                     {
-                        if (awoken.Contains(c) && (!(c is Behaviour b) || b.enabled))
-                        {
-                            Call(c, "OnDisable");
-                        }
-                        if (c is MonoBehaviour m)
-                        {
-                            StopAllCoroutines(m);
-                        }
+                        Sleep(c, true);
                     }
                 }
             }
@@ -257,10 +274,10 @@ namespace UnityEngine
             Time.fixedDeltaTime = deltaTime;
             Time.time += deltaTime;
             var live = AllObjects().Where(g => g.activeInHierarchy).SelectMany(g => g.components).OfType<Behaviour>()
-                .Where(b => b.enabled && awoken.Contains(b)).ToList();
+                .Where(b => enabled.Contains(b)).ToList();
             foreach (Behaviour b in live)
             {
-                if (!b.destroyed && b.isActiveAndEnabled && started.Add(b))
+                if (enabled.Contains(b) && started.Add(b))
                 {
                     Call(b, "Start");
                 }
@@ -269,7 +286,7 @@ namespace UnityEngine
             {
                 foreach (Behaviour b in live)
                 {
-                    if (!b.destroyed && b.isActiveAndEnabled && started.Contains(b))
+                    if (enabled.Contains(b) && started.Contains(b))
                     {
                         Call(b, message);
                     }
@@ -278,7 +295,7 @@ namespace UnityEngine
             RunCoroutines();
             foreach (Behaviour b in live)
             {
-                if (!b.destroyed && b.isActiveAndEnabled && started.Contains(b))
+                if (enabled.Contains(b) && started.Contains(b))
                 {
                     Call(b, "LateUpdate");
                 }
@@ -317,21 +334,14 @@ namespace UnityEngine
             }
             if (o is GameObject g)
             {
-                if (g.activeInHierarchy)
-                {
-                    ActivationChanged(g, false);
-                }
                 foreach (GameObject x in AllUnder(g))
                 {
                     foreach (Component c in x.components.ToList())
                     {
+                        Sleep(c, true);
                         if (awoken.Contains(c))
                         {
                             Call(c, "OnDestroy");
-                        }
-                        if (c is MonoBehaviour m)
-                        {
-                            StopAllCoroutines(m);
                         }
                         Forget(c);
                         c.destroyed = true;
@@ -351,17 +361,10 @@ namespace UnityEngine
                 {
                     return;
                 }
-                if (awoken.Contains(c) && c.gameObject.activeInHierarchy && (!(c is Behaviour b) || b.enabled))
-                {
-                    Call(c, "OnDisable");
-                }
+                Sleep(c, true);
                 if (awoken.Contains(c))
                 {
                     Call(c, "OnDestroy");
-                }
-                if (c is MonoBehaviour m)
-                {
-                    StopAllCoroutines(m);
                 }
                 Forget(c);
                 c.destroyed = true;
@@ -376,6 +379,7 @@ namespace UnityEngine
         static void Forget(Component c)
         {
             awoken.Remove(c);
+            enabled.Remove(c);
             started.Remove(c);
         }
 

@@ -359,9 +359,9 @@ namespace UnityEngine
                     return;
                 }
                 _enabled = value;
-                if (go != null && go.activeInHierarchy && Engine.IsAwake(this))
+                if (go != null && Engine.IsAwake(this))
                 {
-                    Engine.Call(this, value ? "OnEnable" : "OnDisable");
+                    Engine.BehaviourEnabled(this, value);
                 }
             }
         }
