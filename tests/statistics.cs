@@ -1,0 +1,366 @@
+// Issue 8: the statistics board (scene 6).
+using System;
+using System.Globalization;
+using System.Linq;
+using AwesomeCharts;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class statistics
+{
+    static readonly CultureInfo fr = new CultureInfo("fr-FR");
+
+    const string template0 = "1;contrat envoyé;B;120;;;2;contrat reçu signé et vérifié;b;120;1;;3;contrat envoyé signé;B;120;2;;4;caisse vérifiée;A;3;;;5;stats envoyées;A;3;4;;6;facture reçue;a;7;5;;7;paiement effectué;A;3;6;;8;déclaration des droits;A;4;3;;9;facture droits reçue;a;4;8;;10;droits payés;a;4;8;;";
+
+    static int addshow(app a, string name, DateTime dt, string capacity = "Place:10;Repas:10;Boisson:10", string peoples = "", string status = "")
+    {
+        string r = a.send("ADDSHOW*1*1*" + string.Join("\u0001", name, "-1", dt.ToString("yyyy-MM-dd HH:mm:ss"), "1",
+            "Plein:20:0:1:0;Repas:15:1:1:0;Boisson:5:2:1:0", "5.5;20", "0", "0", "", "", "1", peoples, "90", "", capacity, status));
+        Assert.StartsWith("*OKI*", r);
+        return int.Parse(r.Substring(5));
+    }
+
+    static void addres(app a, int showid, string types, DateTime date)
+    {
+        string printed = string.Join(";", types.Split(';').Select(t => "0"));
+        Assert.StartsWith("*OKI*", a.send("ADDRES*1*1*" + string.Join("\u0001", showid.ToString(), "Jean", "Client", "", "jean@example.org",
+            date.ToString("yyyy-MM-dd HH:mm:ss"), "", types, printed, "", "", "jean@example.org:" + date.ToString("dd/MM/yyyy HH:mm:ss"))));
+    }
+
+    // A user of owner 1; returns its id.
+    static int adduser(app a, string first, string email, string phone, string status)
+    {
+        string pw = "";
+        var go = new GameObject("crypt");
+        go.AddComponent<pcloud>().CryptString("secret", ref pw);
+        UnityEngine.Object.DestroyImmediate(go);
+        Assert.StartsWith("*OKI*", a.send("ADDUSER*1*1*" + string.Join("\u0001", first, "Martin", email, phone, "", status, "", "", "", pw)));
+        string row = a.send("GETPEOPLES2*1").Substring(5).Split('\u0001').First(r => r.Split('\u0002')[4] == email);
+        return int.Parse(row.Split('\u0002')[0]);
+    }
+
+    static string[] showrow(app a, int id)
+    {
+        return a.send("GETSHOWS*1").Substring(5).Split('\u0001').Select(r => r.Split('\u0002')).First(f => f[0] == id.ToString());
+    }
+
+    // Logs in (admin unless told) and opens the board; returns once the bookings are counted.
+    static void board(app a, string id = "admin@venue.example", string password = "admin")
+    {
+        a.login(id, password);
+        a.click("statsbutton");
+        a.until(() => a.find("bigbigtotaltxt") != null && a.text("bigbigtotaltxt").Length > 0);
+    }
+
+    static oneshowitemref[] tiles(app a)
+    {
+        return a.find("content").GetComponentsInChildren<oneshowitemref>();
+    }
+
+    static oneshowitemref tile(app a, string name)
+    {
+        return tiles(a).FirstOrDefault(t => t.showname.text == name);
+    }
+
+    static string[] names(app a)
+    {
+        return tiles(a).Select(t => t.showname.text).ToArray();
+    }
+
+    static void click(Component c)
+    {
+        screen.click(c);
+        player.frame();
+    }
+
+    [Fact]
+    public void the_board_shows_days_tiles_totals_last_bookings_chart_and_gateways()
+    {
+        using var a = new app();
+        DateTime tomorrow = DateTime.Today.AddDays(1).AddHours(20.5);
+        int alpha = addshow(a, "Alpha", tomorrow);
+        addshow(a, "Beta", tomorrow.AddDays(1), "Place:10", "", template0.Replace("1;contrat envoyé;B;120;;;", "1;contrat envoyé;B;120;;1$01/12/2026 10:00:00$admin@venue.example;"));
+        DateTime recent = DateTime.Now.AddMinutes(-2);
+        DateTime older = DateTime.Now.AddHours(-30);
+        addres(a, alpha, "0;0;1", recent);
+        addres(a, alpha, "0", older);
+        board(a);
+
+        Assert.Equal(new[] { tomorrow.ToString("ddd d MMM", fr), tomorrow.AddDays(1).ToString("ddd d MMM", fr) },
+            a.findall("date").Select(g => g.GetComponent<TMP_Text>().text));
+        oneshowitemref t = tile(a, "Alpha");
+        Assert.Equal(new[] { "GS", "20:30", "3 (30%)", "1 (10%)", "0", "75.00€", "25.00€" },
+            new[] { t.room, t.hour, t.places, t.repas, t.boissons, t.amount, t.averageamount }.Select(x => x.text));
+        Assert.False(t.statimgs[0].gameObject.activeSelf);
+        oneshowitemref b = tile(a, "Beta");
+        Assert.Equal(Color.green, b.statimgs[0].color);
+        Assert.Equal(new Color(0.5f, 0, 0), b.statimgs[1].color);
+        Assert.Equal(Color.grey, b.statimgs[2].color);
+
+        Assert.Equal("75.00€", a.findall("dayamount")[0].GetComponent<TMP_Text>().text);
+        Assert.Equal("3\n1", a.text("shownresa"));
+        Assert.Equal("0", a.text("shownprinted"));
+        Assert.Equal("75.00", a.text("showamount"));
+        Assert.Equal("3\n55.00", a.text("shownresalast24h"));
+        Assert.Equal("4\n75.00", a.text("shownresalast7d"));
+        bool today = recent.Date == DateTime.Today;
+        bool yesterday = older.Date == DateTime.Today.AddDays(-1);
+        Assert.Equal(today ? "3\n55.00" : "0\n0.00", a.text("shownresatoday"));
+        Assert.Equal(yesterday ? "1\n20.00" : "0\n0.00", a.text("shownresayesterday"));
+        Assert.StartsWith("75.00€ : 0 : ", a.text("bigbigtotaltxt"));
+        Assert.StartsWith("Dernier accès passerelles: ", a.text("gatewaysstats"));
+        Assert.Contains("WIX=", a.text("gatewaysstats"));
+
+        string[] last = a.findall("lastrtext").Select(g => g.GetComponent<TMP_Text>().text).ToArray();
+        Assert.Equal(2, last.Length);
+        Assert.StartsWith(recent.ToString(fr) + ":", last[0]);
+        Assert.Contains("55.00€ Alpha GS", last[0]);
+
+        LineChart lc = a.get<LineChart>("lc");
+        Assert.Equal(7, lc.GetChartData().DataSets[0].Entries.Count);
+        Assert.Equal(7, lc.GetChartData().DataSets[1].Entries.Count);
+        Assert.Equal(today ? 55f : 0f, lc.GetChartData().DataSets[1].Entries[0].Value);
+        Assert.Contains("chart barchart axis: 0 $ | 25 $", a.show());
+        Assert.True(a.get<AudioSource>("AS").plays > 0);
+    }
+
+    // Waits until a reload asked for has run to its end (both lists done, as the debug line shows).
+    static void reloaded(app a)
+    {
+        a.frames(2);
+        a.until(() => !mainstatsnewv2.pleaserefresh && a.text("dirtycounttxt").Split(' ').Skip(2).Take(2).All(x => x == "2"));
+    }
+
+    [Fact]
+    public void filters_and_presets_reload_the_board()
+    {
+        using var a = new app();
+        DateTime d1 = DateTime.Today.AddDays(1).AddHours(20);
+        DateTime d2 = DateTime.Today.AddDays(20).AddHours(20);
+        addshow(a, "Alpha", d1);
+        addshow(a, "Beta", d2);
+        board(a);
+        Assert.Equal(new[] { "Alpha" }, names(a));
+        a.type("enddatefilter", d2.ToString("dd/MM/yyyy 23:00"));
+        reloaded(a);
+        Assert.Equal(new[] { "Alpha", "Beta" }, names(a));
+        a.type("showfilter", "bET");
+        reloaded(a);
+        Assert.Equal(new[] { "Beta" }, names(a));
+        a.type("roomfilter", "zz");
+        reloaded(a);
+        Assert.Empty(names(a));
+        a.type("roomfilter", "gs");
+        a.type("showfilter", "");
+        a.type("startdatefilter", d1.AddHours(1).ToString(fr));
+        reloaded(a);
+        Assert.Equal(new[] { "Beta" }, names(a));
+
+        DateTime today = DateTime.Today;
+        DateTime monday = today.AddDays(-(((int)today.DayOfWeek + 6) % 7));
+        var presets = new[]
+        {
+            (2, today, today.AddDays(1)), (5, today, today.AddDays(31)), (6, new DateTime(2024, 6, 27), new DateTime(2024, 7, 22)),
+            (0, today.AddDays(-8), today.AddDays(15)), (1, monday, monday.AddDays(6)), (4, monday.AddDays(7), monday.AddDays(13)),
+            (3, today.AddDays(-8), today.AddDays(15)),
+        };
+        foreach (var (preset, start, end) in presets)
+        {
+            a.pick("predefdd", preset);
+            Assert.Equal(start.ToString(fr), a.text("startdatefilter"));
+            Assert.Equal(end.AddSeconds(86399).ToString(fr), a.text("enddatefilter"));
+            reloaded(a);
+            Assert.Equal(new[] { ("Alpha", d1), ("Beta", d2) }.Where(s => s.Item2 >= start && s.Item2 < end.AddDays(1)).Select(s => s.Item1), names(a));
+        }
+    }
+
+    [Fact]
+    public void a_booking_made_elsewhere_redraws_its_show_at_the_next_scan()
+    {
+        using var a = new app();
+        int alpha = addshow(a, "Alpha", DateTime.Today.AddDays(1).AddHours(20));
+        addres(a, alpha, "0", DateTime.Now.AddHours(-1));
+        board(a);
+        oneshowitemref t = tile(a, "Alpha");
+        Assert.Equal("1 (10%)", t.places.text);
+        addres(a, alpha, "0;0;2", DateTime.Now);
+        a.until(() => t.places.text == "3 (30%)", 12);
+        Assert.Equal("1 (10%)", t.boissons.text);
+        Assert.Same(t, tile(a, "Alpha"));
+    }
+
+    static refstatitem step(app a, string title)
+    {
+        return a.findall("statlinemodel(Clone)").Select(g => g.GetComponent<refstatitem>()).First(r => r.title.text == title);
+    }
+
+    // The person rows of the open checklist, in order.
+    static refstatitem2[] people(app a)
+    {
+        return a.findall("statlinemodel2(Clone)").Select(g => g.GetComponent<refstatitem2>()).ToArray();
+    }
+
+    static void editstatus(app a, string show)
+    {
+        click(tile(a, show).status.GetComponentInChildren<Button>());
+    }
+
+    const string step1 = "1;devis (ou contrat et déclaration pour cachet demandée) et dispos demandés;B;120;;";
+
+    [Fact]
+    public void the_status_checklist_takes_a_template_then_stores_ticked_steps_and_people()
+    {
+        using var a = new app();
+        int paul = adduser(a, "Paul", "paul@example.org", "0612345678", "ACTOR");
+        int alpha = addshow(a, "Alpha", DateTime.Today.AddDays(1).AddHours(20), "Place:10", paul + ":0:25:Comédien:0");
+        board(a);
+        editstatus(a, "Alpha");
+        Assert.StartsWith("Alpha GS ", a.text("selectstatshowinfos"));
+        Assert.Null(a.find("editstat"));
+        a.click("tog");
+        a.until(() => showrow(a, alpha)[22].StartsWith(step1 + ";2;devis reçu (ou contrat signé);b;120;1;;"));
+        a.until(() => a.find("selectstat") == null);
+        reloaded(a);
+
+        editstatus(a, "Alpha");
+        Assert.StartsWith("Alpha GS ", a.text("editstatshowinfos"));
+        Assert.Equal(10, a.findall("statlinemodel(Clone)").Length);
+        Assert.Equal(6, people(a).Length);
+        Assert.All(people(a), p => Assert.Equal("Paul Martin (Comédien) Pourcentage (25%)", p.title.text));
+        click(step(a, "caisse vérifiée").stat);
+        a.until(() => showrow(a, alpha)[22].Contains(";4;caisse vérifiée;A;3;;1$"));
+        Assert.Contains("$admin@venue.example;5;", showrow(a, alpha)[22]);
+        a.frames(1);
+        Assert.StartsWith("Oui ", step(a, "caisse vérifiée").histo.text);
+        click(people(a)[0].stat);
+        a.until(() => showrow(a, alpha)[22].StartsWith(step1 + "2$"));
+        a.frames(1);
+        Assert.True(people(a)[0].stat.isOn);
+        Assert.Equal(Color.green, people(a)[0].GetComponent<Image>().color);
+        Assert.Equal(10, a.findall("statlinemodel(Clone)").Length);
+        a.click("closeeditstat");
+        Assert.Null(a.find("editstat"));
+    }
+
+    [Fact]
+    public void a_step_prepares_an_sms_or_an_email_that_send_posts_and_ticks_and_cancel_drops()
+    {
+        using var a = new app();
+        int paul = adduser(a, "Paul", "paul@example.org", "0612345678", "ACTOR");
+        int lea = adduser(a, "Léa", "lea@example.org", "", "REGIS");
+        string status = "1;devis (ou contrat et déclaration pour cachet demandée) et dispos demandés;B;120;;;2;dispo ok;b;120;1;;";
+        int alpha = addshow(a, "Alpha", DateTime.Today.AddDays(1).AddHours(20), "Place:10", paul + ":0:25:Comédien:0;" + lea + ":0:25:Régisseur:0", status);
+        board(a);
+        editstatus(a, "Alpha");
+        refstatitem2 p = people(a)[0];
+        Assert.Equal("Envoyer la demande de dispo et de devis par SMS 0612345678", p.doittxt.text);
+        click(p.doit);
+        Assert.Equal("+33612345678", a.text("tobesentto"));
+        Assert.StartsWith("Bonjour Paul. Merci de nous envoyer un devis", a.text("tobesent"));
+        Assert.Contains("Le lien: https://booking.example/p_/_pxyz2.php?r=", a.text("tobesent"));
+        a.click("cancelsend");
+        Assert.Null(a.find("sendcheck"));
+        Assert.Equal(status, showrow(a, alpha)[22]);
+
+        click(people(a)[0].doit);
+        a.type("tobesent", "Bonjour Paul, devis svp");
+        a.click("send");
+        Assert.Null(a.find("sendcheck"));
+        a.until(() => showrow(a, alpha)[22].StartsWith(step1 + "2$"));
+        a.until(() => a.serverlog.Contains("Bonjour Paul, devis svp"));
+        Assert.Contains("+33612345678", a.serverlog);
+
+        a.frames(1);
+        refstatitem2 l = people(a)[1];
+        Assert.Equal("Envoyer la demande de dispo et de devis par email lea@example.org", l.doittxt.text);
+        click(l.doit);
+        Assert.Equal("lea@example.org", a.text("tobesentto"));
+        a.click("send");
+        Assert.Contains("email from reservations@venue.example to lea@example.org", a.hostlog.ToString());
+        Assert.Contains("subject: Demande de disponibilité et de devis", a.hostlog.ToString());
+        a.until(() => showrow(a, alpha)[22].StartsWith(step1 + "6$"));
+    }
+
+    [Fact]
+    public void the_history_text_lists_every_entry_with_its_own_date_and_sender()
+    {
+        using var a = new app();
+        int paul = adduser(a, "Paul", "paul@example.org", "", "ACTOR");
+        string status = step1.Substring(0, step1.Length - 1) + "2$01/12/2026 10:00:00$a@example.org$0$02/12/2026 11:00:00$b@example.org;"
+            + "2;caisse vérifiée;A;3;;0$03/12/2026 12:00:00$c@example.org$1$04/12/2026 13:00:00$d@example.org;";
+        addshow(a, "Alpha", DateTime.Today.AddDays(1).AddHours(20), "Place:10", paul + ":0:25:Comédien:0", status);
+        board(a);
+        editstatus(a, "Alpha");
+        Assert.Equal("01/12/2026 10:00:00 a@example.org 02/12/2026 11:00:00 b@example.org ", step(a, step1.Split(';')[1]).histo.text);
+        Assert.Equal("Non 03/12/2026 12:00:00 c@example.org Oui 04/12/2026 13:00:00 d@example.org ", step(a, "caisse vérifiée").histo.text);
+    }
+
+    // Puts the local clock in a fixed-offset zone where it is Sunday now, when there is one.
+    static void sunday()
+    {
+        for (int h = 12; h >= -14; h--)
+        {
+            DateTime local = DateTime.UtcNow.AddHours(-h);
+            if (local.DayOfWeek == DayOfWeek.Sunday && local.Hour >= 1 && local.Hour < 23)
+            {
+                Environment.SetEnvironmentVariable("TZ", "Etc/GMT" + (h >= 0 ? "+" : "") + h);
+                TimeZoneInfo.ClearCachedData();
+                return;
+            }
+        }
+    }
+
+    [Fact]
+    public void this_week_and_next_week_run_from_monday_to_sunday_on_a_sunday_too()
+    {
+        string tz = Environment.GetEnvironmentVariable("TZ");
+        try
+        {
+            sunday();
+            using var a = new app();
+            board(a);
+            DateTime monday = DateTime.Today.AddDays(-(((int)DateTime.Today.DayOfWeek + 6) % 7));
+            a.pick("predefdd", 1);
+            Assert.Equal(monday.ToString(fr) + " " + monday.AddDays(6).AddSeconds(86399).ToString(fr), a.text("startdatefilter") + " " + a.text("enddatefilter"));
+            a.pick("predefdd", 4);
+            Assert.Equal(monday.AddDays(7).ToString(fr) + " " + monday.AddDays(13).AddSeconds(86399).ToString(fr), a.text("startdatefilter") + " " + a.text("enddatefilter"));
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("TZ", tz);
+            TimeZoneInfo.ClearCachedData();
+        }
+    }
+
+    static int count(string text, string part)
+    {
+        return (text.Length - text.Replace(part, "").Length) / part.Length;
+    }
+
+    [Fact]
+    public void a_category_at_90_percent_alerts_stats_users_by_sms_once_per_level()
+    {
+        using var a = new app();
+        adduser(a, "Sam", "sam@example.org", "0699999999", "STATS");
+        adduser(a, "Tom", "tom@example.org", "0688888888", "RRESA");
+        int gamma = addshow(a, "Gamma", DateTime.Today.AddDays(1).AddHours(20), "Place:10");
+        addres(a, gamma, "0;0;0;0;0;0;0;0;0", DateTime.Now.AddHours(-1));
+        board(a);
+        a.until(() => showrow(a, gamma)[23] == "1");
+        a.until(() => a.serverlog.Contains("Alerte remplissage >=90% Gamma"));
+        Assert.Contains("+33699999999", a.serverlog);
+        Assert.DoesNotContain("+33688888888", a.serverlog);
+        Assert.Equal("9 (90%)", tile(a, "Gamma").places.text);
+
+        a.click("refresh");
+        reloaded(a);
+        addres(a, gamma, "0", DateTime.Now);
+        a.until(() => tile(a, "Gamma").places.text == "10 (100%)", 12);
+        addres(a, gamma, "0", DateTime.Now);
+        a.until(() => showrow(a, gamma)[23] == "2", 12);
+        a.until(() => a.serverlog.Contains("Alerte surbook Gamma"));
+        Assert.Equal(1, count(a.serverlog, "Alerte remplissage"));
+    }
+}
