@@ -46,12 +46,13 @@ public class statistics
         return a.send("GETSHOWS*1").Substring(5).Split('\u0001').Select(r => r.Split('\u0002')).First(f => f[0] == id.ToString());
     }
 
-    // Logs in (admin unless told) and opens the board; returns once the bookings are counted.
+    // Logs in (admin unless told) and opens the board; returns once it is loaded.
     static void board(app a, string id = "admin@venue.example", string password = "admin")
     {
         a.login(id, password);
         a.click("statsbutton");
-        a.until(() => a.find("bigbigtotaltxt") != null && a.text("bigbigtotaltxt").Length > 0);
+        a.until(() => a.find("dirtycounttxt") != null);
+        reloaded(a);
     }
 
     static oneshowitemref[] tiles(app a)
@@ -288,7 +289,7 @@ public class statistics
     {
         using var a = new app();
         int paul = adduser(a, "Paul", "paul@example.org", "", "ACTOR");
-        string status = step1.Substring(0, step1.Length - 1) + "2$01/12/2026 10:00:00$a@example.org$0$02/12/2026 11:00:00$b@example.org;"
+        string status = step1 + "2$01/12/2026 10:00:00$a@example.org$0$02/12/2026 11:00:00$b@example.org;"
             + "2;caisse vérifiée;A;3;;0$03/12/2026 12:00:00$c@example.org$1$04/12/2026 13:00:00$d@example.org;";
         addshow(a, "Alpha", DateTime.Today.AddDays(1).AddHours(20), "Place:10", paul + ":0:25:Comédien:0", status);
         board(a);
