@@ -1,0 +1,325 @@
+// Stand-in for everything outside the app that it talks to: the ticket backend (HTTP on 127.0.0.1,
+// every command pcloud sends, decoded with the app's own pcloud.DecryptString), the OVH SMS gateway
+// that mainstatsnewv2.sendSms posts to (path /1.0/sms/<service>/jobs), and the receipt printer
+// (TCP 127.0.0.1:9100, every byte received appended to a file).
+//
+//   server --port N [--seed FILE] [--printer-port N] [--printer-file FILE] [--log FILE]
+using System;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.Globalization;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Text.Json;
+using System.Text.RegularExpressions;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Web;
+
+public class server
+{
+    static readonly object logsync = new object();
+    static readonly object printersync = new object();
+    static readonly Regex smspath = new Regex(@"/1\.0/sms/[^/]+/jobs/?$");
+    static string logfile;
+    static string printerfile;
+    static store data;
+    static int smsjobs;
+
+    static int Main(string[] args)
+    {
+        CultureInfo.DefaultThreadCurrentCulture = CultureInfo.InvariantCulture;
+        CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+        int port = 0;
+        int printerport = 9100;
+        string seed = Path.Combine(AppContext.BaseDirectory, "seed.txt");
+        printerfile = "printer.bin";
+        for (int i = 0; i < args.Length; i += 2)
+        {
+            string v = i + 1 < args.Length ? args[i + 1] : null;
+            if (v == null)
+            {
+                return usage("missing value for " + args[i]);
+            }
+            switch (args[i])
+            {
+                case "--port":
+                    if (!int.TryParse(v, out port) || port <= 0)
+                    {
+                        return usage("bad port " + v);
+                    }
+                    break;
+                case "--printer-port":
+                    if (!int.TryParse(v, out printerport) || printerport <= 0)
+                    {
+                        return usage("bad printer port " + v);
+                    }
+                    break;
+                case "--seed":
+                    seed = v;
+                    break;
+                case "--printer-file":
+                    printerfile = v;
+                    break;
+                case "--log":
+                    logfile = Path.GetFullPath(v);
+                    break;
+                default:
+                    return usage("unknown option " + args[i]);
+            }
+        }
+        if (port == 0)
+        {
+            return usage("--port is required");
+        }
+        printerfile = Path.GetFullPath(printerfile);
+
+        HttpListener http = new HttpListener();
+        TcpListener printer = new TcpListener(IPAddress.Loopback, printerport);
+        try
+        {
+            data = new store(seed, log);
+            printer.Start();
+            http.Prefixes.Add("http://127.0.0.1:" + port + "/");
+            http.Start();
+        }
+        catch (Exception e)
+        {
+            Console.Error.WriteLine("server: " + e.Message);
+            return 1;
+        }
+        log("server listening on http://127.0.0.1:" + port + "/ (seed " + Path.GetFullPath(seed) + "), printer on 127.0.0.1:" + printerport + " writing " + printerfile);
+
+        Thread printing = new Thread(() => printerloop(printer));
+        printing.IsBackground = true;
+        printing.Start();
+        while (true)
+        {
+            HttpListenerContext ctx;
+            try
+            {
+                ctx = http.GetContext();
+            }
+            catch (HttpListenerException)
+            {
+                continue;
+            }
+            Task.Run(() => serve(ctx));
+        }
+    }
+
+    static int usage(string why)
+    {
+        Console.Error.WriteLine("server: " + why);
+        Console.Error.WriteLine("usage: server --port N [--seed FILE] [--printer-port N] [--printer-file FILE] [--log FILE]");
+        return 2;
+    }
+
+    public static void log(string line)
+    {
+        lock (logsync)
+        {
+            try
+            {
+                Console.WriteLine(line);
+                if (logfile != null)
+                {
+                    File.AppendAllText(logfile, line + "\n", new UTF8Encoding(false));
+                }
+            }
+            catch (IOException)
+            {
+            }
+        }
+    }
+
+    static void serve(HttpListenerContext ctx)
+    {
+        try
+        {
+            byte[] body;
+            using (MemoryStream ms = new MemoryStream())
+            {
+                ctx.Request.InputStream.CopyTo(ms);
+                body = ms.ToArray();
+            }
+            if (smspath.IsMatch(ctx.Request.Url.AbsolutePath))
+            {
+                reply(ctx, sms(body), "application/json");
+                return;
+            }
+
+            // The crypted request: GET ?r=..., or the POST form field datas (urlencoded or multipart).
+            string crypted = ctx.Request.QueryString["r"] ?? ctx.Request.QueryString["datas"];
+            if (crypted == null && body.Length > 0)
+            {
+                string type = ctx.Request.ContentType ?? "";
+                crypted = type.StartsWith("multipart/form-data", StringComparison.OrdinalIgnoreCase) ? multipartfield(type, body, "datas")
+                    : formfield(body, "datas") ?? formfield(body, "r");
+            }
+            string answer;
+            string plain = "";
+            if (crypted == null)
+            {
+                log("BAD no request in " + ctx.Request.HttpMethod + " " + ctx.Request.Url.PathAndQuery);
+                answer = "*ERR*no request";
+            }
+            else if (!pcloud.DecryptString(crypted.Trim(), ref plain))
+            {
+                log("BAD undecodable request");
+                answer = "*ERR*undecodable request";
+            }
+            else
+            {
+                answer = data.handle(plain);
+            }
+            reply(ctx, answer, "text/plain; charset=utf-8");
+        }
+        catch (Exception e)
+        {
+            log("BAD " + e.GetType().Name + ": " + e.Message);
+            try
+            {
+                ctx.Response.Abort();
+            }
+            catch (Exception)
+            {
+            }
+        }
+    }
+
+    static void reply(HttpListenerContext ctx, string text, string type)
+    {
+        byte[] bytes = new UTF8Encoding(false).GetBytes(text);
+        ctx.Response.StatusCode = 200;
+        ctx.Response.ContentType = type;
+        ctx.Response.ContentLength64 = bytes.Length;
+        ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);
+        ctx.Response.OutputStream.Close();
+    }
+
+    static string formfield(byte[] body, string name)
+    {
+        NameValueCollection form = HttpUtility.ParseQueryString(Encoding.Latin1.GetString(body));
+        return form[name];
+    }
+
+    static string multipartfield(string type, byte[] body, string name)
+    {
+        Match b = Regex.Match(type, "boundary=\"?([^\";]+)\"?", RegexOptions.IgnoreCase);
+        if (!b.Success)
+        {
+            return null;
+        }
+        Regex disposition = new Regex("name=\"?" + Regex.Escape(name) + "\"?(;|\\s*$)", RegexOptions.IgnoreCase | RegexOptions.Multiline);
+        foreach (string part in Encoding.Latin1.GetString(body).Split("--" + b.Groups[1].Value))
+        {
+            int end = part.IndexOf("\r\n\r\n", StringComparison.Ordinal);
+            if (end >= 0 && disposition.IsMatch(part.Substring(0, end)))
+            {
+                string v = part.Substring(end + 4);
+                return v.EndsWith("\r\n") ? v.Substring(0, v.Length - 2) : v;
+            }
+        }
+        return null;
+    }
+
+    // The OVH job body is built by string concatenation in the app, so a quote or a newline in the
+    // message makes it invalid JSON; then the receivers and message are read from the raw text.
+    static string sms(byte[] body)
+    {
+        string text = Encoding.UTF8.GetString(body);
+        List<string> receivers = new List<string>();
+        string message = "";
+        try
+        {
+            using (JsonDocument doc = JsonDocument.Parse(text))
+            {
+                JsonElement e;
+                if (doc.RootElement.TryGetProperty("receivers", out e) && e.ValueKind == JsonValueKind.Array)
+                {
+                    foreach (JsonElement r in e.EnumerateArray())
+                    {
+                        receivers.Add(r.ToString());
+                    }
+                }
+                if (doc.RootElement.TryGetProperty("message", out e))
+                {
+                    message = e.ToString();
+                }
+            }
+        }
+        catch (JsonException)
+        {
+            Match r = Regex.Match(text, "\"receivers\"\\s*:\\s*\\[([^\\]]*)\\]");
+            if (r.Success)
+            {
+                foreach (string x in r.Groups[1].Value.Split(','))
+                {
+                    receivers.Add(x.Trim().Trim('"'));
+                }
+            }
+            Match m = Regex.Match(text, "\"message\"\\s*:\\s*\"(.*)\"\\s*,\\s*\"priority\"", RegexOptions.Singleline);
+            message = m.Success ? m.Groups[1].Value : text;
+        }
+        log("SMS " + string.Join(",", receivers) + " " + store.escape(message));
+        int id = Interlocked.Increment(ref smsjobs);
+        return JsonSerializer.Serialize(new Dictionary<string, object>
+        {
+            { "totalCreditsRemoved", receivers.Count },
+            { "invalidReceivers", new string[0] },
+            { "validReceivers", receivers },
+            { "ids", new int[] { id } }
+        });
+    }
+
+    static void printerloop(TcpListener listener)
+    {
+        while (true)
+        {
+            TcpClient client;
+            try
+            {
+                client = listener.AcceptTcpClient();
+            }
+            catch (SocketException)
+            {
+                continue;
+            }
+            Task.Run(() => printerconnection(client));
+        }
+    }
+
+    static void printerconnection(TcpClient client)
+    {
+        long total = 0;
+        try
+        {
+            using (client)
+            using (NetworkStream ns = client.GetStream())
+            {
+                byte[] buf = new byte[8192];
+                int n;
+                while ((n = ns.Read(buf, 0, buf.Length)) > 0)
+                {
+                    lock (printersync)
+                    {
+                        using (FileStream fs = new FileStream(printerfile, FileMode.Append, FileAccess.Write))
+                        {
+                            fs.Write(buf, 0, n);
+                            fs.Flush();
+                        }
+                    }
+                    total += n;
+                }
+            }
+        }
+        catch (Exception e)
+        {
+            log("BAD printer connection: " + e.Message);
+        }
+        log("PRINT " + total + " bytes");
+    }
+}
