@@ -14,10 +14,11 @@ public class statistics
 
     const string template0 = "1;contrat envoyé;B;120;;;2;contrat reçu signé et vérifié;b;120;1;;3;contrat envoyé signé;B;120;2;;4;caisse vérifiée;A;3;;;5;stats envoyées;A;3;4;;6;facture reçue;a;7;5;;7;paiement effectué;A;3;6;;8;déclaration des droits;A;4;3;;9;facture droits reçue;a;4;8;;10;droits payés;a;4;8;;";
 
-    static int addshow(app a, string name, DateTime dt, string capacity = "Place:10;Repas:10;Boisson:10", string peoples = "", string status = "")
+    // A show of the owner, in the owner's room (room 1 for owner 1, room 2 for owner 2); returns its id.
+    static int addshow(app a, string name, DateTime dt, string capacity = "Place:10;Repas:10;Boisson:10", string peoples = "", string status = "", int owner = 1)
     {
-        string r = a.send("ADDSHOW*1*1*" + string.Join("\u0001", name, "-1", dt.ToString("yyyy-MM-dd HH:mm:ss"), "1",
-            "Plein:20:0:1:0;Repas:15:1:1:0;Boisson:5:2:1:0", "5.5;20", "0", "0", "", "", "1", peoples, "90", "", capacity, status));
+        string r = a.send("ADDSHOW*" + owner + "*1*" + string.Join("\u0001", name, "-1", dt.ToString("yyyy-MM-dd HH:mm:ss"), owner.ToString(),
+            "Plein:20:0:1:0;Repas:15:1:1:0;Boisson:5:2:1:0", "5.5;20", "0", "0", "", "", owner.ToString(), peoples, "90", "", capacity, status));
         Assert.StartsWith("*OKI*", r);
         return int.Parse(r.Substring(5));
     }
@@ -125,6 +126,7 @@ public class statistics
         Assert.Equal(today ? 55f : 0f, lc.GetChartData().DataSets[1].Entries[0].Value);
         Assert.Contains("chart barchart axis: 0 $ | 25 $", a.show());
         Assert.True(a.get<AudioSource>("AS").plays > 0);
+        Assert.Null(a.find("ddownerslist"));
     }
 
     // Waits until a reload asked for has run to its end (both lists done, as the debug line shows).
@@ -363,5 +365,29 @@ public class statistics
         a.until(() => showrow(a, gamma)[23] == "2", 12);
         a.until(() => a.serverlog.Contains("Alerte surbook Gamma"));
         Assert.Equal(1, count(a.serverlog, "Alerte remplissage"));
+    }
+
+    [Fact]
+    public void a_scanallowners_user_switches_owner_and_back_restores_the_login_owner()
+    {
+        string seed = System.IO.File.ReadAllText(System.IO.Path.Combine(app.root, "stubs", "server", "seed.txt"))
+            + "\nowner|2|Théâtre Deux|now|now|now\nroom|2|Petite salle|PS|Place:50||||2|\nuser|2|1|Olga|Scan|olga@venue.example|||STATS;SCANALLOWNERS||||olga\n";
+        using var a = new app(seed);
+        DateTime d = DateTime.Today.AddDays(1).AddHours(20);
+        addshow(a, "Alpha", d);
+        addshow(a, "Beta", d, "", "", "", 2);
+        board(a, "olga@venue.example", "olga");
+        Assert.Equal(new[] { "Alpha" }, names(a));
+        Dropdown owners = a.get<Dropdown>("ddownerslist");
+        Assert.Equal(new[] { "Théâtre Demo", "Théâtre Deux" }, owners.options.Select(o => o.text));
+        Assert.Equal(0, owners.value);
+        a.pick("ddownerslist", 1);
+        Assert.Equal(2, login.loginowner);
+        reloaded(a);
+        Assert.Equal(new[] { "Beta" }, names(a));
+        Assert.Equal("PS", tile(a, "Beta").room.text);
+        a.click("back");
+        a.until(() => a.find("ownername") != null);
+        Assert.Equal(1, login.loginowner);
     }
 }
