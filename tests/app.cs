@@ -73,7 +73,7 @@ public sealed class app : IDisposable
         }
         process = Process.Start(info);
         process.StandardOutput.ReadLine();
-        process.BeginOutputReadLine();
+        System.Threading.Tasks.Task.Run(() => process.StandardOutput.ReadToEnd());
     }
 
     public void stopserver()

@@ -3,7 +3,7 @@
 // that mainstatsnewv2.sendSms posts to (path /1.0/sms/<service>/jobs), and the receipt printer
 // (TCP 127.0.0.1:9100, every byte received appended to a file).
 //
-//   server --port N [--seed FILE] [--printer-port N] [--printer-file FILE] [--log FILE]
+//   server --port N [--seed FILE] [--printer-file FILE] [--log FILE]
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -33,7 +33,7 @@ public class server
         CultureInfo.DefaultThreadCurrentCulture = CultureInfo.InvariantCulture;
         CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
         int port = 0;
-        int printerport = 9100;
+        const int printerport = 9100;
         string seed = Path.Combine(AppContext.BaseDirectory, "seed.txt");
         printerfile = "printer.bin";
         for (int i = 0; i < args.Length; i += 2)
@@ -49,12 +49,6 @@ public class server
                     if (!int.TryParse(v, out port) || port <= 0)
                     {
                         return usage("bad port " + v);
-                    }
-                    break;
-                case "--printer-port":
-                    if (!int.TryParse(v, out printerport) || printerport <= 0)
-                    {
-                        return usage("bad printer port " + v);
                     }
                     break;
                 case "--seed":
@@ -81,7 +75,6 @@ public class server
         try
         {
             data = new store(seed, log);
-            printer.Start();
             http.Prefixes.Add("http://127.0.0.1:" + port + "/");
             http.Start();
         }
@@ -92,9 +85,17 @@ public class server
         }
         log("server listening on http://127.0.0.1:" + port + "/ (seed " + Path.GetFullPath(seed) + "), printer on 127.0.0.1:" + printerport + " writing " + printerfile);
 
-        Thread printing = new Thread(() => printerloop(printer));
-        printing.IsBackground = true;
-        printing.Start();
+        try
+        {
+            printer.Start();
+            Thread printing = new Thread(() => printerloop(printer));
+            printing.IsBackground = true;
+            printing.Start();
+        }
+        catch (SocketException e)
+        {
+            log("no printer: " + e.Message);
+        }
         while (true)
         {
             HttpListenerContext ctx;
@@ -113,7 +114,7 @@ public class server
     static int usage(string why)
     {
         Console.Error.WriteLine("server: " + why);
-        Console.Error.WriteLine("usage: server --port N [--seed FILE] [--printer-port N] [--printer-file FILE] [--log FILE]");
+        Console.Error.WriteLine("usage: server --port N [--seed FILE] [--printer-file FILE] [--log FILE]");
         return 2;
     }
 
