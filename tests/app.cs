@@ -72,6 +72,7 @@ public sealed class app : IDisposable
             info.ArgumentList.Add(a);
         }
         process = Process.Start(info);
+        AppDomain.CurrentDomain.ProcessExit += (sender, e) => stopserver();
         process.StandardOutput.ReadLine();
         System.Threading.Tasks.Task.Run(() => process.StandardOutput.ReadToEnd());
     }
