@@ -20,7 +20,7 @@ namespace UnityEngine
         static readonly List<Object> destroyQueue = new List<Object>();
         static readonly List<Action> endOfFrame = new List<Action>();
         static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
-        static bool loading;
+        internal static bool loading;
 
         public static int frameCount;
 

@@ -124,7 +124,7 @@ namespace UnityEngine
         public GameObject(string name, params Type[] types)
         {
             this.name = name;
-            scene = Engine.buildingScene;
+            scene = Engine.loading ? Engine.buildingScene : SceneManagement.SceneManager.activeIndex;
             components.Add(new RectTransform { gameObject = this });
             Engine.roots.Add(this);
             foreach (Type t in types)
