@@ -38,15 +38,14 @@ static partial class scenes
 
         GameObject t = ui.obj("totals", c);
         var totals = t.AddComponent<refstatline>();
-        ui.tmptext(t, "totalslabel", "Totaux (réservé, imprimé, montant, montant imprimé, 24 h, 7 jours, aujourd'hui, hier)");
-        totals.shownresa = ui.tmptext(t, "shownresa");
-        totals.shownprinted = ui.tmptext(t, "shownprinted");
-        totals.showamount = ui.tmptext(t, "showamount");
-        totals.showamountprinted = ui.tmptext(t, "showamountprinted");
-        totals.shownresalast24h = ui.tmptext(t, "shownresalast24h");
-        totals.shownresalast7d = ui.tmptext(t, "shownresalast7d");
-        totals.shownresatoday = ui.tmptext(t, "shownresatoday");
-        totals.shownresayesterday = ui.tmptext(t, "shownresayesterday");
+        totals.shownresa = labelled(t, "shownresa", "Réservées");
+        totals.shownprinted = labelled(t, "shownprinted", "Imprimées");
+        totals.showamount = labelled(t, "showamount", "Montant");
+        totals.showamountprinted = labelled(t, "showamountprinted", "Montant imprimé");
+        totals.shownresalast24h = labelled(t, "shownresalast24h", "Dernières 24 h");
+        totals.shownresalast7d = labelled(t, "shownresalast7d", "7 derniers jours");
+        totals.shownresatoday = labelled(t, "shownresatoday", "Aujourd'hui");
+        totals.shownresayesterday = labelled(t, "shownresayesterday", "Hier");
         totals.dirtycounttxt = ui.tmptext(t, "dirtycounttxt");
         ms.totals = totals;
         ms.maininfos = ui.tmptext(c, "maininfos");
@@ -97,6 +96,14 @@ static partial class scenes
         ms.statlinemodel2 = statlinemodel2(models, ms);
     }
 
+    // A text with its label in front of it.
+    static TMP_Text labelled(GameObject parent, string name, string label)
+    {
+        GameObject row = ui.obj(name + "row", parent);
+        ui.tmptext(row, name + "label", label);
+        return ui.tmptext(row, name);
+    }
+
     static InputField filter(GameObject parent, string name, mainstatsnewv2 ms)
     {
         InputField f = ui.input(parent, name);
@@ -118,10 +125,10 @@ static partial class scenes
         var olr = ui.add<onelineref>("linemodel", parent, false);
         GameObject go = olr.gameObject;
         olr.date = ui.tmptext(ui.image(go, "datebg").gameObject, "date");
-        olr.dayamount = ui.tmptext(go, "dayamount");
-        olr.dayplaces = ui.tmptext(go, "dayplaces");
-        olr.dayrepas = ui.tmptext(go, "dayrepas");
-        olr.dayboisson = ui.tmptext(go, "dayboisson");
+        olr.dayamount = labelled(go, "dayamount", "Montant");
+        olr.dayplaces = labelled(go, "dayplaces", "Places : €/place : €/spectacle");
+        olr.dayrepas = labelled(go, "dayrepas", "Repas");
+        olr.dayboisson = labelled(go, "dayboisson", "Boissons");
         olr.content = ui.obj("daycontent", go);
         olr.content.GetComponent<RectTransform>().sizeDelta = new Vector2(1000, 180);
         return go;
@@ -138,11 +145,11 @@ static partial class scenes
         osir.showname = ui.tmptext(open.gameObject, "showname");
         osir.room = ui.tmptext(go, "room");
         osir.hour = ui.tmptext(go, "hour");
-        osir.places = ui.tmptext(go, "places");
-        osir.repas = ui.tmptext(go, "repas");
-        osir.boissons = ui.tmptext(go, "boissons");
-        osir.amount = ui.tmptext(go, "amount");
-        osir.averageamount = ui.tmptext(go, "averageamount");
+        osir.places = labelled(go, "places", "Places");
+        osir.repas = labelled(go, "repas", "Repas");
+        osir.boissons = labelled(go, "boissons", "Boissons");
+        osir.amount = labelled(go, "amount", "Montant");
+        osir.averageamount = labelled(go, "averageamount", "Moyenne");
         osir.status = ui.obj("status", go);
         ui.button(osir.status, "editstatus", "Suivi", osir.oneditstat);
         osir.statimgs = new Image[16];
