@@ -108,9 +108,9 @@ public class statistics
         Assert.Equal("3\n55.00", a.text("shownresalast24h"));
         Assert.Equal("4\n75.00", a.text("shownresalast7d"));
         bool today = recent.Date == DateTime.Today;
-        bool yesterday = older.Date == DateTime.Today.AddDays(-1);
+        DateTime y = DateTime.Today.AddDays(-1);
         Assert.Equal(today ? "3\n55.00" : "0\n0.00", a.text("shownresatoday"));
-        Assert.Equal(yesterday ? "1\n20.00" : "0\n0.00", a.text("shownresayesterday"));
+        Assert.Equal((recent.Date == y ? 3 : 0) + (older.Date == y ? 1 : 0) + "\n" + ((recent.Date == y ? 55 : 0) + (older.Date == y ? 20 : 0)).ToString("0.00"), a.text("shownresayesterday"));
         Assert.StartsWith("75.00€ : 0 : ", a.text("bigbigtotaltxt"));
         Assert.StartsWith("Dernier accès passerelles: ", a.text("gatewaysstats"));
         Assert.Contains("WIX=", a.text("gatewaysstats"));
