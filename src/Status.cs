@@ -79,15 +79,15 @@ public class status : MonoBehaviour
             {
                 if (s != "") s += ";";
                 s += "SRESA";
-            } else if (tgs[3].isOn)
-            {
-                if (s != "") s += ";";
-                s += "ARESA";
-            } 
-            else if (tgs[1].isOn)
+            } else if (tgs[1].isOn)
             {
                 if (s != "") s += ";";
                 s += "RRESA";
+            } 
+            else if (tgs[3].isOn)
+            {
+                if (s != "") s += ";";
+                s += "ARESA";
             } 
             // Same rule for shows: "XSHOW" takes precedence over "ASHOW".
             if (tgs[6].isOn)
