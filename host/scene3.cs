@@ -59,9 +59,10 @@ static partial class scenes
         p.status = ui.add<status>("status", prop);
         string[] rights =
         {
-            "Tous les droits", "Voir les réservations", "Modifier les réservations", "Ajouter des réservations",
-            "Supprimer les réservations", "Ajouter et modifier les spectacles", "Supprimer les spectacles",
-            "Statistiques", "Rapports", "Comédien", "Régisseur", "Auteur", "Metteur en scène"
+            "Tous les droits", "Réservations : encaissement", "Réservations : gestion",
+            "Réservations : ajout et modification", "Réservations : remboursement",
+            "Spectacles : ajout et modification", "Spectacles : suppression", "Statistiques", "Rapports",
+            "Comédien", "Régisseur", "Auteur", "Metteur en scène"
         };
         for (int i = 0; i < rights.Length; i++)
         {
