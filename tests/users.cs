@@ -157,7 +157,7 @@ public class users
         using var a = new app();
         foreach (string code in codes)
         {
-            adduser(a, code, "Test", "", "", code);
+            adduser(a, code, "Test", code.ToLowerInvariant() + "@venue.example", "", code);
         }
         open(a);
         foreach (string code in codes)
