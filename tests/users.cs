@@ -139,9 +139,8 @@ public class users
         a.click("sendinvitationsmsbutton");
         a.until(() => a.find("okdlgtxt") != null);
         Assert.Equal("SMS posté", a.text("okdlgtxt"));
-        Assert.Contains("PUSHSMS", a.serverlog);
-        Assert.Contains("lea@venue.example", a.serverlog);
-        Assert.Contains(pw, a.serverlog);
+        Assert.Contains("PUSHSMS 0612345678 Bonjour Léa\\n", a.serverlog);
+        Assert.Contains("Identifiant:\\nlea@venue.example\\nMot de passe:\\n" + pw, a.serverlog);
         a.click("dlgokonly");
         a.stopserver();
         a.click("sendinvitationsmsbutton");
