@@ -253,7 +253,7 @@ public class statistics
         using var a = new app();
         int paul = adduser(a, "Paul", "paul@example.org", "0612345678", "ACTOR");
         int lea = adduser(a, "Léa", "lea@example.org", "", "REGIS");
-        string status = "1;devis (ou contrat et déclaration pour cachet demandée) et dispos demandés;B;120;;;2;dispo ok;b;120;1;;";
+        string status = step1 + ";2;stats envoyées (si pas cachet);A;3;;;";
         int alpha = addshow(a, "Alpha", DateTime.Today.AddDays(1).AddHours(20), "Place:10", paul + ":0:25:Comédien:0;" + lea + ":0:25:Régisseur:0", status);
         board(a);
         editstatus(a, "Alpha");
@@ -265,6 +265,11 @@ public class statistics
         Assert.Contains("Le lien: https://booking.example/p_/_pxyz2.php?r=", a.text("tobesent"));
         a.click("cancelsend");
         Assert.Null(a.find("sendcheck"));
+        click(people(a).First(r => r.doittxt.text == "Envoyer les stats par email paul@example.org").doit);
+        Assert.Equal("paul@example.org", a.text("tobesentto"));
+        Assert.StartsWith("Veuillez trouver ci-après les statistiques pour le spectacle Alpha", a.text("tobesent"));
+        Assert.Contains("A facturer HT: ", a.text("tobesent"));
+        a.click("cancelsend");
         Assert.Equal(status, showrow(a, alpha)[22]);
 
         click(people(a)[0].doit);
