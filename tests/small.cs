@@ -1,0 +1,98 @@
+// Issue 10: the scan screen, local-server mode, the zoom buttons and the small components.
+using System;
+using System.Globalization;
+using System.Linq;
+using System.Text.RegularExpressions;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class smalltests : IDisposable
+{
+    const string remote = "https://booking.example/p_/_pxyz2.php";
+
+    static int count(app a, string s)
+    {
+        return Regex.Matches(a.hostlog.ToString(), Regex.Escape(s)).Count;
+    }
+
+    [Fact]
+    public void the_scan_screen_reports_a_desktop_without_webcam_and_shows_the_qr_texture()
+    {
+        using var a = new app();
+        a.login();
+        a.click("scanbutton");
+        a.until(() => a.find("debug3") != null && a.text("debug3").Length > 0);
+        Assert.Equal("webcam found", a.text("debug3"));
+        Assert.Contains("texture qrcode 29x29", a.show());
+    }
+
+    [Fact]
+    public void local_mode_writes_and_reads_a_global_keeps_its_objects_and_going_remote_destroys_them()
+    {
+        using var a = new app();
+        a.pick("servermodedd", 1);
+        Assert.Equal("http://192.168.1.111/p_/_pxyz2.php", pcloud.endpoint);
+        a.click("testwriteglobal");
+        a.until(() => count(a, "onwok:") == 1);
+        a.click("testreadglobal");
+        a.until(() => count(a, "onrok:") == 1);
+        Assert.Contains("onrok:Abcd1234", a.hostlog.ToString());
+        Assert.Contains("SETGLOBAL", a.serverlog);
+        a.login();
+        Assert.NotNull(a.find("testwriteglobal"));
+        a.click("homebutton");
+        a.until(() => a.find("id") != null);
+        Assert.Equal(1, a.get<TMPro.TMP_Dropdown>("servermodedd").value);
+        a.pick("servermodedd", 0);
+        Assert.Equal(remote, pcloud.endpoint);
+        Assert.Null(a.find("testwriteglobal"));
+        Assert.Empty(GameObject.FindGameObjectsWithTag("ddol"));
+    }
+
+    [Fact]
+    public void each_test_request_reports_once_and_a_request_sent_while_one_is_in_flight_reports_nothing()
+    {
+        using var a = new app();
+        a.pick("servermodedd", 1);
+        a.get<Button>("testwriteglobal").onClick.Invoke();
+        a.get<Button>("testreadglobal").onClick.Invoke();
+        a.idle();
+        Assert.Contains("reentering getrequest(AC)", a.hostlog.ToString());
+        Assert.Equal(0, count(a, "onrok:") + count(a, "onrerr:"));
+        a.click("testwriteglobal");
+        a.idle();
+        a.click("testreadglobal");
+        a.idle();
+        Assert.Equal(2, count(a, "onwok:"));
+        Assert.Equal(1, count(a, "onrok:"));
+        Assert.Equal(0, count(a, "onwerr:") + count(a, "onrerr:"));
+    }
+
+    [Fact]
+    public void the_spinner_turns_while_waiting_the_clock_and_version_show_and_the_rotating_graphic_turns()
+    {
+        using var a = new app();
+        Assert.Equal(Application.productName + " " + Application.version, a.text("version"));
+        DateTime shown = DateTime.Parse(a.text("clock"), new CultureInfo("fr-FR"));
+        Assert.InRange((DateTime.Now - shown).TotalSeconds, -1, 2);
+        a.type("id", "admin@venue.example");
+        a.type("password", "admin");
+        Transform icon = Engine.AllObjects().First(g => g.name == "waiticon").transform;
+        Assert.Equal(0f, icon.eulerAngles.z);
+        a.click("loginbutton");
+        Assert.Equal(-1f, icon.eulerAngles.z);
+        a.until(() => a.find("ownername") != null);
+        a.click("scanbutton");
+        a.until(() => a.find("rotatedevice") != null);
+        Transform graphic = a.find("rotatedevice").transform;
+        float z = graphic.eulerAngles.z;
+        a.frames(10);
+        Assert.Equal(z + 1f, graphic.eulerAngles.z, 3);
+    }
+
+    public void Dispose()
+    {
+        pcloud.endpoint = remote;
+    }
+}
