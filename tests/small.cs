@@ -42,8 +42,7 @@ public class smalltests : IDisposable
         a.login();
         Assert.NotNull(a.find("testwriteglobal"));
         a.click("homebutton");
-        a.until(() => a.find("id") != null);
-        Assert.Equal(1, a.get<TMPro.TMP_Dropdown>("servermodedd").value);
+        a.until(() => a.find("id") != null && a.get<TMPro.TMP_Dropdown>("servermodedd").value == 1);
         a.pick("servermodedd", 0);
         Assert.Equal(remote, pcloud.endpoint);
         Assert.Null(a.find("testwriteglobal"));
