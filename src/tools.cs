@@ -395,7 +395,7 @@ public class tools : MonoBehaviour
                         }
                     }
 
-                    results.text = results.text + "\n" + (cloud.p_reserves.Count).ToString() + " élément analysés, " + (errc).ToString() + " erreurs de doublons trouvés";
+                    results.text = results.text + "\n" + (cloud.p_shows.Count).ToString() + " élément analysés, " + (errc).ToString() + " erreurs de doublons trouvés";
                     if (errc == 0)
                     {
                         results.text = results.text + "\n<color=#008000ff>Vérification réalisée avec succès, pas d'erreur de doublon trouvée dans les spectacles</color>";
