@@ -72,8 +72,9 @@ public sealed class app : IDisposable
             info.ArgumentList.Add(a);
         }
         process = Process.Start(info);
+        AppDomain.CurrentDomain.ProcessExit += (sender, e) => stopserver();
         process.StandardOutput.ReadLine();
-        process.BeginOutputReadLine();
+        System.Threading.Tasks.Task.Run(() => process.StandardOutput.ReadToEnd());
     }
 
     public void stopserver()
@@ -169,6 +170,13 @@ public sealed class app : IDisposable
         GameObject go = find(name);
         Assert.True(go != null, name + " is not on screen:\n" + show());
         screen.pick((Component)go.GetComponent<UnityEngine.UI.Dropdown>() ?? go.GetComponent<TMPro.TMP_Dropdown>(), index);
+        frames(1);
+    }
+
+    // A key press for one frame.
+    public void key(KeyCode code)
+    {
+        Input.PressKey(code);
         frames(1);
     }
 

@@ -124,7 +124,7 @@ namespace UnityEngine
         public GameObject(string name, params Type[] types)
         {
             this.name = name;
-            scene = Engine.buildingScene;
+            scene = Engine.loading ? Engine.buildingScene : SceneManagement.SceneManager.activeIndex;
             components.Add(new RectTransform { gameObject = this });
             Engine.roots.Add(this);
             foreach (Type t in types)
@@ -359,9 +359,9 @@ namespace UnityEngine
                     return;
                 }
                 _enabled = value;
-                if (go != null && go.activeInHierarchy && Engine.IsAwake(this))
+                if (go != null && Engine.IsAwake(this))
                 {
-                    Engine.Call(this, value ? "OnEnable" : "OnDisable");
+                    Engine.BehaviourEnabled(this, value);
                 }
             }
         }
