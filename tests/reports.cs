@@ -53,13 +53,13 @@ public class reports
         return amount.ToString(CultureInfo.InvariantCulture) + "$" + pm + "$2025-03-10 10:00:00$1";
     }
 
-    // Opens the reports screen, sets the range and filters, picks the type, and waits for `done`
+    // Opens the reports screen, sets the range and filters once Start has preset them, picks the type, and waits for `done`
     // in the results.
     static string report(app a, int type, DateTime start, DateTime end, string done, string show = "")
     {
         a.login();
         a.click("stats2button");
-        a.until(() => a.find("results") != null);
+        a.until(() => a.find("startdatefilter") != null && a.text("startdatefilter").Length > 0);
         a.type("startdatefilter", fr(start));
         a.type("enddatefilter", fr(end));
         a.type("showfilter", show);
