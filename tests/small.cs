@@ -69,6 +69,28 @@ public class smalltests : IDisposable
     }
 
     [Fact]
+    public void the_zoom_buttons_change_every_listed_canvas_and_zoom_in_stops_at_width_400()
+    {
+        using var a = new app();
+        a.login();
+        a.click("userbutton");
+        a.until(() => a.find("zoomin") != null);
+        a.frames(1);
+        thezoom z = a.get<thezoom>("thezoom");
+        CanvasScaler[] scalers = z.thecanvas.Select(c => c.GetComponent<CanvasScaler>()).ToArray();
+        Assert.NotEmpty(scalers);
+        Vector2[] before = scalers.Select(s => s.referenceResolution).ToArray();
+        a.click("zoomout");
+        Assert.Equal(before.Select(r => r + new Vector2(100, 100)), scalers.Select(s => s.referenceResolution));
+        Assert.Equal(scalers[0].referenceResolution, z.getcanvasxetents(z.thecanvas[0]));
+        for (int i = 0; i < 12; i++)
+        {
+            a.click("zoomin");
+        }
+        Assert.All(scalers, s => Assert.Equal(400f, s.referenceResolution.x));
+    }
+
+    [Fact]
     public void the_spinner_turns_while_waiting_the_clock_and_version_show_and_the_rotating_graphic_turns()
     {
         using var a = new app();
