@@ -18,6 +18,7 @@ public sealed class app : IDisposable
 {
     public readonly string dir = Directory.CreateTempSubdirectory("program-test-").FullName;
     public readonly StringWriter hostlog = new StringWriter();
+    static readonly string endpoint = pcloud.endpoint;
     public string server;
     Process process;
 
@@ -89,6 +90,7 @@ public sealed class app : IDisposable
     // The host's start, with the settings of this test; scene 0 is up when it returns.
     public void start()
     {
+        pcloud.endpoint = endpoint;
         player.setup(server, prefs, hostlog);
         frames(3);
     }

@@ -7,7 +7,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-public class smalltests : IDisposable
+public class smalltests
 {
     const string remote = "https://booking.example/p_/_pxyz2.php";
 
@@ -110,10 +110,5 @@ public class smalltests : IDisposable
         float z = graphic.eulerAngles.z;
         a.frames(10);
         Assert.Equal(z + 1f, graphic.eulerAngles.z, 3);
-    }
-
-    public void Dispose()
-    {
-        pcloud.endpoint = remote;
     }
 }
