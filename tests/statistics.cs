@@ -129,11 +129,25 @@ public class statistics
         Assert.Null(a.find("ddownerslist"));
     }
 
-    // Waits until a reload asked for has run to its end (both lists done, as the debug line shows).
+    static bool settled(app a)
+    {
+        return !mainstatsnewv2.pleaserefresh && a.text("dirtycounttxt").Split(' ').Skip(2).Take(2).All(x => x == "2");
+    }
+
+    // Waits until the reloads asked for have run to their end: both lists done, as the debug line
+    // shows, over two frames (the line is written before a pending reload starts).
     static void reloaded(app a)
     {
         a.frames(2);
-        a.until(() => !mainstatsnewv2.pleaserefresh && a.text("dirtycounttxt").Split(' ').Skip(2).Take(2).All(x => x == "2"));
+        a.until(() =>
+        {
+            if (!settled(a))
+            {
+                return false;
+            }
+            a.frames(1);
+            return settled(a);
+        });
     }
 
     [Fact]
