@@ -102,7 +102,7 @@ public class logintests
             a.frames(2);
             Assert.Equal(indexes[i], SceneManager.GetActiveScene().buildIndex);
             SceneManager.LoadScene(1);
-            a.until(() => a.find("homebutton") != null);
+            a.until(() => SceneManager.GetActiveScene().buildIndex == 1 && a.find("homebutton") != null);
         }
         a.click("homebutton");
         a.until(() => a.find("id") != null);

@@ -83,7 +83,7 @@ namespace TMPro
         }
     }
 
-    public class TMP_Dropdown : Selectable
+    public class TMP_Dropdown : DropdownBase<TMP_Dropdown.OptionData>
     {
         public class OptionData
         {
@@ -100,64 +100,24 @@ namespace TMPro
             }
         }
 
-        public class DropdownEvent : UnityEvent<int>
-        {
-        }
-
-        [SerializeField] int m_Value;
-        public List<OptionData> options = new List<OptionData>();
         public TMP_Text captionText;
-        public DropdownEvent onValueChanged = new DropdownEvent();
 
-        public int value
+        protected override OptionData Option(string text)
         {
-            get { return m_Value; }
-            set
-            {
-                if (value == m_Value || options.Count == 0)
-                {
-                    return;
-                }
-                m_Value = Mathf.Clamp(value, 0, options.Count - 1);
-                RefreshShownValue();
-                onValueChanged.Invoke(m_Value);
-            }
+            return new OptionData(text);
         }
 
-        public void SetValueWithoutNotify(int input)
+        protected override string TextOf(OptionData option)
         {
-            m_Value = input;
-            RefreshShownValue();
+            return option.text;
         }
 
-        public void RefreshShownValue()
+        protected override void ShowCaption(string text)
         {
             if (captionText != null)
             {
-                captionText.text = m_Value >= 0 && m_Value < options.Count ? options[m_Value].text : "";
+                captionText.text = text;
             }
-        }
-
-        public void ClearOptions()
-        {
-            options.Clear();
-            m_Value = 0;
-            RefreshShownValue();
-        }
-
-        public void AddOptions(List<string> list)
-        {
-            foreach (string s in list)
-            {
-                options.Add(new OptionData(s));
-            }
-            RefreshShownValue();
-        }
-
-        public void AddOptions(List<OptionData> list)
-        {
-            options.AddRange(list);
-            RefreshShownValue();
         }
     }
 }

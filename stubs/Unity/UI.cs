@@ -193,31 +193,22 @@ namespace UnityEngine.UI
         }
     }
 
-    public class Dropdown : Selectable
+    // What Dropdown and TMP_Dropdown share: the options, and a value whose change fires onValueChanged.
+    public abstract class DropdownBase<TOption> : Selectable
     {
-        public class OptionData
-        {
-            public string text;
-            public Sprite image;
-
-            public OptionData()
-            {
-            }
-
-            public OptionData(string text)
-            {
-                this.text = text;
-            }
-        }
-
         public class DropdownEvent : UnityEvent<int>
         {
         }
 
         [SerializeField] int m_Value;
-        public List<OptionData> options = new List<OptionData>();
-        public Text captionText;
+        public List<TOption> options = new List<TOption>();
         public DropdownEvent onValueChanged = new DropdownEvent();
+
+        protected abstract TOption Option(string text);
+
+        protected abstract string TextOf(TOption option);
+
+        protected abstract void ShowCaption(string text);
 
         public int value
         {
@@ -242,10 +233,7 @@ namespace UnityEngine.UI
 
         public void RefreshShownValue()
         {
-            if (captionText != null)
-            {
-                captionText.text = m_Value >= 0 && m_Value < options.Count ? options[m_Value].text : "";
-            }
+            ShowCaption(m_Value >= 0 && m_Value < options.Count ? TextOf(options[m_Value]) : "");
         }
 
         public void ClearOptions()
@@ -259,15 +247,53 @@ namespace UnityEngine.UI
         {
             foreach (string s in list)
             {
-                options.Add(new OptionData(s));
+                options.Add(Option(s));
             }
             RefreshShownValue();
         }
 
-        public void AddOptions(List<OptionData> list)
+        public void AddOptions(List<TOption> list)
         {
             options.AddRange(list);
             RefreshShownValue();
+        }
+    }
+
+    public class Dropdown : DropdownBase<Dropdown.OptionData>
+    {
+        public class OptionData
+        {
+            public string text;
+            public Sprite image;
+
+            public OptionData()
+            {
+            }
+
+            public OptionData(string text)
+            {
+                this.text = text;
+            }
+        }
+
+        public Text captionText;
+
+        protected override OptionData Option(string text)
+        {
+            return new OptionData(text);
+        }
+
+        protected override string TextOf(OptionData option)
+        {
+            return option.text;
+        }
+
+        protected override void ShowCaption(string text)
+        {
+            if (captionText != null)
+            {
+                captionText.text = text;
+            }
         }
     }
 
