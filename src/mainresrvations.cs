@@ -661,12 +661,10 @@ public class mainresrvations : MonoBehaviour
                                     {                             
                                         double.TryParse(stva[newj].Replace(',', '.'), NumberStyles.Any, CultureInfo.InvariantCulture, out tok.ttva);
 
-                                        // The TTC amount is the first '$' field of the
-                                        // reservation's tpayd. Every changed ticket in the
-                                        // reservation adds that same whole amount, so two changed
-                                        // tickets count it twice.
-                                        string[] payd = cloud.p_reserves[updateingtvaforashow_resapos].tpayd.Split('$');
-                                        double.TryParse(payd[0].Replace(',', '.'), NumberStyles.Any, CultureInfo.InvariantCulture, out tok.ttc);
+                                        // The TTC amount is the ticket's own price, field 1 of
+                                        // its tariff entry in the list of this phase.
+                                        string[] price = updateingtvaforashow_phase == 0 ? oldp : newp;
+                                        double.TryParse(price[1].Replace(',', '.'), NumberStyles.Any, CultureInfo.InvariantCulture, out tok.ttc);
                                         listtransaction.Add(tok);
                                     }
                                 }
@@ -705,25 +703,28 @@ public class mainresrvations : MonoBehaviour
                     string result = "";
                     string trans = "";
                     string htvabef = "";
+                    string sign = "";
                     if(updateingtvaforashow_phase == 0)
                     {
-                        // Phase 0 prefixes a minus sign to mark the entry as a cancellation. Only
-                        // the first number of each string is prefixed, because the later per-rate
-                        // values are concatenated with no separator.
-                        resha = "-";
-                        result = "-";
-                        htvabef = "-";
+                        // Phase 0 prefixes a minus sign to each value to mark the entry as a
+                        // cancellation. The per-rate values are ';'-separated, as print-and-pay
+                        // writes them.
+                        sign = "-";
                     }
-                    resha += ttctotal.ToString("0.00");
+                    resha += sign + ttctotal.ToString("0.00");
 
                     for (int k = 0; k < tvdtemp.Count; k++)
                     {
+                        if (k > 0)
+                        {
+                            result += ";"; trans += ";"; htvabef += ";";
+                        }
                         trans += tvdtemp[k].ToString("0.00");
                         // Converts TTC to the amount before tax. For example, 120.00 at rate 20
                         // gives 120 / 1.2 = 100.00 before tax and 20.00 of VAT.
                         double ht = ttctemp[k]/(1.0+(tvdtemp[k]/ 100.0));
-                        result += ht.ToString("0.00");
-                        htvabef += (ttctemp[k] - ht).ToString("0.00");
+                        result += sign + ht.ToString("0.00");
+                        htvabef += sign + (ttctemp[k] - ht).ToString("0.00");
                     }
                     
                     
