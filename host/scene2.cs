@@ -198,7 +198,7 @@ static partial class scenes
         g.days = new Text[31];
         for (int i = 0; i < 31; i++)
         {
-            g.days[i] = ui.button(go, "day" + (i + 1), (i + 1).ToString(), g.onday, i + 1).GetComponentInChildren<Text>();
+            g.days[i] = ui.button(go, "day" + (i + 1), (i + 1).ToString(), g.onday, i + 1).transform.GetChild(0).GetComponent<Text>();
         }
         return g;
     }

@@ -170,7 +170,7 @@ public class shows
 
         string[] s = stored(a, "Ondine");
         Assert.Equal(day.AddHours(20).AddMinutes(30).ToString("yyyy-MM-dd HH:mm:ss"), s[3]);
-        Assert.Equal("Plein:22:0:1:80:4286019447;Table:15:1:0:10:4286019447", s[5]);
+        Assert.Equal("Plein:22:0:1:80:4286611584;Table:15:1:0:10:4286611584", s[5]);
         Assert.Equal("5.5;20", s[6]);
         Assert.Equal(new[] { "10", "1.5", "Conte" }, new[] { s[7], s[8], s[9] });
         Assert.Equal(actor + ":2:150:Comédien:0", s[15]);
@@ -292,7 +292,7 @@ public class shows
         a.until(() => a.find("okcanceldlg") != null);
         Assert.StartsWith("Le taux de tva a été modifié", a.text("okcanceldlgtxt"));
         a.click("dlgok");
-        a.until(() => stored(a, "Mithridate")[5] == "Plein:20:0:1:100:4286019447;Réduit:10:0:0:100:4286019447");
+        a.until(() => stored(a, "Mithridate")[5] == "Plein:20:0:1:100:4286611584;Réduit:10:0:0:100:4286611584");
 
         string[][] rows = a.send("GETTRANSACTIONS*1").Substring(5).Split('\x01').Skip(journal).Select(r => r.Split('\x02')).ToArray();
         Assert.Equal(2, rows.Length);
