@@ -54,8 +54,8 @@ public class shows
 
     static string selected(app a)
     {
-        Dropdown dd = a.get<Dropdown>("showdd");
-        return dd.value > 0 ? dd.options[dd.value].text : "";
+        Dropdown dd = a.find("showdd")?.GetComponent<Dropdown>();
+        return dd != null && dd.value > 0 ? dd.options[dd.value].text : "";
     }
 
     // Opens the properties of the selected show and waits for its lists.
@@ -186,13 +186,15 @@ public class shows
         open(a);
         select(a, "Bérénice");
         edit(a);
-        a.until(() => a.serverlog.Contains("LOCKSHOW*1*1*" + id));
+        Assert.Contains("CMD ISSHOWLOCKED", a.serverlog);
+        a.until(() => a.send("ISSHOWLOCKED*1*" + id).StartsWith("*OKI*" + DateTime.Today.ToString("yyyy-MM-dd")));
+        Assert.Matches(";1;0$", a.send("ISSHOWLOCKED*1*" + id));
         a.type("showname", "Andromaque");
         a.type("frais", "3");
         a.click("showpropscancel");
         a.until(() => a.find("showprops") == null);
         a.idle();
-        Assert.Contains("UNLOCKSHOW*1*1*" + id, a.serverlog);
+        Assert.Equal("*OKI*;-1;1", a.send("ISSHOWLOCKED*1*" + id));
         Assert.Equal("0", stored(a, "Bérénice")[8]);
 
         edit(a);
@@ -278,12 +280,14 @@ public class shows
     {
         using var a = new app();
         int id = addshow(a, "Mithridate", DateTime.Today.AddDays(9).AddHours(20), "Plein:20:0:0:100;Réduit:10:0:1:100");
+        open(a);
+        select(a, "Mithridate");
         string now = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
         int res = int.Parse(a.send("ADDRES*1*1*" + string.Join("\x01", id.ToString(), "Anne", "Roy", "", "", now, "", "0;1", "0;0", "", "", "email:" + now)).Substring(5));
         a.send("PAY*1*1*" + res + "*30$1$" + now + "$1*1001;1002*" + id);
         int journal = a.send("GETTRANSACTIONS*1").Split('\x01').Length;
-        open(a);
-        select(a, "Mithridate");
+        pcloud cloud = a.get<pcloud>("pcloud");
+        a.until(() => cloud.p_reserves.Count == 1 && cloud.p_reserves[0].printed == "1001;1002" && a.find("editshowbutton") != null);
         edit(a);
         Assert.Null(a.find("addtvaprcbutton"));
         pickat(a, "ddtva", 0, 1);
@@ -327,7 +331,7 @@ public class shows
         Assert.Contains("ne possède pas de numéro", a.text("okcanceldlgtxt"));
         Assert.EndsWith("2 SMS à envoyer.\nContinuer ?", a.text("okcanceldlgtxt"));
         a.click("dlgok");
-        a.until(() => a.serverlog.Contains("+33698765432"));
-        Assert.Contains("+33612345678", a.serverlog);
+        a.until(() => a.serverlog.Contains("SMS +33698765432 Bonjour Jean"));
+        Assert.Contains("SMS +33612345678 Bonjour Jean", a.serverlog);
     }
 }
