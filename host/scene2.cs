@@ -31,7 +31,7 @@ static partial class scenes
         GameObject reservationsobj = ui.obj("reservationsobj", c);
         mr.reservationsobj = reservationsobj;
         GameObject bar = ui.obj("showbar", reservationsobj);
-        ui.button(bar, "homebutton", "Accueil", mr.onhome);
+        ui.button(bar, "menubutton", "Accueil", mr.onhome);
         mr.showdd = ui.dropdown(bar, "showdd", mr.selectedshowchange);
         ui.text(bar, "filtrelabel", "Nom");
         mr.filtre = ui.input(bar, "filtre", mr.fillshowdd);

@@ -224,10 +224,12 @@ namespace UnityEngine
             return GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
         }
 
+        // The object it is called on is searched even when inactive; its children only when active
+        // unless includeInactive.
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)
         {
             var list = new List<T>();
-            Collect(this, includeInactive, list);
+            Collect(this, includeInactive, list, true);
             return list.ToArray();
         }
 
@@ -244,9 +246,9 @@ namespace UnityEngine
             return default;
         }
 
-        static void Collect<T>(GameObject go, bool includeInactive, List<T> list)
+        static void Collect<T>(GameObject go, bool includeInactive, List<T> list, bool self = false)
         {
-            if (go.destroyed || (!includeInactive && !go.activeInHierarchy))
+            if (go.destroyed || (!self && !includeInactive && !go.activeInHierarchy))
             {
                 return;
             }
