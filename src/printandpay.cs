@@ -90,8 +90,8 @@ public class printandpay : MonoBehaviour
             if (a >= 0 && a < prices.Length)
             {
                 double d = 0;
-                // Each price entry looks like "name:price:vatindex", and the vat index selects an
-                // entry in the show's semicolon-separated tva list.
+                // Each price entry looks like "name:price:type:vatindex:capacity[:colour]", and the
+                // vat index selects an entry in the show's semicolon-separated tva list.
                 double.TryParse(prices[a].Split(':')[1].Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out d);
                 GameObject o1 = Instantiate(model, parent.transform);
                 o1.transform.localPosition = new Vector3(o1.transform.localPosition.x, -40 - pos1 * 80, o1.transform.localPosition.z);
@@ -103,7 +103,7 @@ public class printandpay : MonoBehaviour
                 tr.typename = prices[a].Split(':')[0];
                 tr.price = d;
                 int vatnum = 0;
-                int.TryParse(prices[a].Split(':')[2], out vatnum);
+                int.TryParse(prices[a].Split(':')[3], out vatnum);
                 double ttva = 0;
                 double.TryParse(cloud.p_shows[showpos].tva.Split(';')[vatnum].Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out ttva);
                 tr.ttva = ttva;
@@ -369,11 +369,9 @@ public class printandpay : MonoBehaviour
                     pmref.fixedvalue = cloud.p_pms[i].fixedvalue;
                     pmref.plusbutton.SetActive(true);
                 }
+                k++;
             }
-            k++;
         }
-        // k goes up for deleted payment methods too, which leaves gaps in the layout and makes
-        // ypos skip numbers, while onall counts only visible rows.
         parentpm.GetComponent<RectTransform>().sizeDelta = new Vector2(parentpm.GetComponent<RectTransform>().sizeDelta.x, k * 110);
     }
 
