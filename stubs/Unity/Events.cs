@@ -164,6 +164,11 @@ namespace UnityEditor.Events
             unityEvent.AddPersistent(call, true, argument);
         }
 
+        public static void AddBoolPersistentListener(UnityEventBase unityEvent, UnityAction<bool> call, bool argument)
+        {
+            unityEvent.AddPersistent(call, true, argument);
+        }
+
         public static void AddStringPersistentListener(UnityEventBase unityEvent, UnityAction<string> call, string argument)
         {
             unityEvent.AddPersistent(call, true, argument);
