@@ -1,0 +1,346 @@
+// Issue 7: the reservations of a show in scene 2: list, add, edit, delete, print and pay, reprint,
+// refund.
+using System;
+using System.IO;
+using System.Linq;
+using System.Text;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class reservationstests
+{
+    // Tariffs: Plein in category Place at VAT index 1, Réduit in Place at index 0, Table in the
+    // third category at index 0 (beyond the two VAT rates as a category number).
+    const string prices = "Plein:20:0:1:0;Réduit:12.5:0:0:0;Table:30:2:0:0";
+
+    static int addshow(app a, string capacity = "Place:100;Balcon:50;Table:20")
+    {
+        string dt = DateTime.Now.AddDays(30).ToString("yyyy-MM-dd") + " 20:30:00";
+        string answer = a.send("ADDSHOW*1*1*Le Misanthrope\u0001-1\u0001" + dt + "\u00011\u0001" + prices + "\u00015.5;20\u00010\u00010\u0001\u0001\u00011\u0001\u000190\u0001\u0001" + capacity + "\u0001");
+        return int.Parse(answer.Substring(5));
+    }
+
+    static int addres(app a, int show, string first, string last, string types, string comment = "")
+    {
+        string printed = string.Join(";", types.Split(';').Select(t => "0"));
+        string answer = a.send("ADDRES*1*1*" + show + "\u0001" + first + "\u0001" + last + "\u000106 12 34 56 78\u0001" + first.ToLowerInvariant() + "@mail.example\u0001"
+            + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "\u0001\u0001" + types + "\u0001" + printed + "\u0001\u0001" + comment + "\u0001admin@venue.example:01/02/2025 10:00:00");
+        return int.Parse(answer.Substring(5));
+    }
+
+    // A reservation paid and printed on the server, as print and pay leaves it.
+    static void pay(app a, int show, int id, string printed, string tpayd)
+    {
+        Assert.StartsWith("*OKI*", a.send("PAY*1*1*" + id + "*" + tpayd + "*" + printed + "*" + show));
+    }
+
+    // The stored fields of a reservation (GETRESERVES layout), or null when it is gone.
+    static string[] stored(app a, int show, int id)
+    {
+        return a.send("GETRESERVES*1*" + show).Substring(5).Split('\u0001').Select(r => r.Split('\u0002'))
+            .FirstOrDefault(f => f[0] == id.ToString());
+    }
+
+    static string[] lastjournal(app a)
+    {
+        return a.send("GETTRANSACTIONS*1").Substring(5).Split('\u0001').Last().Split('\u0002');
+    }
+
+    static itemrefs[] rows(app a)
+    {
+        GameObject p = a.find("itemsparent");
+        return p == null ? new itemrefs[0] : p.GetComponentsInChildren<itemrefs>();
+    }
+
+    // Logs in, opens scene 2, picks the show and waits for its `n` rows.
+    static void open(app a, int n)
+    {
+        a.login();
+        a.click("reservbutton");
+        a.until(() => a.find("showdd") != null && a.get<Dropdown>("showdd").options.Count > 1);
+        a.pick("showdd", 1);
+        a.until(() => rows(a).Length == n && a.find("reservelist") != null);
+        a.frames(3);
+    }
+
+    static itemrefs row(app a, string firstname)
+    {
+        return rows(a).Single(r => r.firstname.text == firstname);
+    }
+
+    static GameObject child(Component parent, string name)
+    {
+        return parent.GetComponentsInChildren<Transform>().Select(t => t.gameObject).FirstOrDefault(g => g.name == name);
+    }
+
+    static void press(app a, GameObject go)
+    {
+        Assert.True(go != null && go.activeInHierarchy, "not on screen:\n" + a.show());
+        screen.click((Component)go.GetComponent<Button>() ?? go.GetComponent<Toggle>());
+        a.frames(1);
+    }
+
+    static ticketref[] tickets(app a)
+    {
+        return a.find("tickets").GetComponentsInChildren<ticketref>();
+    }
+
+    static paymethodref[] methods(app a)
+    {
+        return a.find("paymethods").GetComponentsInChildren<paymethodref>();
+    }
+
+    // Opens print and pay (or refund) from a row and waits until its tickets are listed.
+    static void openpap(app a, string firstname, string button, int n)
+    {
+        press(a, child(row(a, firstname), button));
+        a.until(() => a.find("tickets") != null && tickets(a).Length == n);
+        a.frames(12);
+    }
+
+    static void useprinter()
+    {
+        PlayerPrefs.SetInt("printermode", 0);
+        PlayerPrefs.SetString("printeripaddress", "127.0.0.1");
+    }
+
+    static byte[] printed(app a)
+    {
+        return File.Exists(a.printer) ? File.ReadAllBytes(a.printer) : new byte[0];
+    }
+
+    static int count(byte[] data, byte[] part)
+    {
+        int n = 0;
+        for (int i = 0; i + part.Length <= data.Length; i++)
+        {
+            if (data.AsSpan(i, part.Length).SequenceEqual(part))
+            {
+                n++;
+            }
+        }
+        return n;
+    }
+
+    // The bytes printticket.sendtoprinter2 sends for a line with 'é'.
+    static byte[] printerline(string s)
+    {
+        return s.Select(c => c == 'é' ? (byte)130 : (byte)c).ToArray();
+    }
+
+    static readonly byte[] raster = { 29, 118, 48, 51 };
+
+    [Fact]
+    public void the_list_shows_each_reservation_with_its_counts_buttons_and_stats_and_sorts_and_searches()
+    {
+        using var a = new app();
+        int show = addshow(a);
+        addres(a, show, "Zoé", "Martin", "0;0;2", "VIP");
+        int alice = addres(a, show, "Alice", "Durand", "1");
+        addres(a, show, "Bob", "Albert", "0;1");
+        pay(a, show, alice, "1001", "12.5$1$2025-02-01 10:00:00$1");
+        Assert.StartsWith("*OKI*", a.send("SCAN*1*1*" + alice + "*1$01/02/2025 20:00:00*" + show));
+        open(a, 3);
+        itemrefs zoe = row(a, "Zoé");
+        Assert.Equal("Martin", zoe.lastname.text);
+        Assert.StartsWith("<color=red><b>VIP</color></b> 2 Place, 1 Table admin@venue.example:", zoe.place.text);
+        Assert.EndsWith("06 12 34 56 78 zoé@mail.example", zoe.place.text);
+        itemrefs al = row(a, "Alice");
+        Assert.EndsWith("(1/1 imprimés) (1 scannés)", al.place.text);
+        Assert.Equal(1f, al.printedindicator.fillAmount);
+        Assert.True(al.scannedindicator.gameObject.activeSelf);
+        Assert.False(child(al, "deletebutton").activeSelf);
+        Assert.True(child(al, "refundbutton").activeSelf);
+        Assert.True(child(zoe, "deletebutton").activeSelf);
+        Assert.False(child(zoe, "refundbutton").activeSelf);
+        Assert.True(child(zoe, "editbutton").activeSelf && child(zoe, "printandpaybutton").activeSelf);
+        string stats = a.get<TMP_Text>("stats").text;
+        Assert.StartsWith("Réservés: 5/100 Place <color=#005500>(5%)</color>, 1/20 Table", stats);
+        Assert.Contains("\nImprimés : 1/5 Place", stats);
+        Assert.Contains("\nScannés : 1/5 Place", stats);
+
+        a.click("sortfirstname");
+        Assert.Equal(new[] { "Alice", "Bob", "Zoé" }, rows(a).Select(r => r.firstname.text));
+        a.click("sortlastname");
+        Assert.Equal(new[] { "Albert", "Durand", "Martin" }, rows(a).Select(r => r.lastname.text));
+        a.click("sortnpl");
+        Assert.True(Array.IndexOf(rows(a).Select(r => r.firstname.text).ToArray(), "Alice") < Array.IndexOf(rows(a).Select(r => r.firstname.text).ToArray(), "Bob"));
+        a.type("search", "martin");
+        Assert.Equal("Zoé", rows(a)[0].firstname.text);
+    }
+
+    [Fact]
+    public void add_stores_the_form_and_ok_plus_print_opens_print_and_pay_on_it()
+    {
+        using var a = new app();
+        int show = addshow(a);
+        addres(a, show, "Zoé", "Martin", "0");
+        open(a, 1);
+        a.click("addreservebutton");
+        a.until(() => a.find("reserveitems") != null && a.find("reserveitems").GetComponentsInChildren<reseveitemref>().Length == 3);
+        a.frames(3);
+        a.type("firstname", "Jean");
+        a.type("lastname", "Valjean");
+        a.type("email", "jean@mail.example");
+        a.type("phone", "0601020304");
+        a.type("comment", "fauteuil");
+        reseveitemref[] counts = a.find("reserveitems").GetComponentsInChildren<reseveitemref>();
+        press(a, child(counts[0], "inc"));
+        press(a, child(counts[0], "inc"));
+        screen.type(counts[2].ifnumber, "1");
+        a.frames(1);
+        Assert.Equal("Contenu: 70€ (3 éléments)", a.text("totalinfos"));
+        a.click("reserveok");
+        a.until(() => rows(a).Length == 2);
+        string[] r = stored(a, show, rows(a).Max(x => x.reserveid));
+        Assert.Equal(new[] { "Jean", "Valjean", "jean@mail.example", "0601020304" }, r.Skip(2).Take(4));
+        Assert.Equal(new[] { "0;0;2", "0;0;0" }, r.Skip(8).Take(2));
+        Assert.Equal("fauteuil", r[11]);
+        Assert.StartsWith("admin@venue.example:", r[12]);
+
+        a.click("addreservebutton");
+        a.until(() => a.find("reserveitems") != null && a.find("reserveitems").GetComponentsInChildren<reseveitemref>().Length == 3);
+        a.frames(3);
+        a.type("firstname", "Cosette");
+        press(a, child(a.find("reserveitems").GetComponentsInChildren<reseveitemref>()[1], "inc"));
+        a.click("reserveokprint");
+        a.until(() => a.find("tickets") != null && tickets(a).Length == 1);
+        Assert.Equal(3, rows(a).Length);
+        Assert.Equal("Réservation de Cosette ", a.text("subtitle"));
+        Assert.Equal(12.5.ToString("0.00") + "\nRéduit", tickets(a)[0].infos.text);
+    }
+
+    [Fact]
+    public void edit_works_while_nothing_is_printed_and_delete_is_refused_once_a_ticket_is()
+    {
+        using var a = new app();
+        int show = addshow(a);
+        int zoe = addres(a, show, "Zoé", "Martin", "0;1");
+        int alice = addres(a, show, "Alice", "Durand", "0");
+        int bob = addres(a, show, "Bob", "Albert", "1");
+        pay(a, show, alice, "1001", "20$1$2025-02-01 10:00:00$1");
+        open(a, 3);
+        press(a, child(row(a, "Zoé"), "editbutton"));
+        a.until(() => a.find("totalinfos") != null && a.text("totalinfos") == "Contenu: " + 32.5 + "€ (2 éléments)");
+        Assert.Equal("Martin", a.text("lastname"));
+        Assert.Null(a.find("masklist"));
+        a.type("lastname", "Martin-Dupont");
+        press(a, child(a.find("reserveitems").GetComponentsInChildren<reseveitemref>()[0], "dec"));
+        a.click("reserveok");
+        a.until(() => row(a, "Zoé").lastname.text == "Martin-Dupont");
+        string[] r = stored(a, show, zoe);
+        Assert.Equal("1", r[8]);
+        Assert.Contains(";admin@venue.example:", r[12]);
+
+        press(a, child(row(a, "Alice"), "editbutton"));
+        a.until(() => a.find("masklist") != null);
+        Assert.Null(a.find("reserveok"));
+        Assert.Null(a.find("reserveokprint"));
+        a.click("reservecancel");
+
+        Assert.False(child(row(a, "Alice"), "deletebutton").activeSelf);
+        row(a, "Alice").ondelete();
+        press(a, child(row(a, "Bob"), "deletebutton"));
+        a.until(() => rows(a).Length == 2);
+        Assert.Null(stored(a, show, bob));
+        Assert.NotNull(stored(a, show, alice));
+    }
+
+    [Fact]
+    public void print_and_pay_allocates_numbers_writes_the_journal_prints_each_ticket_and_stores_payment_and_scan()
+    {
+        using var a = new app();
+        useprinter();
+        int show = addshow(a);
+        int id = addres(a, show, "Zoé", "Martin", "0;1");
+        open(a, 1);
+        openpap(a, "Zoé", "printandpaybutton", 2);
+        Assert.Equal("Réservation de Zoé Martin", a.text("subtitle"));
+        foreach (ticketref t in tickets(a))
+        {
+            press(a, t.selected.gameObject);
+        }
+        Assert.Equal("à encaisser (2 tickets) :", a.text("tobepaydtext"));
+        Assert.False(a.get<Button>("printandpaybutton").interactable);
+        press(a, child(methods(a)[0], "allbutton"));
+        a.frames(1);
+        Assert.Equal(32.5.ToString("0.00"), methods(a)[0].amount.text);
+        Assert.True(a.get<Button>("printandpaybutton").interactable);
+        a.click("scanned");
+        a.click("printandpaybutton");
+        a.until(() => stored(a, show, id)[9] != "0;0" && a.find("paymethods") != null && methods(a)[0].amount.text == "");
+
+        string[] r = stored(a, show, id);
+        int first = int.Parse(r[9].Split(';')[0]);
+        Assert.True(first >= 1);
+        Assert.Equal(first + ";" + (first + 1), r[9]);
+        string[] paid = r[10].Split('$');
+        Assert.Equal(new[] { 32.5.ToString(), "1", "1" }, new[] { paid[0], paid[1], paid[3] });
+        Assert.All(r[15].Split(';'), s => Assert.StartsWith("1$", s));
+        string[] j = lastjournal(a);
+        string f(double d) => d.ToString("0.00");
+        Assert.Equal(new[] { f(16.67) + ";" + f(11.85), f(20) + ";" + f(5.5), f(3.33) + ";" + f(0.65), f(32.5), "tickets:" + first + "," + (first + 1) },
+            j.Skip(4).Take(5));
+        Assert.Equal("paiement ticket(s)", j[12]);
+
+        a.until(() => count(printed(a), raster) == 2);
+        a.frames(2);
+        byte[] p = printed(a);
+        Assert.Equal(1, count(p, printerline("   Ticket numéro : " + first + "\n")));
+        Assert.Equal(1, count(p, printerline("   Ticket numéro : " + (first + 1) + "\n")));
+        Assert.Equal(1, count(p, printerline("     Réservation : " + id + ".002\n")));
+        Assert.Equal(2, count(p, printerline("\n*** scanné ***\n")));
+        Assert.All(tickets(a), t => Assert.True(t.printed));
+        Assert.Equal(first.ToString(), tickets(a)[0].ticketserialnumber.text);
+    }
+
+    [Fact]
+    public void reprint_prints_the_chosen_tickets_again_with_their_stored_numbers()
+    {
+        using var a = new app();
+        useprinter();
+        int show = addshow(a);
+        int id = addres(a, show, "Zoé", "Martin", "0;1");
+        pay(a, show, id, "1001;1002", "32.5$1$2025-02-01 10:00:00$1");
+        open(a, 1);
+        openpap(a, "Zoé", "printandpaybutton", 2);
+        Assert.False(a.get<Button>("reprintbutton").interactable);
+        press(a, tickets(a)[1].selectedafterprint.gameObject);
+        a.frames(1);
+        a.click("reprintbutton");
+        a.until(() => count(printed(a), raster) == 1);
+        byte[] p = printed(a);
+        Assert.Equal(1, count(p, printerline("   Ticket numéro : 1002\n")));
+        Assert.Equal(0, count(p, printerline("   Ticket numéro : 1001\n")));
+        Assert.Equal(1, count(p, printerline("     Réservation : " + id + ".002\n")));
+        Assert.Null(a.find("tickets"));
+        Assert.DoesNotContain("ADDTICKET", a.serverlog);
+    }
+
+    [Fact]
+    public void refund_writes_a_negative_journal_row_then_marks_the_chosen_tickets_refunded()
+    {
+        using var a = new app();
+        int show = addshow(a);
+        int id = addres(a, show, "Zoé", "Martin", "0;1");
+        pay(a, show, id, "1001;1002", "32.5$1$2025-02-01 10:00:00$1");
+        open(a, 1);
+        openpap(a, "Zoé", "refundbutton", 2);
+        Assert.False(child(a.find("printandpay").transform, "printandpaybutton").activeSelf);
+        press(a, tickets(a)[0].selectedafterprint.gameObject);
+        press(a, child(methods(a)[1], "allbutton"));
+        a.frames(1);
+        Assert.Equal(20.0.ToString("0.00"), a.text("toberefund"));
+        a.click("refundbutton");
+        a.until(() => stored(a, show, id)[16] == "1;");
+        string[] r = stored(a, show, id);
+        string[] refund = r[10].Split(';')[1].Split('$');
+        Assert.Equal(new[] { "-20", "2" }, refund.Take(2));
+        string[] j = lastjournal(a);
+        Assert.Equal(new[] { (-16.67).ToString("0.00"), 20.0.ToString("0.00"), (-3.33).ToString("0.00"), (-20.0).ToString("0.00"), "tickets:1001" }, j.Skip(4).Take(5));
+        Assert.Equal("remboursement ticket(s)", j[12]);
+        a.until(() => a.find("tickets") == null && rows(a).Length == 1 && row(a, "Zoé").place.text.Contains("(1 remboursés)"));
+    }
+}
