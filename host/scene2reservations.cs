@@ -48,7 +48,7 @@ static partial class scenes
         ir.firstname = ui.tmptext(g, "firstname");
         ir.lastname = ui.tmptext(g, "lastname");
         ir.place = ui.tmptext(g, "place");
-        ir.printedindicator = indicator(g, "printedindicator", new Color(0.3529f, 0.6196f, 0.9725f));
+        ir.printedindicator = ui.image(g, "printedindicator");
         ir.scannedindicator = indicator(g, "scannedindicator", new Color(0.2f, 0.7f, 0.2f));
         ir.refundedindicator = indicator(g, "refundedindicator", new Color(0.9f, 0.3f, 0.2f));
         ir.printandpaybutton = ui.button(g, "printandpaybutton", "Imprimer/Encaisser", ir.onprint).gameObject;
