@@ -254,44 +254,44 @@ public class reservationstests
         using var a = new app();
         useprinter();
         int show = addshow(a);
-        int id = addres(a, show, "Zoé", "Martin", "0;1");
+        int id = addres(a, show, "Zoé", "Martin", "0;1;2");
         open(a, 1);
-        openpap(a, "Zoé", "printandpaybutton", 2);
+        openpap(a, "Zoé", "printandpaybutton", 3);
         Assert.Equal("Réservation de Zoé Martin", a.text("subtitle"));
         foreach (ticketref t in tickets(a))
         {
             press(a, t.selected.gameObject);
         }
-        Assert.Equal("à encaisser (2 tickets) :", a.text("tobepaydtext"));
+        Assert.Equal("à encaisser (3 tickets) :", a.text("tobepaydtext"));
         Assert.False(a.get<Button>("printandpaybutton").interactable);
         press(a, child(methods(a)[0], "allbutton"));
         a.frames(1);
-        Assert.Equal(32.5.ToString("0.00"), methods(a)[0].amount.text);
+        Assert.Equal(62.5.ToString("0.00"), methods(a)[0].amount.text);
         Assert.True(a.get<Button>("printandpaybutton").interactable);
         a.click("scanned");
         a.click("printandpaybutton");
-        a.until(() => stored(a, show, id)[9] != "0;0" && a.find("paymethods") != null && methods(a)[0].amount.text == "");
+        a.until(() => stored(a, show, id)[9] != "0;0;0" && a.find("paymethods") != null && methods(a)[0].amount.text == "");
 
         string[] r = stored(a, show, id);
         int first = int.Parse(r[9].Split(';')[0]);
         Assert.True(first >= 1);
-        Assert.Equal(first + ";" + (first + 1), r[9]);
+        Assert.Equal(first + ";" + (first + 1) + ";" + (first + 2), r[9]);
         string[] paid = r[10].Split('$');
-        Assert.Equal(new[] { 32.5.ToString(), "1", "1" }, new[] { paid[0], paid[1], paid[3] });
+        Assert.Equal(new[] { 62.5.ToString(), "1", "1" }, new[] { paid[0], paid[1], paid[3] });
         Assert.All(r[15].Split(';'), s => Assert.StartsWith("1$", s));
         string[] j = lastjournal(a);
         string f(double d) => d.ToString("0.00");
-        Assert.Equal(new[] { f(16.67) + ";" + f(11.85), f(20) + ";" + f(5.5), f(3.33) + ";" + f(0.65), f(32.5), "tickets:" + first + "," + (first + 1) },
+        Assert.Equal(new[] { f(16.67) + ";" + f(40.28), f(20) + ";" + f(5.5), f(3.33) + ";" + f(2.22), f(62.5), "tickets:" + first + "," + (first + 1) + "," + (first + 2) },
             j.Skip(4).Take(5));
         Assert.Equal("paiement ticket(s)", j[12]);
 
-        a.until(() => count(printed(a), raster) == 2);
+        a.until(() => count(printed(a), raster) == 3);
         a.frames(2);
         byte[] p = printed(a);
         Assert.Equal(1, count(p, printerline("   Ticket numéro : " + first + "\n")));
-        Assert.Equal(1, count(p, printerline("   Ticket numéro : " + (first + 1) + "\n")));
-        Assert.Equal(1, count(p, printerline("     Réservation : " + id + ".002\n")));
-        Assert.Equal(2, count(p, printerline("\n*** scanné ***\n")));
+        Assert.Equal(1, count(p, printerline("   Ticket numéro : " + (first + 2) + "\n")));
+        Assert.Equal(1, count(p, printerline("     Réservation : " + id + ".003\n")));
+        Assert.Equal(3, count(p, printerline("\n*** scanné ***\n")));
         Assert.All(tickets(a), t => Assert.True(t.printed));
         Assert.Equal(first.ToString(), tickets(a)[0].ticketserialnumber.text);
     }
@@ -342,5 +342,50 @@ public class reservationstests
         Assert.Equal(new[] { (-16.67).ToString("0.00"), 20.0.ToString("0.00"), (-3.33).ToString("0.00"), (-20.0).ToString("0.00"), "tickets:1001" }, j.Skip(4).Take(5));
         Assert.Equal("remboursement ticket(s)", j[12]);
         a.until(() => a.find("tickets") == null && rows(a).Length == 1 && row(a, "Zoé").place.text.Contains("(1 remboursés)"));
+    }
+
+    static string seed(string replace, string with)
+    {
+        string s = File.ReadAllText(Path.Combine(app.root, "stubs", "server", "seed.txt"));
+        Assert.Contains(replace, s);
+        return s.Replace(replace, with);
+    }
+
+    [Fact]
+    public void a_clerk_with_reservation_printing_only_sees_no_add_edit_delete_or_refund()
+    {
+        using var a = new app(seed("user|1|1|Admin", "user|2|1|Rita|Resa|rita@venue.example|||RRESA||||secret\nuser|1|1|Admin"));
+        int show = addshow(a);
+        int id = addres(a, show, "Zoé", "Martin", "0");
+        addres(a, show, "Alice", "Durand", "1");
+        pay(a, show, id, "1001", "20$1$2025-02-01 10:00:00$1");
+        a.login("rita@venue.example", "secret");
+        a.click("reservbutton");
+        a.until(() => a.find("showdd") != null && a.get<Dropdown>("showdd").options.Count > 1);
+        a.pick("showdd", 1);
+        a.until(() => rows(a).Length == 2);
+        Assert.Null(a.find("addreservebutton"));
+        Assert.All(rows(a), r => Assert.Equal(new[] { "printandpaybutton" },
+            new[] { "printandpaybutton", "editbutton", "deletebutton", "refundbutton" }.Where(b => child(r, b).activeSelf)));
+    }
+
+    [Fact]
+    public void each_payment_row_fills_and_adds_to_its_own_method_when_a_deleted_one_sits_between()
+    {
+        using var a = new app(seed("pm|2|1|CB|1E90FF|0|0", "pm|2|1|Chèque|FFD700|0|1\npm|3|1|CB|1E90FF|5|0"));
+        int show = addshow(a);
+        addres(a, show, "Zoé", "Martin", "0;1");
+        open(a, 1);
+        openpap(a, "Zoé", "printandpaybutton", 2);
+        Assert.Equal(new[] { "Espèces", "CB" }, methods(a).Select(m => m.title.text));
+        press(a, tickets(a)[0].selected.gameObject);
+        press(a, child(methods(a)[1], "plusbutton"));
+        Assert.Equal(5.0.ToString("0.00"), methods(a)[1].amount.text);
+        press(a, child(methods(a)[0], "allbutton"));
+        Assert.Equal(15.0.ToString("0.00"), methods(a)[0].amount.text);
+        press(a, child(methods(a)[1], "zerobutton"));
+        Assert.Equal("", methods(a)[1].amount.text);
+        press(a, child(methods(a)[1], "allbutton"));
+        Assert.Equal(5.0.ToString("0.00"), methods(a)[1].amount.text);
     }
 }
