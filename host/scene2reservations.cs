@@ -14,13 +14,15 @@ static partial class scenes
         mr.RL = rl;
         rl.cloud = mr.cloud;
         rl.dlg = mr.dlg;
-        reservelistpanel(rl);
+        reservelistpanel(rl, reservationsobj);
         rl.reserveprop = reservepropspanel(canvas, reservationsobj, mr);
         rl.pap = printandpaypanel(reservationsobj, mr, rl);
         mr.printandpay = rl.pap.gameObject;
     }
 
-    static void reservelistpanel(reservelist rl)
+    // The rows are published while the list's object is still hidden (it is shown after), so
+    // `itemsparent` sits beside it, not inside.
+    static void reservelistpanel(reservelist rl, GameObject reservationsobj)
     {
         GameObject g = rl.gameObject;
         GameObject header = ui.obj("header", g);
@@ -32,7 +34,7 @@ static partial class scenes
         rl.addbutton = ui.button(header, "addreservebutton", "Ajouter une réservation").gameObject;
         UnityEventTools.AddBoolPersistentListener(rl.addbutton.GetComponent<Button>().onClick, rl.onaddreserve, false);
         rl.stats = ui.tmptext(g, "stats");
-        rl.itemsparent = ui.obj("itemsparent", g);
+        rl.itemsparent = ui.obj("itemsparent", reservationsobj);
         rl.itemsparent.AddComponent<VerticalLayoutGroup>();
         rl.contentrc = (RectTransform)rl.itemsparent.transform;
         rl.itemmodel = reserverow(g, "itemmodel", rl);

@@ -72,7 +72,7 @@ public class reservationstests
 
     static GameObject child(Component parent, string name)
     {
-        return parent.GetComponentsInChildren<Transform>().Select(t => t.gameObject).FirstOrDefault(g => g.name == name);
+        return parent.GetComponentsInChildren<Transform>(true).Select(t => t.gameObject).FirstOrDefault(g => g.name == name);
     }
 
     static void press(app a, GameObject go)
