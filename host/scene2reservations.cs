@@ -10,7 +10,7 @@ static partial class scenes
     // mr.cloud and mr.dlg are set. Sets mr.RL and mr.printandpay.
     static void reservations(GameObject canvas, GameObject reservationsobj, mainresrvations mr)
     {
-        var rl = ui.add<reservelist>("reservelist", reservationsobj);
+        var rl = ui.add<reservelist>("reservelist", reservationsobj, false);
         mr.RL = rl;
         rl.cloud = mr.cloud;
         rl.dlg = mr.dlg;
@@ -20,8 +20,8 @@ static partial class scenes
         mr.printandpay = rl.pap.gameObject;
     }
 
-    // The rows are published while the list's object is still hidden (it is shown after), so
-    // `itemsparent` sits beside it, not inside.
+    // The list's object is hidden until a show's reservations are loaded; the rows are published
+    // before it is shown, so `itemsparent` sits beside it, not inside.
     static void reservelistpanel(reservelist rl, GameObject reservationsobj)
     {
         GameObject g = rl.gameObject;

@@ -364,6 +364,7 @@ public class reservationstests
         a.until(() => a.find("showdd") != null && a.get<Dropdown>("showdd").options.Count > 1);
         a.pick("showdd", 1);
         a.until(() => rows(a).Length == 2);
+        a.frames(2);
         Assert.Null(a.find("addreservebutton"));
         Assert.All(rows(a), r => Assert.Equal(new[] { "printandpaybutton" },
             new[] { "printandpaybutton", "editbutton", "deletebutton", "refundbutton" }.Where(b => child(r, b).activeSelf)));
