@@ -155,7 +155,7 @@ static class screen
         Component c = controls[n - 1];
         if (!c || !c.gameObject.activeInHierarchy)
         {
-            throw new ArgumentException("control " + n + " is no longer on screen");
+            throw new ArgumentException("control " + n + " is no longer on screen; run show");
         }
         return c;
     }
