@@ -1,0 +1,200 @@
+// Issue 5: the planning calendar (scene 4): month view, navigation, a day's list, edit and add from a day.
+using System;
+using System.Globalization;
+using System.Linq;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class planningtests
+{
+    static readonly DateTime month = new DateTime(DateTime.Now.Year, DateTime.Now.Month, 1);
+    static readonly CultureInfo fr = new CultureInfo("fr-FR");
+
+    // Adds a show of owner 1 through the server; returns its id.
+    static int addshow(app a, string name, DateTime dt, int duree = 90, string peoples = "", int room = 1)
+    {
+        string record = string.Join("\u0001", name, "-1", dt.ToString("yyyy-MM-dd HH:mm:ss"), room.ToString(), "Plein:20:0:1:0", "5.5",
+            "0", "0", "", "", "1", peoples, duree.ToString(), "", "", "");
+        string answer = a.send("ADDSHOW*1*1*" + record);
+        Assert.StartsWith("*OKI*", answer);
+        return int.Parse(answer.Substring(5));
+    }
+
+    // Field `field` of the row whose id is `id` in a list the server answers.
+    static string field(app a, string command, int id, int field)
+    {
+        return a.send(command).Substring(5).Split('\u0001').Select(r => r.Split('\u0002')).First(f => f[0] == id.ToString())[field];
+    }
+
+    // Logs in and opens the planning once its three lists are loaded.
+    static app open(Action<app> shows)
+    {
+        var a = new app();
+        theplaning.editshowid = -1;
+        theplaning.cloneshowid = -1;
+        shows(a);
+        a.login();
+        a.click("planbutton");
+        a.until(() => a.find("monthtxt") != null);
+        a.idle();
+        a.frames(3);
+        return a;
+    }
+
+    static refday cell(DateTime day)
+    {
+        return Engine.AllObjects().Where(g => g.activeInHierarchy).Select(g => g.GetComponent<refday>()).First(r => r != null && r.dt == day);
+    }
+
+    static void press(app a, Component c)
+    {
+        screen.click(c.GetComponent<Button>());
+        a.frames(2);
+    }
+
+    static string[] messages(app a)
+    {
+        return a.findall("messtxt").Select(g => g.GetComponent<TMP_Text>().text).ToArray();
+    }
+
+    // A stand-in for scene 2 that only shows it was loaded on top.
+    static void fakeshows()
+    {
+        Engine.RegisterScene(2, () => new GameObject("scene2"));
+    }
+
+    [Fact]
+    public void the_month_grid_starts_on_monday_with_short_lines_orange_when_unconfirmed()
+    {
+        DateTime day = month.AddDays(9);
+        using var a = open(s =>
+        {
+            addshow(s, "La nuit des rois", day.AddHours(20.5), 90, "1:0:0:Comédien:0");
+            addshow(s, "Le cid", day.AddHours(15), 90, "1:0:0:Comédien:1");
+        });
+        string gs = field(a, "GETROOMS*1", 1, 2);
+        Assert.Equal(fr.DateTimeFormat.GetMonthName(month.Month), a.text("monthtxt").ToLower());
+        Assert.Equal(month.Year.ToString(), a.text("yeartxt"));
+        Transform first = a.find("weeks").transform.GetChild(0);
+        int blanks = ((int)month.DayOfWeek + 6) % 7;
+        Assert.Equal(7, first.childCount);
+        Assert.Equal(month, first.GetChild(blanks).GetComponent<refday>().dt);
+        Assert.All(Enumerable.Range(0, blanks), i => Assert.Equal(DateTime.MinValue, first.GetChild(i).GetComponent<refday>().dt));
+        Assert.Equal(gs + " 15:00 LC\n<color=orange>" + gs + " 20:30 LNDR</color>", cell(day).infos.text);
+        Assert.Equal(new Color(0.1f, 0.1f, 0.1f), cell(day).GetComponent<Image>().color);
+        Assert.Equal(new Color(0.4f, 0.4f, 0.4f), cell(day.AddDays(1)).GetComponent<Image>().color);
+        Assert.True(cell(day).addbutton.activeSelf);
+    }
+
+    [Fact]
+    public void month_and_year_buttons_redraw_the_grid_from_the_loaded_lists()
+    {
+        DateTime next = month.AddMonths(1);
+        using var a = open(s => addshow(s, "Hamlet", next.AddDays(4).AddHours(19)));
+        string gs = field(a, "GETROOMS*1", 1, 2);
+        int requests = a.serverlog.Length;
+        a.click("nextmonth");
+        Assert.Equal(fr.DateTimeFormat.GetMonthName(next.Month), a.text("monthtxt").ToLower());
+        Assert.Equal(next.Year.ToString(), a.text("yeartxt"));
+        Assert.Equal(gs + " 19:00 H", cell(next.AddDays(4)).infos.text);
+        a.click("prevmonth");
+        Assert.Equal(fr.DateTimeFormat.GetMonthName(month.Month), a.text("monthtxt").ToLower());
+        Assert.Equal("", cell(month.AddDays(4)).infos.text);
+        a.click("nextyear");
+        Assert.Equal((month.Year + 1).ToString(), a.text("yeartxt"));
+        Assert.NotNull(cell(month.AddYears(1)));
+        a.click("prevyear");
+        a.frames(1);
+        Assert.Equal(month.Year.ToString(), a.text("yeartxt"));
+        Assert.Single(Engine.AllObjects().Select(g => g.GetComponent<refday>()), r => r != null && r.dt == month);
+        Assert.Equal(requests, a.serverlog.Length);
+    }
+
+    [Fact]
+    public void selecting_a_day_lists_its_shows_with_long_text_and_comments()
+    {
+        DateTime day = month.AddDays(9);
+        using var a = open(s =>
+        {
+            addshow(s, "La nuit des rois", day.AddHours(20.5), 90, "1:0:0:Comédien:0");
+            addshow(s, "Le cid", day.AddHours(15), 0, "1:0:0:Régisseur:1");
+        });
+        string gs = field(a, "GETROOMS*1", 1, 2);
+        string who = field(a, "GETPEOPLES2*1", 1, 1) + " " + field(a, "GETPEOPLES2*1", 1, 2);
+        press(a, cell(day));
+        Assert.Equal(day.ToString("D", fr), a.text("curdaytxt"));
+        Assert.Equal(new[]
+        {
+            gs + " 15:00 Le cid (0min)  <size=12>" + who + " (régisseur)</size>\n",
+            gs + " 20:30 La nuit des rois (90min)  <size=12>" + who + "</size>\n  <color=orange>" + who + " (Non confirmé)</color>",
+        }, messages(a));
+        press(a, cell(day.AddDays(1)));
+        Assert.Empty(messages(a));
+    }
+
+    [Fact]
+    public void shows_overlapping_in_one_room_turn_red_and_a_show_starting_at_the_end_does_not()
+    {
+        DateTime day = month.AddDays(11);
+        using var a = open(s =>
+        {
+            addshow(s, "Alpha", day.AddHours(14), 60);
+            addshow(s, "Beta", day.AddHours(15), 0);
+            addshow(s, "Gamma", day.AddHours(16), 30);
+        });
+        string gs = field(a, "GETROOMS*1", 1, 2);
+        Assert.Equal(gs + " 14:00 A\n<color=red>" + gs + " 15:00 B</color>\n<color=red>" + gs + " 16:00 G</color>", cell(day).infos.text);
+        press(a, cell(day));
+        string[] m = messages(a);
+        Assert.EndsWith("(60min)\n", m[0]);
+        Assert.EndsWith("\n  <color=red>Chevauchement avec Gamma</color>", m[1]);
+        Assert.EndsWith("\n  <color=red>Chevauchement avec Beta</color>", m[2]);
+    }
+
+    [Fact]
+    public void a_listed_show_edit_button_loads_scene_2_on_top_for_that_show()
+    {
+        DateTime day = month.AddDays(2);
+        int id = 0;
+        using var a = open(s =>
+        {
+            addshow(s, "Premier", day.AddHours(10));
+            id = addshow(s, "Second", day.AddHours(18));
+        });
+        fakeshows();
+        press(a, cell(day));
+        press(a, a.findall("editbutton")[1].GetComponent<Button>());
+        Assert.Equal(id, theplaning.editshowid);
+        Assert.NotNull(a.find("scene2"));
+        Assert.NotNull(a.find("monthtxt"));
+    }
+
+    [Fact]
+    public void the_add_button_lists_the_shows_by_name_and_ok_clones_the_chosen_one_on_that_day()
+    {
+        DateTime day = month.AddDays(19);
+        int id = 0;
+        using var a = open(s =>
+        {
+            addshow(s, "Le cid", month.AddDays(3).AddHours(15));
+            id = addshow(s, "La nuit des rois", month.AddDays(5).AddHours(20.5));
+        });
+        string gs = field(a, "GETROOMS*1", 1, 2);
+        fakeshows();
+        press(a, cell(day).addbutton.GetComponent<Button>());
+        Assert.Equal(2, a.get<TMP_Dropdown>("showlist").options.Count);
+        a.type("shownamefilter", "Nuit");
+        Assert.Empty(a.get<TMP_Dropdown>("showlist").options);
+        a.type("shownamefilter", "nuit");
+        Assert.Equal(new[] { "La nuit des rois " + month.AddDays(5).AddHours(20.5).ToString(fr) + " " + gs },
+            a.get<TMP_Dropdown>("showlist").options.Select(o => o.text));
+        a.click("addshowok");
+        a.frames(1);
+        Assert.Null(a.find("addshow"));
+        Assert.Equal(id, theplaning.cloneshowid);
+        Assert.Equal(day, theplaning.pleasesetdt);
+        Assert.NotNull(a.find("scene2"));
+    }
+}
