@@ -29,9 +29,9 @@ public class planningtests
     }
 
     // Logs in and opens the planning once its three lists are loaded.
-    static app open(Action<app> shows)
+    static app open(Action<app> shows, string seed = null)
     {
-        var a = new app();
+        var a = new app(seed);
         theplaning.editshowid = -1;
         theplaning.cloneshowid = -1;
         shows(a);
@@ -135,22 +135,31 @@ public class planningtests
     }
 
     [Fact]
-    public void shows_overlapping_in_one_room_turn_red_and_a_show_starting_at_the_end_does_not()
+    public void overlaps_in_one_room_and_a_team_member_in_two_places_turn_red()
     {
         DateTime day = month.AddDays(11);
+        DateTime other = day.AddDays(1);
+        string seed = System.IO.File.ReadAllText(System.IO.Path.Combine(app.root, "stubs", "server", "seed.txt"))
+            + "\nroom|2|Petite salle|PS|Place:50|12 rue de l'Annexe, 75002 Paris|||1|\n";
         using var a = open(s =>
         {
             addshow(s, "Alpha", day.AddHours(14), 60);
             addshow(s, "Beta", day.AddHours(15), 0);
             addshow(s, "Gamma", day.AddHours(16), 30);
-        });
-        string gs = field(a, "GETROOMS*1", 1, 2);
-        Assert.Equal(gs + " 14:00 A\n<color=red>" + gs + " 15:00 B</color>\n<color=red>" + gs + " 16:00 G</color>", cell(day).infos.text);
+            addshow(s, "Delta", day.AddHours(16), 30, "", 2);
+            addshow(s, "Epsilon", other.AddHours(10), 60, "1:0:0:Comédien:1");
+            addshow(s, "Zeta", other.AddHours(20), 60, "1:0:0:Comédien:1", 2);
+        }, seed);
+        string who = field(a, "GETPEOPLES2*1", 1, 1) + " " + field(a, "GETPEOPLES2*1", 1, 2);
+        Assert.Equal("GS 14:00 A\n<color=red>GS 15:00 B</color>\n<color=red>GS 16:00 G</color>\nPS 16:00 D", cell(day).infos.text);
+        Assert.Equal("<color=red>GS 10:00 E</color>\n<color=red>PS 20:00 Z</color>", cell(other).infos.text);
         press(a, cell(day));
         string[] m = messages(a);
         Assert.EndsWith("(60min)\n", m[0]);
         Assert.EndsWith("\n  <color=red>Chevauchement avec Gamma</color>", m[1]);
         Assert.EndsWith("\n  <color=red>Chevauchement avec Beta</color>", m[2]);
+        press(a, cell(other));
+        Assert.All(messages(a), t => Assert.EndsWith("\n  <color=red>" + who + " (équipier à deux endroits différents)</color>", t));
     }
 
     [Fact]
