@@ -72,8 +72,9 @@ public sealed class app : IDisposable
             info.ArgumentList.Add(a);
         }
         process = Process.Start(info);
+        AppDomain.CurrentDomain.ProcessExit += (sender, e) => stopserver();
         process.StandardOutput.ReadLine();
-        process.BeginOutputReadLine();
+        System.Threading.Tasks.Task.Run(() => process.StandardOutput.ReadToEnd());
     }
 
     public void stopserver()
