@@ -59,10 +59,11 @@ public class planningtests
         return a.findall("messtxt").Select(g => g.GetComponent<TMP_Text>().text).ToArray();
     }
 
-    // A stand-in for scene 2 that only shows it was loaded on top.
-    static void fakeshows()
+    // Waits for scene 2's show properties to be open with their lists.
+    static void props(app a)
     {
-        Engine.RegisterScene(2, () => new GameObject("scene2"));
+        a.until(() => a.find("showprops") != null && a.get<Dropdown>("companydd").options.Count > 0);
+        a.idle();
     }
 
     [Fact]
@@ -163,7 +164,7 @@ public class planningtests
     }
 
     [Fact]
-    public void a_listed_show_edit_button_loads_scene_2_on_top_for_that_show()
+    public void a_listed_show_edit_button_opens_its_properties_on_top_and_the_calendar_reloads_after()
     {
         DateTime day = month.AddDays(2);
         int id = 0;
@@ -172,26 +173,30 @@ public class planningtests
             addshow(s, "Premier", day.AddHours(10));
             id = addshow(s, "Second", day.AddHours(18));
         });
-        fakeshows();
         press(a, cell(day));
         press(a, a.findall("editbutton")[1].GetComponent<Button>());
-        Assert.Equal(id, theplaning.editshowid);
-        Assert.NotNull(a.find("scene2"));
+        props(a);
+        Assert.Equal("Second", a.text("showname"));
         Assert.NotNull(a.find("monthtxt"));
+        a.type("showname", "Second acte");
+        a.click("showpropsok");
+        a.until(() => cell(day).infos.text.EndsWith(" 18:00 SA"));
+        Assert.Null(a.find("showprops"));
+        Assert.Null(a.find("showdd"));
+        Assert.Equal(-1, theplaning.editshowid);
+        Assert.Contains("Second acte\u0002", a.send("GETSHOWS*1"));
     }
 
     [Fact]
-    public void the_add_button_lists_the_shows_by_name_and_ok_clones_the_chosen_one_on_that_day()
+    public void the_add_button_lists_the_shows_by_name_and_ok_adds_a_clone_on_that_day()
     {
         DateTime day = month.AddDays(19);
-        int id = 0;
         using var a = open(s =>
         {
             addshow(s, "Le cid", month.AddDays(3).AddHours(15));
-            id = addshow(s, "La nuit des rois", month.AddDays(5).AddHours(20.5));
+            addshow(s, "La nuit des rois", month.AddDays(5).AddHours(20.5));
         });
         string gs = field(a, "GETROOMS*1", 1, 2);
-        fakeshows();
         press(a, cell(day).addbutton.GetComponent<Button>());
         Assert.Equal(2, a.get<TMP_Dropdown>("showlist").options.Count);
         a.type("shownamefilter", "Nuit");
@@ -200,10 +205,12 @@ public class planningtests
         Assert.Equal(new[] { "La nuit des rois " + month.AddDays(5).AddHours(20.5).ToString(fr) + " " + gs },
             a.get<TMP_Dropdown>("showlist").options.Select(o => o.text));
         a.click("addshowok");
-        a.frames(1);
         Assert.Null(a.find("addshow"));
-        Assert.Equal(id, theplaning.cloneshowid);
-        Assert.Equal(day, theplaning.pleasesetdt);
-        Assert.NotNull(a.find("scene2"));
+        props(a);
+        Assert.Equal("La nuit des rois", a.text("showname"));
+        a.click("showpropsok");
+        a.until(() => cell(day).infos.text == gs + " 00:00 LNDR");
+        Assert.Null(a.find("showprops"));
+        Assert.Contains("La nuit des rois\u0002-1\u0002" + day.ToString("yyyy-MM-dd HH:mm:ss"), a.send("GETSHOWS*1"));
     }
 }
