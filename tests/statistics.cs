@@ -409,4 +409,25 @@ public class statistics
         a.until(() => a.find("ownername") != null);
         Assert.Equal(1, login.loginowner);
     }
+
+    [Fact]
+    public void a_tile_opens_its_show_over_the_board_and_the_board_reloads_after()
+    {
+        using var a = new app();
+        DateTime d = DateTime.Today.AddDays(1).AddHours(20);
+        addshow(a, "Alpha", d);
+        int beta = addshow(a, "Beta", d.AddHours(1));
+        board(a);
+        GameObject content = a.find("content");
+        click(tile(a, "Beta").GetComponentInChildren<Button>());
+        a.until(() => a.find("showpropsok") != null);
+        a.idle();
+        Assert.Equal("Beta", a.text("showname"));
+        Assert.NotNull(content.GetComponentInChildren<oneshowitemref>());
+        a.type("showname", "Beta bis");
+        a.click("showpropsok");
+        a.until(() => a.find("mainresrvations") == null && showrow(a, beta)[1] == "Beta bis");
+        a.until(() => content.GetComponentsInChildren<oneshowitemref>().Any(t => t.showname.text == "Beta bis"), 12);
+        Assert.Equal(new[] { "Alpha", "Beta bis" }, names(a));
+    }
 }
