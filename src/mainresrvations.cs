@@ -73,6 +73,7 @@ public class mainresrvations : MonoBehaviour
         // Requests from other scenes are passed through static fields. They are consumed and reset
         // here. Value 1 or 2 records which scene to unload and notify once the properties panel
         // closes.
+        pleaseremovesceneafterexitprops = -1;
         if (theplaning.cloneshowid != -1)
         {            
             dontshowdesuet.isOn = false;

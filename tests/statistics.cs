@@ -411,7 +411,7 @@ public class statistics
     }
 
     [Fact]
-    public void a_tile_opens_its_show_over_the_board_and_the_board_reloads_after()
+    public void a_tile_opens_its_show_over_the_board_which_reloads_after_and_scene_2_opened_later_stays()
     {
         using var a = new app();
         DateTime d = DateTime.Today.AddDays(1).AddHours(20);
@@ -429,5 +429,20 @@ public class statistics
         a.until(() => a.find("mainresrvations") == null && showrow(a, beta)[1] == "Beta bis");
         a.until(() => content.GetComponentsInChildren<oneshowitemref>().Any(t => t.showname.text == "Beta bis"), 12);
         Assert.Equal(new[] { "Alpha", "Beta bis" }, names(a));
+
+        a.click("back");
+        a.until(() => a.find("reservbutton") != null);
+        a.click("reservbutton");
+        a.until(() => a.find("showdd") != null && a.get<Dropdown>("showdd").options.Count == 3);
+        a.pick("showdd", a.get<Dropdown>("showdd").options.FindIndex(o => o.text.EndsWith(" Alpha")));
+        a.until(() => a.find("editshowbutton") != null);
+        a.click("editshowbutton");
+        a.until(() => a.find("showpropsok") != null);
+        a.idle();
+        a.click("showpropsok");
+        a.until(() => a.find("showprops") == null);
+        a.idle();
+        a.frames(5);
+        Assert.NotNull(a.find("mainresrvations"));
     }
 }
