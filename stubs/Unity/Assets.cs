@@ -46,7 +46,6 @@ namespace AwesomeCharts
     public class LineChart : MonoBehaviour
     {
         public LineData data = new LineData();
-        public int redraws;
 
         public LineData GetChartData()
         {
@@ -55,7 +54,6 @@ namespace AwesomeCharts
 
         public void SetDirty()
         {
-            redraws++;
         }
     }
 
@@ -225,10 +223,7 @@ namespace EasyQRCodeUnity
     {
         public enum ECCLevel
         {
-            L,
-            M,
-            Q,
-            H
+            L
         }
 
         public QRCodeData CreateQrCode(string plainText, ECCLevel eccLevel, bool forceUtf8)

@@ -21,34 +21,14 @@ namespace UnityEngine
             this.y = y;
         }
 
-        public static Vector2 zero
-        {
-            get { return new Vector2(0, 0); }
-        }
-
         public static Vector2 operator +(Vector2 a, Vector2 b)
         {
             return new Vector2(a.x + b.x, a.y + b.y);
         }
 
-        public static Vector2 operator -(Vector2 a, Vector2 b)
-        {
-            return new Vector2(a.x - b.x, a.y - b.y);
-        }
-
-        public static Vector2 operator *(Vector2 a, float d)
-        {
-            return new Vector2(a.x * d, a.y * d);
-        }
-
         public static implicit operator Vector3(Vector2 v)
         {
             return new Vector3(v.x, v.y, 0);
-        }
-
-        public static implicit operator Vector2(Vector3 v)
-        {
-            return new Vector2(v.x, v.y);
         }
 
         public override string ToString()
@@ -70,11 +50,6 @@ namespace UnityEngine
             this.z = z;
         }
 
-        public static Vector3 zero
-        {
-            get { return new Vector3(0, 0, 0); }
-        }
-
         public static Vector3 one
         {
             get { return new Vector3(1, 1, 1); }
@@ -88,11 +63,6 @@ namespace UnityEngine
         public static Vector3 operator -(Vector3 a, Vector3 b)
         {
             return new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
-        }
-
-        public static Vector3 operator *(Vector3 a, float d)
-        {
-            return new Vector3(a.x * d, a.y * d, a.z * d);
         }
 
         public override string ToString()
@@ -154,15 +124,9 @@ namespace UnityEngine
 
         public static Color black { get { return new Color(0, 0, 0, 1); } }
         public static Color white { get { return new Color(1, 1, 1, 1); } }
-        public static Color red { get { return new Color(1, 0, 0, 1); } }
         public static Color green { get { return new Color(0, 1, 0, 1); } }
-        public static Color blue { get { return new Color(0, 0, 1, 1); } }
-        public static Color yellow { get { return new Color(1, 0.92156863f, 0.015686275f, 1); } }
         public static Color grey { get { return new Color(0.5f, 0.5f, 0.5f, 1); } }
         public static Color gray { get { return grey; } }
-        public static Color clear { get { return new Color(0, 0, 0, 0); } }
-        public static Color cyan { get { return new Color(0, 1, 1, 1); } }
-        public static Color magenta { get { return new Color(1, 0, 1, 1); } }
 
         public static bool operator ==(Color x, Color y)
         {
@@ -228,24 +192,11 @@ namespace UnityEngine
 
     public static class Mathf
     {
-        public const float PI = (float)Math.PI;
-
         public static float Pow(float f, float p) { return (float)Math.Pow(f, p); }
         public static float Sqrt(float f) { return (float)Math.Sqrt(f); }
         public static float Abs(float f) { return Math.Abs(f); }
-        public static int Abs(int i) { return Math.Abs(i); }
         public static float Max(float a, float b) { return Math.Max(a, b); }
-        public static int Max(int a, int b) { return Math.Max(a, b); }
-        public static float Min(float a, float b) { return Math.Min(a, b); }
-        public static int Min(int a, int b) { return Math.Min(a, b); }
-        public static float Clamp(float v, float min, float max) { return Math.Clamp(v, min, max); }
         public static int Clamp(int v, int min, int max) { return Math.Clamp(v, min, max); }
-        public static int RoundToInt(float f) { return (int)Math.Round(f, MidpointRounding.ToEven); }
-        public static int FloorToInt(float f) { return (int)Math.Floor(f); }
-        public static int CeilToInt(float f) { return (int)Math.Ceiling(f); }
-        public static float Round(float f) { return (float)Math.Round(f, MidpointRounding.ToEven); }
-        public static float Floor(float f) { return (float)Math.Floor(f); }
-        public static float Lerp(float a, float b, float t) { return a + (b - a) * Math.Clamp(t, 0f, 1f); }
     }
 
     public static class Random
@@ -260,16 +211,6 @@ namespace UnityEngine
         public static int Range(int min, int max)
         {
             return max <= min ? min : rng.Next(min, max);
-        }
-
-        public static float Range(float min, float max)
-        {
-            return min + (float)rng.NextDouble() * (max - min);
-        }
-
-        public static float value
-        {
-            get { return (float)rng.NextDouble(); }
         }
     }
 
@@ -306,10 +247,8 @@ namespace UnityEngine
     {
         Portrait = 1,
         PortraitUpsideDown = 2,
-        LandscapeLeft = 3,
         Landscape = 3,
-        LandscapeRight = 4,
-        AutoRotation = 5
+        LandscapeRight = 4
     }
 
     public static class SleepTimeout
@@ -323,22 +262,17 @@ namespace UnityEngine
         public static ScreenOrientation orientation = ScreenOrientation.Landscape;
         public static int sleepTimeout = SleepTimeout.SystemSetting;
         public static float dpi = 96f;
-        public static int width = 1920;
-        public static int height = 1080;
     }
 
     public enum RuntimePlatform
     {
-        WindowsPlayer = 2,
         LinuxPlayer = 13,
-        Android = 11,
-        IPhonePlayer = 8
+        Android = 11
     }
 
     public enum UserAuthorization
     {
-        WebCam = 1,
-        Microphone = 2
+        WebCam = 1
     }
 
     public static class Application
@@ -346,7 +280,6 @@ namespace UnityEngine
         public static RuntimePlatform platform = RuntimePlatform.LinuxPlayer;
         public static string productName = "Program";
         public static string version = "1.0";
-        public static string persistentDataPath = ".";
 
         // A desktop player grants the request at once.
         public static AsyncOperation RequestUserAuthorization(UserAuthorization mode)
@@ -357,16 +290,6 @@ namespace UnityEngine
         public static bool HasUserAuthorization(UserAuthorization mode)
         {
             return true;
-        }
-
-        public static void OpenURL(string url)
-        {
-            Debug.Log("OpenURL: " + url);
-        }
-
-        public static void Quit()
-        {
-            Debug.Log("Application.Quit");
         }
     }
 
@@ -441,7 +364,6 @@ namespace UnityEngine
 
         public static void SetString(string key, string value) { Set(key, value); }
         public static void SetInt(string key, int value) { Set(key, value.ToString(CultureInfo.InvariantCulture)); }
-        public static void SetFloat(string key, float value) { Set(key, value.ToString(CultureInfo.InvariantCulture)); }
 
         public static string GetString(string key, string defaultValue = "")
         {
@@ -452,31 +374,12 @@ namespace UnityEngine
         {
             return Values.TryGetValue(key, out string v) && int.TryParse(v, NumberStyles.Integer, CultureInfo.InvariantCulture, out int i) ? i : defaultValue;
         }
-
-        public static float GetFloat(string key, float defaultValue = 0)
-        {
-            return Values.TryGetValue(key, out string v) && float.TryParse(v, NumberStyles.Float, CultureInfo.InvariantCulture, out float f) ? f : defaultValue;
-        }
-
-        public static bool HasKey(string key)
-        {
-            return Values.ContainsKey(key);
-        }
-
-        public static void DeleteKey(string key)
-        {
-            Values.Remove(key);
-            Save();
-        }
     }
 
     public enum KeyCode
     {
-        None = 0,
         Tab = 9,
         Return = 13,
-        Escape = 27,
-        Space = 32,
         UpArrow = 273,
         DownArrow = 274,
         RightArrow = 275,
@@ -486,11 +389,7 @@ namespace UnityEngine
 
     public enum TouchPhase
     {
-        Began,
-        Moved,
-        Stationary,
-        Ended,
-        Canceled
+        Moved = 1
     }
 
     public struct Touch
@@ -545,13 +444,6 @@ namespace UnityEngine
         public virtual int height { get; protected set; }
     }
 
-    public enum TextureFormat
-    {
-        RGBA32 = 4,
-        RGB24 = 3,
-        ARGB32 = 5
-    }
-
     public class Texture2D : Texture
     {
         Color[] pixels;
@@ -561,10 +453,6 @@ namespace UnityEngine
             this.width = width;
             this.height = height;
             pixels = new Color[width * height];
-        }
-
-        public Texture2D(int width, int height, TextureFormat format, bool mipChain) : this(width, height)
-        {
         }
 
         // Outside the texture, coordinates are clamped, as with the default wrap mode.
@@ -581,16 +469,6 @@ namespace UnityEngine
             {
                 pixels[y * width + x] = c;
             }
-        }
-
-        public void SetPixels(Color[] colors)
-        {
-            Array.Copy(colors, pixels, Math.Min(colors.Length, pixels.Length));
-        }
-
-        public Color[] GetPixels()
-        {
-            return (Color[])pixels.Clone();
         }
 
         public void Apply()
@@ -612,18 +490,10 @@ namespace UnityEngine
     {
     }
 
-    public class AudioClip : Object
-    {
-    }
-
     public class AudioSource : Behaviour
     {
-        public AudioClip clip;
-        public int plays;
-
         public void Play()
         {
-            plays++;
         }
     }
 
@@ -682,8 +552,6 @@ namespace UnityEngine.Android
 {
     public struct Permission
     {
-        public const string Camera = "android.permission.CAMERA";
-
         public static bool HasUserAuthorizedPermission(string permission)
         {
             return false;
@@ -699,7 +567,6 @@ namespace UnityEngine.Experimental.Rendering
 {
     public enum GraphicsFormat
     {
-        None = 0,
-        R8G8B8A8_UNorm = 8
+        None = 0
     }
 }

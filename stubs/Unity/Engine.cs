@@ -22,8 +22,6 @@ namespace UnityEngine
         static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
         internal static bool loading;
 
-        public static int frameCount;
-
         // Destroys every object and forgets every coroutine and pending action.
         public static void Reset()
         {
@@ -43,11 +41,6 @@ namespace UnityEngine
         public static void RegisterScene(int index, Action build)
         {
             scenes[index] = build;
-        }
-
-        public static bool HasScene(int index)
-        {
-            return scenes.ContainsKey(index);
         }
 
         public static IEnumerable<GameObject> AllObjects()
@@ -269,7 +262,6 @@ namespace UnityEngine
         // One frame: Start, FixedUpdate, Update, coroutines, then destroys and scene loads.
         public static void Frame(float deltaTime = 0.02f)
         {
-            frameCount++;
             Time.deltaTime = deltaTime;
             Time.fixedDeltaTime = deltaTime;
             Time.time += deltaTime;
@@ -430,12 +422,6 @@ namespace UnityEngine
             }
         }
 
-        internal static IEnumerator InvokeLater(MonoBehaviour owner, string name, float time)
-        {
-            yield return new WaitForSeconds(time);
-            Call(owner, name);
-        }
-
         static bool Ready(Coroutine co)
         {
             object w = co.waiting;
@@ -443,8 +429,6 @@ namespace UnityEngine
             {
                 case null:
                     return true;
-                case WaitForSeconds s:
-                    return Time.time >= s.until;
                 case CustomYieldInstruction c:
                     return !c.keepWaiting;
                 case AsyncOperation a:
@@ -506,10 +490,6 @@ namespace UnityEngine
                     co.stack.Push(nested);
                     continue;
                 }
-                if (y is WaitForSeconds s)
-                {
-                    s.until = Time.time + s.seconds;
-                }
                 if (y is WaitUntil u)
                 {
                     if (u.Check())
@@ -530,21 +510,6 @@ namespace UnityEngine
     }
 
     public class YieldInstruction
-    {
-    }
-
-    public sealed class WaitForSeconds : YieldInstruction
-    {
-        internal float seconds;
-        internal float until;
-
-        public WaitForSeconds(float seconds)
-        {
-            this.seconds = seconds;
-        }
-    }
-
-    public sealed class WaitForEndOfFrame : YieldInstruction
     {
     }
 
@@ -600,11 +565,6 @@ namespace UnityEngine
         public bool isDone
         {
             get { return doneField; }
-        }
-
-        public float progress
-        {
-            get { return isDone ? 1f : 0f; }
         }
     }
 }

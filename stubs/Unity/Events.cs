@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine.Events (UnityEvent) and for UnityEditor.Events.UnityEventTools, which the
 // host uses as a scene file would: persistent listeners are copied by Instantiate, with their targets
-// remapped into the clone; listeners added at run time are not.
+// remapped into the clone.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -20,21 +20,10 @@ namespace UnityEngine.Events
         }
 
         internal List<Listener> persistent = new List<Listener>();
-        internal List<Delegate> runtime = new List<Delegate>();
 
         internal void AddPersistent(Delegate d, bool hasArgument = false, object argument = null)
         {
             persistent.Add(new Listener { target = d, hasArgument = hasArgument, argument = argument });
-        }
-
-        public int GetPersistentEventCount()
-        {
-            return persistent.Count;
-        }
-
-        public void RemoveAllListeners()
-        {
-            runtime.Clear();
         }
 
         internal UnityEventBase CloneRemapped(IDictionary<object, object> map)
@@ -61,10 +50,6 @@ namespace UnityEngine.Events
                     continue;
                 }
                 Call(l.target, l.hasArgument ? new[] { l.argument } : args);
-            }
-            foreach (Delegate d in runtime.ToList())
-            {
-                Call(d, args);
             }
         }
 
@@ -103,16 +88,6 @@ namespace UnityEngine.Events
 
     public class UnityEvent : UnityEventBase
     {
-        public void AddListener(UnityAction call)
-        {
-            runtime.Add(call);
-        }
-
-        public void RemoveListener(UnityAction call)
-        {
-            runtime.Remove(call);
-        }
-
         public void Invoke()
         {
             Dispatch(new object[0]);
@@ -121,16 +96,6 @@ namespace UnityEngine.Events
 
     public class UnityEvent<T0> : UnityEventBase
     {
-        public void AddListener(UnityAction<T0> call)
-        {
-            runtime.Add(call);
-        }
-
-        public void RemoveListener(UnityAction<T0> call)
-        {
-            runtime.Remove(call);
-        }
-
         public void Invoke(T0 arg0)
         {
             Dispatch(new object[] { arg0 });
@@ -149,11 +114,6 @@ namespace UnityEditor.Events
             unityEvent.AddPersistent(call);
         }
 
-        public static void AddPersistentListener<T0>(UnityEvent<T0> unityEvent, UnityAction<T0> call)
-        {
-            unityEvent.AddPersistent(call);
-        }
-
         public static void AddVoidPersistentListener(UnityEventBase unityEvent, UnityAction call)
         {
             unityEvent.AddPersistent(call);
@@ -165,11 +125,6 @@ namespace UnityEditor.Events
         }
 
         public static void AddBoolPersistentListener(UnityEventBase unityEvent, UnityAction<bool> call, bool argument)
-        {
-            unityEvent.AddPersistent(call, true, argument);
-        }
-
-        public static void AddStringPersistentListener(UnityEventBase unityEvent, UnityAction<string> call, string argument)
         {
             unityEvent.AddPersistent(call, true, argument);
         }

@@ -36,11 +36,6 @@ namespace UnityEngine.Networking
     {
         public byte[] data { get; internal set; }
 
-        public string text
-        {
-            get { return data == null ? null : Encoding.UTF8.GetString(data); }
-        }
-
         public void Dispose()
         {
         }
@@ -70,7 +65,6 @@ namespace UnityEngine.Networking
 
     public class UnityWebRequestAsyncOperation : AsyncOperation
     {
-        public UnityWebRequest webRequest { get; internal set; }
     }
 
     public class UnityWebRequest : IDisposable
@@ -80,8 +74,7 @@ namespace UnityEngine.Networking
             InProgress,
             Success,
             ConnectionError,
-            ProtocolError,
-            DataProcessingError
+            ProtocolError
         }
 
         static readonly HttpClient client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false });
@@ -100,7 +93,6 @@ namespace UnityEngine.Networking
         public Result result { get; private set; } = Result.InProgress;
         public string error { get; private set; }
         public long responseCode { get; private set; }
-        public bool isDone { get; private set; }
 
         public UnityWebRequest(string url, string method)
         {
@@ -162,7 +154,7 @@ namespace UnityEngine.Networking
 
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
-            var op = new UnityWebRequestAsyncOperation { webRequest = this };
+            var op = new UnityWebRequestAsyncOperation();
             op.doneField = false;
             lock (typeof(Engine))
             {
@@ -209,7 +201,6 @@ namespace UnityEngine.Networking
                     result = Result.ConnectionError;
                     error = e.Message;
                 }
-                isDone = true;
                 op.doneField = true;
                 lock (typeof(Engine))
                 {

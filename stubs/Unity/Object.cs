@@ -85,27 +85,9 @@ namespace UnityEngine
             }
         }
 
-        public static T Instantiate<T>(T original) where T : Object
-        {
-            return Instantiate(original, null);
-        }
-
         public static T Instantiate<T>(T original, Transform parent) where T : Object
         {
             return (T)Cloner.Clone(original, parent);
-        }
-
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
-        {
-            T copy = Instantiate(original, parent);
-            GameObject go = copy as GameObject ?? (copy as Component)?.gameObject;
-            go.transform.position = position;
-            return copy;
-        }
-
-        public static T FindObjectOfType<T>() where T : Object
-        {
-            return Engine.AllObjects().SelectMany(g => g.components).OfType<T>().FirstOrDefault();
         }
     }
 
@@ -116,10 +98,6 @@ namespace UnityEngine
         internal int scene;
         public string tag = "Untagged";
         public int layer;
-
-        public GameObject() : this("New Game Object")
-        {
-        }
 
         public GameObject(string name, params Type[] types)
         {
@@ -161,11 +139,6 @@ namespace UnityEngine
                 }
                 return !destroyed;
             }
-        }
-
-        public bool CompareTag(string t)
-        {
-            return tag == t;
         }
 
         public void SetActive(bool value)
@@ -214,11 +187,6 @@ namespace UnityEngine
             return components.Where(c => !c.destroyed).OfType<T>().ToArray();
         }
 
-        public Component GetComponent(Type type)
-        {
-            return components.FirstOrDefault(c => type.IsInstanceOfType(c) && !c.destroyed);
-        }
-
         public T GetComponentInChildren<T>(bool includeInactive = false)
         {
             return GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
@@ -231,19 +199,6 @@ namespace UnityEngine
             var list = new List<T>();
             Collect(this, includeInactive, list, true);
             return list.ToArray();
-        }
-
-        public T GetComponentInParent<T>()
-        {
-            for (Transform t = transform; t != null; t = t.parent)
-            {
-                T c = t.gameObject.GetComponent<T>();
-                if (c != null)
-                {
-                    return c;
-                }
-            }
-            return default;
         }
 
         static void Collect<T>(GameObject go, bool includeInactive, List<T> list, bool self = false)
@@ -265,27 +220,9 @@ namespace UnityEngine
             }
         }
 
-        public void SendMessage(string methodName)
-        {
-            foreach (Component c in components.ToList())
-            {
-                Engine.Call(c, methodName);
-            }
-        }
-
-        public static GameObject Find(string name)
-        {
-            return Engine.AllObjects().FirstOrDefault(g => g.name == name && g.activeInHierarchy);
-        }
-
         public static GameObject[] FindGameObjectsWithTag(string tag)
         {
             return Engine.AllObjects().Where(g => g.tag == tag && g.activeInHierarchy).ToArray();
-        }
-
-        public static GameObject FindWithTag(string tag)
-        {
-            return FindGameObjectsWithTag(tag).FirstOrDefault();
         }
     }
 
@@ -310,20 +247,9 @@ namespace UnityEngine
             set { go.name = value; }
         }
 
-        public string tag
-        {
-            get { return go.tag; }
-            set { go.tag = value; }
-        }
-
         public T GetComponent<T>()
         {
             return go.GetComponent<T>();
-        }
-
-        public Component GetComponent(Type type)
-        {
-            return go.GetComponent(type);
         }
 
         public T GetComponentInChildren<T>(bool includeInactive = false)
@@ -334,16 +260,6 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)
         {
             return go.GetComponentsInChildren<T>(includeInactive);
-        }
-
-        public T GetComponentInParent<T>()
-        {
-            return go.GetComponentInParent<T>();
-        }
-
-        public bool CompareTag(string t)
-        {
-            return go.tag == t;
         }
     }
 
@@ -367,11 +283,6 @@ namespace UnityEngine
                 }
             }
         }
-
-        public bool isActiveAndEnabled
-        {
-            get { return _enabled && go.activeInHierarchy; }
-        }
     }
 
     public class MonoBehaviour : Behaviour
@@ -384,26 +295,6 @@ namespace UnityEngine
         public void StopCoroutine(IEnumerator routine)
         {
             Engine.StopCoroutine(this, routine);
-        }
-
-        public void StopCoroutine(Coroutine routine)
-        {
-            Engine.StopCoroutine(routine);
-        }
-
-        public void StopAllCoroutines()
-        {
-            Engine.StopAllCoroutines(this);
-        }
-
-        public void Invoke(string methodName, float time)
-        {
-            StartCoroutine(Engine.InvokeLater(this, methodName, time));
-        }
-
-        public static void print(object message)
-        {
-            Debug.Log(message);
         }
     }
 
@@ -440,22 +331,10 @@ namespace UnityEngine
             set { localPosition = parentField == null ? value : value - parentField.position; }
         }
 
-        public Quaternion rotation
-        {
-            get { return localRotation; }
-            set { localRotation = value; }
-        }
-
         public Vector3 eulerAngles
         {
             get { return localRotation.eulerAngles; }
             set { localRotation = Quaternion.Euler(value.x, value.y, value.z); }
-        }
-
-        public Vector3 localEulerAngles
-        {
-            get { return eulerAngles; }
-            set { eulerAngles = value; }
         }
 
         public void Rotate(float x, float y, float z)
@@ -523,21 +402,6 @@ namespace UnityEngine
             list.Insert(Math.Max(0, Math.Min(index, list.Count)), this);
         }
 
-        public void SetAsLastSibling()
-        {
-            SetSiblingIndex(int.MaxValue);
-        }
-
-        public void SetAsFirstSibling()
-        {
-            SetSiblingIndex(0);
-        }
-
-        public Transform Find(string n)
-        {
-            return children.FirstOrDefault(c => c.name == n);
-        }
-
         public IEnumerator GetEnumerator()
         {
             return children.ToList().GetEnumerator();
@@ -552,12 +416,6 @@ namespace UnityEngine
         public Vector2 pivot = new Vector2(0.5f, 0.5f);
         public Vector2 offsetMin;
         public Vector2 offsetMax;
-
-        public Vector2 anchoredPosition
-        {
-            get { return new Vector2(localPosition.x, localPosition.y); }
-            set { localPosition = new Vector3(value.x, value.y, localPosition.z); }
-        }
 
         public Rect rect
         {
@@ -582,29 +440,5 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Class)]
     public class ExecuteInEditMode : Attribute
     {
-    }
-
-    [AttributeUsage(AttributeTargets.Class)]
-    public class RequireComponent : Attribute
-    {
-        public RequireComponent(Type t)
-        {
-        }
-    }
-
-    [AttributeUsage(AttributeTargets.Field)]
-    public class HeaderAttribute : Attribute
-    {
-        public HeaderAttribute(string header)
-        {
-        }
-    }
-
-    [AttributeUsage(AttributeTargets.Field)]
-    public class RangeAttribute : Attribute
-    {
-        public RangeAttribute(float min, float max)
-        {
-        }
     }
 }

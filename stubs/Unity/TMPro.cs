@@ -7,19 +7,9 @@ using UnityEngine.UI;
 
 namespace TMPro
 {
-    public enum FontStyles
-    {
-        Normal = 0,
-        Bold = 1,
-        Italic = 2,
-        Underline = 4
-    }
-
     public class TMP_Text : MaskableGraphic
     {
         [SerializeField] protected string m_text = "";
-        public FontStyles fontStyle;
-        public float fontSize = 36;
 
         public virtual string text
         {
@@ -29,10 +19,6 @@ namespace TMPro
     }
 
     public class TextMeshProUGUI : TMP_Text
-    {
-    }
-
-    public class TextMeshPro : TMP_Text
     {
     }
 
@@ -48,8 +34,6 @@ namespace TMPro
 
         [SerializeField] string m_Text = "";
         public TMP_Text textComponent;
-        public bool richText = true;
-        public bool readOnly;
         public OnChangeEvent onValueChanged = new OnChangeEvent();
         public SubmitEvent onEndEdit = new SubmitEvent();
 
@@ -72,11 +56,6 @@ namespace TMPro
             }
         }
 
-        public bool isFocused
-        {
-            get { return InputField.Focused == (Object)this; }
-        }
-
         public void Select()
         {
             InputField.Focus(this);
@@ -88,11 +67,6 @@ namespace TMPro
         public class OptionData
         {
             public string text;
-            public Sprite image;
-
-            public OptionData()
-            {
-            }
 
             public OptionData(string text)
             {

@@ -13,7 +13,6 @@ namespace UnityEngine.UI
     public class Graphic : UIBehaviour
     {
         public Color color = Color.white;
-        public bool raycastTarget = true;
     }
 
     public class MaskableGraphic : Graphic
@@ -26,24 +25,9 @@ namespace UnityEngine.UI
         public float fillAmount = 1f;
     }
 
-    public class RawImage : MaskableGraphic
-    {
-        public Texture texture;
-    }
-
-    public enum FontStyle
-    {
-        Normal,
-        Bold,
-        Italic,
-        BoldAndItalic
-    }
-
     public class Text : MaskableGraphic
     {
         [SerializeField] string m_Text = "";
-        public FontStyle fontStyle;
-        public int fontSize = 14;
 
         public virtual string text
         {
@@ -88,11 +72,6 @@ namespace UnityEngine.UI
                 onValueChanged.Invoke(value);
             }
         }
-
-        public void SetIsOnWithoutNotify(bool value)
-        {
-            m_IsOn = value;
-        }
     }
 
     public class InputField : Selectable
@@ -100,22 +79,7 @@ namespace UnityEngine.UI
         public enum InputType
         {
             Standard,
-            AutoCorrect,
-            Password
-        }
-
-        public enum ContentType
-        {
-            Standard,
-            Autocorrected,
-            IntegerNumber,
-            DecimalNumber,
-            Alphanumeric,
-            Name,
-            EmailAddress,
-            Password,
-            Pin,
-            Custom
+            Password = 2
         }
 
         public class OnChangeEvent : UnityEvent<string>
@@ -131,10 +95,7 @@ namespace UnityEngine.UI
 
         [SerializeField] string m_Text = "";
         public InputType inputType;
-        public ContentType contentType;
-        public int characterLimit;
         public Text textComponent;
-        public Graphic placeholder;
         public OnChangeEvent onValueChanged = new OnChangeEvent();
         public SubmitEvent onEndEdit = new SubmitEvent();
 
@@ -168,19 +129,9 @@ namespace UnityEngine.UI
             pendingFocus = this;
         }
 
-        public void ActivateInputField()
-        {
-            Select();
-        }
-
         internal static void Focus(Selectable s)
         {
             pendingFocus = s;
-        }
-
-        public static Selectable Focused
-        {
-            get { return focused; }
         }
 
         internal static void ApplyFocus()
@@ -225,22 +176,9 @@ namespace UnityEngine.UI
             }
         }
 
-        public void SetValueWithoutNotify(int input)
-        {
-            m_Value = input;
-            RefreshShownValue();
-        }
-
         public void RefreshShownValue()
         {
             ShowCaption(m_Value >= 0 && m_Value < options.Count ? TextOf(options[m_Value]) : "");
-        }
-
-        public void ClearOptions()
-        {
-            options.Clear();
-            m_Value = 0;
-            RefreshShownValue();
         }
 
         public void AddOptions(List<string> list)
@@ -251,12 +189,6 @@ namespace UnityEngine.UI
             }
             RefreshShownValue();
         }
-
-        public void AddOptions(List<TOption> list)
-        {
-            options.AddRange(list);
-            RefreshShownValue();
-        }
     }
 
     public class Dropdown : DropdownBase<Dropdown.OptionData>
@@ -264,7 +196,6 @@ namespace UnityEngine.UI
         public class OptionData
         {
             public string text;
-            public Sprite image;
 
             public OptionData()
             {
@@ -297,12 +228,6 @@ namespace UnityEngine.UI
         }
     }
 
-    public class ScrollRect : UIBehaviour
-    {
-        public RectTransform content;
-        public float verticalNormalizedPosition = 1f;
-    }
-
     public class HorizontalOrVerticalLayoutGroup : UIBehaviour
     {
         public bool childControlWidth;
@@ -327,7 +252,6 @@ namespace UnityEngine
 {
     public class Canvas : Behaviour
     {
-        public float scaleFactor = 1f;
     }
 
     public class ScriptableObject : Object
