@@ -283,7 +283,9 @@ static class screen
         }
         catch (Exception e)
         {
-            output.WriteLine("error: " + (e is System.Reflection.TargetInvocationException t ? t.InnerException : e).Message);
+            Exception inner = e is System.Reflection.TargetInvocationException t ? t.InnerException : e;
+            Debug.LogException(inner);
+            output.WriteLine("error: " + inner.Message);
         }
         return true;
     }

@@ -490,10 +490,14 @@ namespace UnityEngine
     {
     }
 
+    // No sound device: it counts what it was asked to play.
     public class AudioSource : Behaviour
     {
+        public int plays;
+
         public void Play()
         {
+            plays++;
         }
     }
 
