@@ -262,12 +262,15 @@ static class screen
                     break;
                 case "click":
                     click(control(words[1]));
+                    frame();
                     break;
                 case "type":
-                    type(control(words[1]), line.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries).ElementAtOrDefault(2) ?? "");
+                    type(control(words[1]), words.Length > 2 ? words[2] : "");
+                    frame();
                     break;
                 case "pick":
                     pick(control(words[1]), int.Parse(words[2], CultureInfo.InvariantCulture));
+                    frame();
                     break;
                 case "key":
                     Input.PressKey(Enum.Parse<KeyCode>(words[1], true));
