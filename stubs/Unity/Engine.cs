@@ -429,8 +429,6 @@ namespace UnityEngine
             {
                 case null:
                     return true;
-                case CustomYieldInstruction c:
-                    return !c.keepWaiting;
                 case AsyncOperation a:
                     return a.isDone;
                 case Coroutine other:
@@ -447,11 +445,6 @@ namespace UnityEngine
                 if (co.done || co.owner.destroyed)
                 {
                     coroutines.Remove(co);
-                    continue;
-                }
-                if (co.waiting is WaitUntil wu && wu.satisfied)
-                {
-                    Step(co);
                     continue;
                 }
                 if (Ready(co))
@@ -490,18 +483,7 @@ namespace UnityEngine
                     co.stack.Push(nested);
                     continue;
                 }
-                if (y is WaitUntil u)
-                {
-                    if (u.Check())
-                    {
-                        continue;
-                    }
-                }
                 co.waiting = y;
-                if (y is AsyncOperation)
-                {
-                    co.waiting = y;
-                }
                 return;
             }
             co.done = true;
@@ -532,29 +514,20 @@ namespace UnityEngine
         }
     }
 
-    // The predicate is checked once a frame, and never again once it has returned true.
+    // Run as a nested iterator: the predicate is checked once a frame, and never again once it has
+    // returned true, since the iterator has then ended.
     public sealed class WaitUntil : CustomYieldInstruction
     {
         readonly Func<bool> predicate;
-        internal bool satisfied;
 
         public WaitUntil(Func<bool> predicate)
         {
             this.predicate = predicate;
         }
 
-        internal bool Check()
-        {
-            if (!satisfied)
-            {
-                satisfied = predicate();
-            }
-            return satisfied;
-        }
-
         public override bool keepWaiting
         {
-            get { return !Check(); }
+            get { return !predicate(); }
         }
     }
 
