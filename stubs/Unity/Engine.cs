@@ -330,13 +330,7 @@ namespace UnityEngine
                 {
                     foreach (Component c in x.components.ToList())
                     {
-                        Sleep(c, true);
-                        if (awoken.Contains(c))
-                        {
-                            Call(c, "OnDestroy");
-                        }
-                        Forget(c);
-                        c.destroyed = true;
+                        Kill(c);
                     }
                     x.destroyed = true;
                 }
@@ -353,13 +347,7 @@ namespace UnityEngine
                 {
                     return;
                 }
-                Sleep(c, true);
-                if (awoken.Contains(c))
-                {
-                    Call(c, "OnDestroy");
-                }
-                Forget(c);
-                c.destroyed = true;
+                Kill(c);
                 c.gameObject.components.Remove(c);
             }
             else
@@ -368,11 +356,18 @@ namespace UnityEngine
             }
         }
 
-        static void Forget(Component c)
+        // OnDisable and OnDestroy if it had OnEnable and Awake, then the engine forgets it.
+        static void Kill(Component c)
         {
+            Sleep(c, true);
+            if (awoken.Contains(c))
+            {
+                Call(c, "OnDestroy");
+            }
             awoken.Remove(c);
             enabled.Remove(c);
             started.Remove(c);
+            c.destroyed = true;
         }
 
         // Sends a message such as OnApplicationQuit to every live component.
