@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace UnityEngine
@@ -156,10 +157,7 @@ namespace UnityEngine.Networking
         {
             var op = new UnityWebRequestAsyncOperation();
             op.doneField = false;
-            lock (typeof(Engine))
-            {
-                Engine.RequestsInFlight++;
-            }
+            Interlocked.Increment(ref Engine.RequestsInFlight);
             Task.Run(async () =>
             {
                 try
@@ -181,7 +179,7 @@ namespace UnityEngine.Networking
                             msg.Content.Headers.TryAddWithoutValidation(h.Key, h.Value);
                         }
                     }
-                    using var cts = new System.Threading.CancellationTokenSource(TimeSpan.FromSeconds(timeout > 0 ? timeout : 100));
+                    using var cts = new CancellationTokenSource(TimeSpan.FromSeconds(timeout > 0 ? timeout : 100));
                     HttpResponseMessage resp = await client.SendAsync(msg, cts.Token);
                     responseCode = (long)resp.StatusCode;
                     downloadHandler.data = await resp.Content.ReadAsByteArrayAsync();
@@ -202,10 +200,7 @@ namespace UnityEngine.Networking
                     error = e.Message;
                 }
                 op.doneField = true;
-                lock (typeof(Engine))
-                {
-                    Engine.RequestsInFlight--;
-                }
+                Interlocked.Decrement(ref Engine.RequestsInFlight);
             });
             return op;
         }
