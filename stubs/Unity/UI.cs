@@ -126,7 +126,7 @@ namespace UnityEngine.UI
         // Focus moves at the end of the frame, as the event system does.
         public void Select()
         {
-            pendingFocus = this;
+            Focus(this);
         }
 
         internal static void Focus(Selectable s)
