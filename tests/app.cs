@@ -146,31 +146,36 @@ public sealed class app : IDisposable
         return Engine.AllObjects().Where(g => g.name == name && g.activeInHierarchy).ToArray();
     }
 
-    public T get<T>(string name)
+    // The named object, which must be on screen.
+    GameObject onscreen(string name)
     {
         GameObject go = find(name);
         Assert.True(go != null, name + " is not on screen:\n" + show());
-        return go.GetComponent<T>();
+        return go;
+    }
+
+    public T get<T>(string name)
+    {
+        return onscreen(name).GetComponent<T>();
     }
 
     public void click(string name)
     {
-        screen.click(get<Component>(name) is var c && c.GetComponent<UnityEngine.UI.Button>() != null ? c.GetComponent<UnityEngine.UI.Button>() : (Component)c.GetComponent<UnityEngine.UI.Toggle>());
+        GameObject go = onscreen(name);
+        screen.click((Component)go.GetComponent<UnityEngine.UI.Button>() ?? go.GetComponent<UnityEngine.UI.Toggle>());
         frames(1);
     }
 
     public void type(string name, string text)
     {
-        GameObject go = find(name);
-        Assert.True(go != null, name + " is not on screen:\n" + show());
+        GameObject go = onscreen(name);
         screen.type((Component)go.GetComponent<UnityEngine.UI.InputField>() ?? go.GetComponent<TMPro.TMP_InputField>(), text);
         frames(1);
     }
 
     public void pick(string name, int index)
     {
-        GameObject go = find(name);
-        Assert.True(go != null, name + " is not on screen:\n" + show());
+        GameObject go = onscreen(name);
         screen.pick((Component)go.GetComponent<UnityEngine.UI.Dropdown>() ?? go.GetComponent<TMPro.TMP_Dropdown>(), index);
         frames(1);
     }
@@ -184,8 +189,7 @@ public sealed class app : IDisposable
 
     public string text(string name)
     {
-        GameObject go = find(name);
-        Assert.True(go != null, name + " is not on screen:\n" + show());
+        GameObject go = onscreen(name);
         return go.GetComponent<UnityEngine.UI.Text>()?.text ?? go.GetComponent<TMPro.TMP_Text>()?.text
             ?? go.GetComponent<UnityEngine.UI.InputField>()?.text ?? go.GetComponent<TMPro.TMP_InputField>()?.text;
     }
