@@ -21,6 +21,7 @@ namespace UnityEngine
         static readonly List<Action> endOfFrame = new List<Action>();
         static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
         internal static bool loading;
+        static int frames;
 
         // Destroys every object and forgets every coroutine and pending action.
         public static void Reset()
@@ -265,6 +266,7 @@ namespace UnityEngine
             Time.deltaTime = deltaTime;
             Time.fixedDeltaTime = deltaTime;
             Time.time += deltaTime;
+            frames++;
             var live = AllObjects().Where(g => g.activeInHierarchy).SelectMany(g => g.components).OfType<Behaviour>()
                 .Where(b => enabled.Contains(b)).ToList();
             foreach (Behaviour b in live)
@@ -442,7 +444,7 @@ namespace UnityEngine
                     coroutines.Remove(co);
                     continue;
                 }
-                if (Ready(co))
+                if (co.frame != frames && Ready(co))
                 {
                     Step(co);
                 }
@@ -479,6 +481,7 @@ namespace UnityEngine
                     continue;
                 }
                 co.waiting = y;
+                co.frame = frames;
                 return;
             }
             co.done = true;

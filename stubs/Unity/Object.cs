@@ -429,6 +429,7 @@ namespace UnityEngine
         internal IEnumerator root;
         internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         internal object waiting;
+        internal int frame;
         internal bool done;
     }
 
