@@ -6,7 +6,6 @@
 //   server --port N [--seed FILE] [--printer-file FILE] [--log FILE]
 using System;
 using System.Collections.Generic;
-using System.Collections.Specialized;
 using System.Globalization;
 using System.IO;
 using System.Net;
@@ -152,13 +151,11 @@ public class server
                 return;
             }
 
-            // The crypted request: GET ?r=..., or the POST form field datas (urlencoded or multipart).
-            string crypted = ctx.Request.QueryString["r"] ?? ctx.Request.QueryString["datas"];
+            // The crypted request: GET ?r=..., or the urlencoded POST form field datas.
+            string crypted = ctx.Request.QueryString["r"];
             if (crypted == null && body.Length > 0)
             {
-                string type = ctx.Request.ContentType ?? "";
-                crypted = type.StartsWith("multipart/form-data", StringComparison.OrdinalIgnoreCase) ? multipartfield(type, body, "datas")
-                    : formfield(body, "datas") ?? formfield(body, "r");
+                crypted = HttpUtility.ParseQueryString(Encoding.Latin1.GetString(body))["datas"];
             }
             string answer;
             string plain = "";
@@ -199,32 +196,6 @@ public class server
         ctx.Response.ContentLength64 = bytes.Length;
         ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);
         ctx.Response.OutputStream.Close();
-    }
-
-    static string formfield(byte[] body, string name)
-    {
-        NameValueCollection form = HttpUtility.ParseQueryString(Encoding.Latin1.GetString(body));
-        return form[name];
-    }
-
-    static string multipartfield(string type, byte[] body, string name)
-    {
-        Match b = Regex.Match(type, "boundary=\"?([^\";]+)\"?", RegexOptions.IgnoreCase);
-        if (!b.Success)
-        {
-            return null;
-        }
-        Regex disposition = new Regex("name=\"?" + Regex.Escape(name) + "\"?(;|\\s*$)", RegexOptions.IgnoreCase | RegexOptions.Multiline);
-        foreach (string part in Encoding.Latin1.GetString(body).Split("--" + b.Groups[1].Value))
-        {
-            int end = part.IndexOf("\r\n\r\n", StringComparison.Ordinal);
-            if (end >= 0 && disposition.IsMatch(part.Substring(0, end)))
-            {
-                string v = part.Substring(end + 4);
-                return v.EndsWith("\r\n") ? v.Substring(0, v.Length - 2) : v;
-            }
-        }
-        return null;
     }
 
     // The OVH job body is built by string concatenation in the app, so a quote or a newline in the
