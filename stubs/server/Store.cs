@@ -732,6 +732,7 @@ public class store
                 p = args(req, 2);
                 int o = toid(p[1]);
                 List<string[]> rows = new List<string[]>();
+                string prev = "";
                 foreach (journalrow j in journal)
                 {
                     if (j.owner == o)
@@ -740,8 +741,9 @@ public class store
                         rows.Add(new string[]
                         {
                             j.id.ToString(), j.timestamp, j.md5, j.md5bis, j.ht, j.ttva, j.tva, j.ttc, j.reference, j.mp,
-                            j.spectacle, j.unic, j.reason, c, md5hex(previousmd5bis(j) + c)
+                            j.spectacle, j.unic, j.reason, c, md5hex(prev + c)
                         });
+                        prev = j.md5bis;
                     }
                 }
                 return ok(rows);
