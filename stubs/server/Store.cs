@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -323,12 +324,7 @@ public class store
         {
             case "GETOWNERS":
             {
-                List<string[]> rows = new List<string[]>();
-                foreach (owner o in owners)
-                {
-                    rows.Add(new string[] { o.id.ToString(), o.dirty.ToString(), "", "", o.name, gateway(o.brtime), gateway(o.wixtime), gateway(o.tofftime) });
-                }
-                return ok(rows);
+                return ok(owners.Select(o => new string[] { o.id.ToString(), o.dirty.ToString(), "", "", o.name, gateway(o.brtime), gateway(o.wixtime), gateway(o.tofftime) }));
             }
             case "LOGIN":
             {
@@ -350,44 +346,23 @@ public class store
             {
                 p = args(req, 2);
                 int o = toid(p[1]);
-                List<string[]> rows = new List<string[]>();
-                foreach (show x in shows)
+                return ok(shows.Where(x => x.owner == o).Select(x => new string[]
                 {
-                    if (x.owner == o)
-                    {
-                        rows.Add(new string[]
-                        {
-                            x.id.ToString(), x.name, x.company, x.dt, x.room, x.prices, x.tva, x.dauteur, x.frais, x.shortdesc,
-                            x.longdesc, "0", "0", "0", x.owner.ToString(), x.peoples, x.duree, x.infoforticket, x.capacity,
-                            x.lockuser < 0 ? "" : date(x.lockdt), x.lockuser.ToString(), x.dirty.ToString(), x.status, x.warnings
-                        });
-                    }
-                }
-                return ok(rows);
+                    x.id.ToString(), x.name, x.company, x.dt, x.room, x.prices, x.tva, x.dauteur, x.frais, x.shortdesc,
+                    x.longdesc, "0", "0", "0", x.owner.ToString(), x.peoples, x.duree, x.infoforticket, x.capacity,
+                    x.lockuser < 0 ? "" : date(x.lockdt), x.lockuser.ToString(), x.dirty.ToString(), x.status, x.warnings
+                }));
             }
             case "GETROOMS":
             {
                 // All rooms, whatever the owner: the client looks up every show's room with no check.
-                List<string[]> rows = new List<string[]>();
-                foreach (room x in rooms)
-                {
-                    rows.Add(new string[] { x.id.ToString(), x.name, x.shortname, x.capacity, x.postaladdress, x.website, x.email, x.owner, x.infoforticket });
-                }
-                return ok(rows);
+                return ok(rooms.Select(x => new string[] { x.id.ToString(), x.name, x.shortname, x.capacity, x.postaladdress, x.website, x.email, x.owner, x.infoforticket }));
             }
             case "GETCOMPANIES":
             {
                 p = args(req, 2);
                 int o = toid(p[1]);
-                List<string[]> rows = new List<string[]>();
-                foreach (company x in companies)
-                {
-                    if (x.owner == o)
-                    {
-                        rows.Add(new string[] { x.id.ToString(), x.name, x.email, x.postaladdress, x.town, x.cp, x.responsable, x.tel, x.pays });
-                    }
-                }
-                return ok(rows);
+                return ok(companies.Where(x => x.owner == o).Select(x => new string[] { x.id.ToString(), x.name, x.email, x.postaladdress, x.town, x.cp, x.responsable, x.tel, x.pays }));
             }
             case "ADDCOMPANY":
             {
@@ -417,19 +392,11 @@ public class store
             {
                 p = args(req, 2);
                 int o = toid(p[1]);
-                List<string[]> rows = new List<string[]>();
-                foreach (user u in users)
+                return ok(users.Where(u => u.owner == o).Select(u => new string[]
                 {
-                    if (u.owner == o)
-                    {
-                        rows.Add(new string[]
-                        {
-                            u.id.ToString(), u.firstname, u.lastname, u.login, u.email, u.creationdate, u.lastlogindate, u.status,
-                            u.companies, u.owners, u.rooms, u.eoudate, u.phone, u.postaladd, u.pw
-                        });
-                    }
-                }
-                return ok(rows);
+                    u.id.ToString(), u.firstname, u.lastname, u.login, u.email, u.creationdate, u.lastlogindate, u.status,
+                    u.companies, u.owners, u.rooms, u.eoudate, u.phone, u.postaladd, u.pw
+                }));
             }
             case "ADDUSER":
             {
@@ -717,15 +684,7 @@ public class store
             {
                 p = args(req, 2);
                 int o = toid(p[1]);
-                List<string[]> rows = new List<string[]>();
-                foreach (pm x in pms)
-                {
-                    if (x.owner == o)
-                    {
-                        rows.Add(new string[] { x.id.ToString(), x.title, x.colour, x.fixedvalue, x.deleted });
-                    }
-                }
-                return ok(rows);
+                return ok(pms.Where(x => x.owner == o).Select(x => new string[] { x.id.ToString(), x.title, x.colour, x.fixedvalue, x.deleted }));
             }
             case "GETTRANSACTIONS":
             {
@@ -767,15 +726,7 @@ public class store
                 need(p, 4);
                 int o = toid(p[1]);
                 Func<int, bool> sel = filter(string.Join("*", p, 2, p.Length - 3));
-                List<string[]> rows = new List<string[]>();
-                foreach (show x in shows)
-                {
-                    if (x.owner == o && sel(x.id))
-                    {
-                        rows.Add(new string[] { x.id.ToString(), x.dirty.ToString() });
-                    }
-                }
-                return ok(rows);
+                return ok(shows.Where(x => x.owner == o && sel(x.id)).Select(x => new string[] { x.id.ToString(), x.dirty.ToString() }));
             }
             case "GETOWNERDIRTYCOUNT":
             {
@@ -899,21 +850,13 @@ public class store
         s.capacity = f[14];
     }
 
-    string reserverows(Predicate<reserve> sel)
+    string reserverows(Func<reserve, bool> sel)
     {
-        List<string[]> rows = new List<string[]>();
-        foreach (reserve x in reserves)
+        return ok(reserves.Where(sel).Select(x => new string[]
         {
-            if (sel(x))
-            {
-                rows.Add(new string[]
-                {
-                    x.id.ToString(), x.showid.ToString(), x.firstname, x.lastname, x.email, x.phone, x.date, x.location,
-                    x.types, x.printed, x.tpayd, x.comment, x.origin, x.lockdt, x.lockuser.ToString(), x.scanned, x.refunded
-                });
-            }
-        }
-        return ok(rows);
+            x.id.ToString(), x.showid.ToString(), x.firstname, x.lastname, x.email, x.phone, x.date, x.location,
+            x.types, x.printed, x.tpayd, x.comment, x.origin, x.lockdt, x.lockuser.ToString(), x.scanned, x.refunded
+        }));
     }
 
     // The WHERE-like filters the callers build: "true", "showid IN (a,b)", "showid=a or showid=b",
@@ -1043,14 +986,9 @@ public class store
         return f;
     }
 
-    static string ok(List<string[]> rows)
+    static string ok(IEnumerable<string[]> rows)
     {
-        List<string> lines = new List<string>();
-        foreach (string[] row in rows)
-        {
-            lines.Add(string.Join("\x02", row));
-        }
-        return "*OKI*" + string.Join("\x01", lines);
+        return "*OKI*" + string.Join("\x01", rows.Select(row => string.Join("\x02", row)));
     }
 
     static int toid(string s)
