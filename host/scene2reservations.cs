@@ -34,8 +34,7 @@ static partial class scenes
         rl.addbutton = ui.button(header, "addreservebutton", "Ajouter une réservation").gameObject;
         UnityEventTools.AddBoolPersistentListener(rl.addbutton.GetComponent<Button>().onClick, rl.onaddreserve, false);
         rl.stats = ui.tmptext(g, "stats");
-        rl.itemsparent = ui.obj("itemsparent", reservationsobj);
-        rl.itemsparent.AddComponent<VerticalLayoutGroup>();
+        rl.itemsparent = rows(reservationsobj, "itemsparent");
         rl.contentrc = (RectTransform)rl.itemsparent.transform;
         rl.itemmodel = reserverow(g, "itemmodel", rl);
         rl.itemmodelsmall = reserverow(g, "itemmodelsmall", rl);
@@ -97,8 +96,7 @@ static partial class scenes
         ril.cloud = mr.cloud;
         rp.ril = ril;
         rp.container = ril.gameObject;
-        ril.parentitem = ui.obj("reserveitems", ril.gameObject);
-        ril.parentitem.AddComponent<VerticalLayoutGroup>();
+        ril.parentitem = rows(ril.gameObject, "reserveitems");
         ril.itemmodel = countrow(ril.gameObject);
         rp.masklist = ui.obj("masklist", g, false);
         ui.text(rp.masklist, "masktext", "Réservation imprimée : lecture seule");
