@@ -9,10 +9,8 @@ using UnityEngine.UI;
 
 static partial class scenes
 {
-    // The shows part is built here: the canvas, pcloud, dlgbox, thezoom, the wait panels,
-    // mainresrvations with its show list, filters and buttons, and the show properties panel.
-    // It creates `reservationsobj` and sets mainresrvations' cloud and dlg, then calls
-    // reservations(canvas, reservationsobj, mr), which builds the reservations part.
+    // The shows part: the canvas, pcloud, dlgbox, thezoom, the wait panels, mainresrvations with its
+    // show list, filters and buttons, and the show properties panel. reservations() builds the rest.
     static void showsandreservations()
     {
         Canvas canvas = ui.canvas("Canvas");
@@ -62,7 +60,7 @@ static partial class scenes
         mr.showpropsobj = ui.obj("showpropsobj", c, false);
         mr.showprops = showprops(mr.showpropsobj, canvas, cloud, dlg, tz, reservationsobj);
 
-        reservations(c, reservationsobj, mr);
+        reservations(c, reservationsobj, mr, tz);
     }
 
     static mainshowprops showprops(GameObject parent, Canvas canvas, pcloud cloud, dlgbox dlg, thezoom tz, GameObject reservationsobj)

@@ -6,16 +6,16 @@ using UnityEngine.UI;
 
 static partial class scenes
 {
-    // `canvas` is the scene's canvas, `reservationsobj` the panel mainresrvations shows and hides;
-    // mr.cloud and mr.dlg are set. Sets mr.RL and mr.printandpay.
-    static void reservations(GameObject canvas, GameObject reservationsobj, mainresrvations mr)
+    // `canvas` is the scene's canvas, `reservationsobj` the panel mainresrvations shows and hides,
+    // `tz` the scene's thezoom; mr.cloud and mr.dlg are set. Sets mr.RL and mr.printandpay.
+    static void reservations(GameObject canvas, GameObject reservationsobj, mainresrvations mr, thezoom tz)
     {
         var rl = ui.add<reservelist>("reservelist", reservationsobj, false);
         mr.RL = rl;
         rl.cloud = mr.cloud;
         rl.dlg = mr.dlg;
         reservelistpanel(rl, reservationsobj);
-        rl.reserveprop = reservepropspanel(canvas, reservationsobj, mr);
+        rl.reserveprop = reservepropspanel(canvas, reservationsobj, mr, tz);
         rl.pap = printandpaypanel(reservationsobj, mr, rl);
         mr.printandpay = rl.pap.gameObject;
     }
@@ -67,13 +67,13 @@ static partial class scenes
     }
 
     // The reservation form on the `reserveprop` object, inactive until the code opens it.
-    static GameObject reservepropspanel(GameObject canvas, GameObject reservationsobj, mainresrvations mr)
+    static GameObject reservepropspanel(GameObject canvas, GameObject reservationsobj, mainresrvations mr, thezoom tz)
     {
         var rp = ui.add<reserveprops>("reserveprop", reservationsobj, false);
         GameObject g = rp.gameObject;
         rp.cloud = mr.cloud;
         rp.cs = canvas.GetComponent<CanvasScaler>();
-        rp.tz = canvas.GetComponentInChildren<thezoom>(true);
+        rp.tz = tz;
         ui.text(g, "reservetitle", "Réservation");
         rp.rtfirstnametxt = (RectTransform)ui.text(g, "firstnamelabel", "Prénom").transform;
         rp.firstname = ui.input(g, "firstname");
