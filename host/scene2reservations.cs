@@ -29,6 +29,8 @@ static partial class scenes
         rl.sortfirstname = ui.button(header, "sortfirstname", "Prénom", rl.sortonfirstname).GetComponent<Image>();
         rl.sortlastname = ui.button(header, "sortlastname", "Nom", rl.sortonlastname).GetComponent<Image>();
         rl.sortnpl = ui.button(header, "sortnpl", "Places", rl.sortonplaces).GetComponent<Image>();
+        rl.uparrow = new Sprite { name = "uparrow" };
+        rl.downarrow = new Sprite { name = "downarrow" };
         ui.text(header, "searchlabel", "Rechercher");
         rl.search = ui.input(header, "search", rl.searchchanges);
         rl.addbutton = ui.button(header, "addreservebutton", "Ajouter une réservation").gameObject;
