@@ -206,6 +206,7 @@ static partial class scenes
 // calendar's date, or toggles that day in the Bitsplash picker's selection; `time` edits Time24.
 public class daygrid : MonoBehaviour
 {
+    static readonly CultureInfo fr = new CultureInfo("fr-FR");
     public Calendar cal;
     public Time24 t24;
     public InputField time;
@@ -280,7 +281,7 @@ public class daygrid : MonoBehaviour
                 time.text = t24.Time.ToString(@"hh\:mm", CultureInfo.InvariantCulture);
             }
         }
-        month.text = shown.ToString("MMMM yyyy", new CultureInfo("fr-FR"));
+        month.text = shown.ToString("MMMM yyyy", fr);
         int n = DateTime.DaysInMonth(shown.Year, shown.Month);
         for (int i = 0; i < days.Length; i++)
         {
