@@ -286,8 +286,7 @@ public class daygrid : MonoBehaviour
         for (int i = 0; i < days.Length; i++)
         {
             days[i].transform.parent.gameObject.SetActive(i < n);
-            var day = new DateTime(shown.Year, shown.Month, Math.Min(i + 1, n));
-            days[i].text = i < n && selected(day) ? "[" + (i + 1) + "]" : (i + 1).ToString();
+            days[i].text = i < n && selected(new DateTime(shown.Year, shown.Month, i + 1)) ? "[" + (i + 1) + "]" : (i + 1).ToString();
         }
     }
 }
