@@ -178,7 +178,7 @@ static partial class scenes
         return sp;
     }
 
-    // A container whose rows the code lays out one under the other.
+    // A container that lays its rows out one under the other; the code does not position them.
     static GameObject rows(GameObject parent, string name)
     {
         GameObject go = ui.obj(name, parent);
