@@ -9,10 +9,8 @@ using UnityEngine.UI;
 
 static partial class scenes
 {
-    // The shows part is built here: the canvas, pcloud, dlgbox, thezoom, the wait panels,
-    // mainresrvations with its show list, filters and buttons, and the show properties panel.
-    // It creates `reservationsobj` and sets mainresrvations' cloud and dlg, then calls
-    // reservations(canvas, reservationsobj, mr), which builds the reservations part.
+    // The shows part: the canvas, pcloud, dlgbox, thezoom, the wait panels, mainresrvations with its
+    // show list, filters and buttons, and the show properties panel. reservations() builds the rest.
     static void showsandreservations()
     {
         Canvas canvas = ui.canvas("Canvas");
@@ -62,7 +60,7 @@ static partial class scenes
         mr.showpropsobj = ui.obj("showpropsobj", c, false);
         mr.showprops = showprops(mr.showpropsobj, canvas, cloud, dlg, tz, reservationsobj);
 
-        reservations(c, reservationsobj, mr);
+        reservations(c, reservationsobj, mr, tz);
     }
 
     static mainshowprops showprops(GameObject parent, Canvas canvas, pcloud cloud, dlgbox dlg, thezoom tz, GameObject reservationsobj)
@@ -180,7 +178,7 @@ static partial class scenes
         return sp;
     }
 
-    // A container whose rows the code lays out one under the other.
+    // A container that lays its rows out one under the other; the code does not position them.
     static GameObject rows(GameObject parent, string name)
     {
         GameObject go = ui.obj(name, parent);
@@ -208,6 +206,7 @@ static partial class scenes
 // calendar's date, or toggles that day in the Bitsplash picker's selection; `time` edits Time24.
 public class daygrid : MonoBehaviour
 {
+    static readonly CultureInfo fr = new CultureInfo("fr-FR");
     public Calendar cal;
     public Time24 t24;
     public InputField time;
@@ -282,13 +281,12 @@ public class daygrid : MonoBehaviour
                 time.text = t24.Time.ToString(@"hh\:mm", CultureInfo.InvariantCulture);
             }
         }
-        month.text = shown.ToString("MMMM yyyy", new CultureInfo("fr-FR"));
+        month.text = shown.ToString("MMMM yyyy", fr);
         int n = DateTime.DaysInMonth(shown.Year, shown.Month);
         for (int i = 0; i < days.Length; i++)
         {
             days[i].transform.parent.gameObject.SetActive(i < n);
-            var day = new DateTime(shown.Year, shown.Month, Math.Min(i + 1, n));
-            days[i].text = i < n && selected(day) ? "[" + (i + 1) + "]" : (i + 1).ToString();
+            days[i].text = i < n && selected(new DateTime(shown.Year, shown.Month, i + 1)) ? "[" + (i + 1) + "]" : (i + 1).ToString();
         }
     }
 }

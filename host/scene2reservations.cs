@@ -6,16 +6,16 @@ using UnityEngine.UI;
 
 static partial class scenes
 {
-    // `canvas` is the scene's canvas, `reservationsobj` the panel mainresrvations shows and hides;
-    // mr.cloud and mr.dlg are set. Sets mr.RL and mr.printandpay.
-    static void reservations(GameObject canvas, GameObject reservationsobj, mainresrvations mr)
+    // `canvas` is the scene's canvas, `reservationsobj` the panel mainresrvations shows and hides,
+    // `tz` the scene's thezoom; mr.cloud and mr.dlg are set. Sets mr.RL and mr.printandpay.
+    static void reservations(GameObject canvas, GameObject reservationsobj, mainresrvations mr, thezoom tz)
     {
         var rl = ui.add<reservelist>("reservelist", reservationsobj, false);
         mr.RL = rl;
         rl.cloud = mr.cloud;
         rl.dlg = mr.dlg;
         reservelistpanel(rl, reservationsobj);
-        rl.reserveprop = reservepropspanel(canvas, reservationsobj, mr);
+        rl.reserveprop = reservepropspanel(canvas, reservationsobj, mr, tz);
         rl.pap = printandpaypanel(reservationsobj, mr, rl);
         mr.printandpay = rl.pap.gameObject;
     }
@@ -29,13 +29,14 @@ static partial class scenes
         rl.sortfirstname = ui.button(header, "sortfirstname", "Prénom", rl.sortonfirstname).GetComponent<Image>();
         rl.sortlastname = ui.button(header, "sortlastname", "Nom", rl.sortonlastname).GetComponent<Image>();
         rl.sortnpl = ui.button(header, "sortnpl", "Places", rl.sortonplaces).GetComponent<Image>();
+        rl.uparrow = new Sprite { name = "uparrow" };
+        rl.downarrow = new Sprite { name = "downarrow" };
         ui.text(header, "searchlabel", "Rechercher");
         rl.search = ui.input(header, "search", rl.searchchanges);
         rl.addbutton = ui.button(header, "addreservebutton", "Ajouter une réservation").gameObject;
         UnityEventTools.AddBoolPersistentListener(rl.addbutton.GetComponent<Button>().onClick, rl.onaddreserve, false);
         rl.stats = ui.tmptext(g, "stats");
-        rl.itemsparent = ui.obj("itemsparent", reservationsobj);
-        rl.itemsparent.AddComponent<VerticalLayoutGroup>();
+        rl.itemsparent = rows(reservationsobj, "itemsparent");
         rl.contentrc = (RectTransform)rl.itemsparent.transform;
         rl.itemmodel = reserverow(g, "itemmodel", rl);
         rl.itemmodelsmall = reserverow(g, "itemmodelsmall", rl);
@@ -68,13 +69,13 @@ static partial class scenes
     }
 
     // The reservation form on the `reserveprop` object, inactive until the code opens it.
-    static GameObject reservepropspanel(GameObject canvas, GameObject reservationsobj, mainresrvations mr)
+    static GameObject reservepropspanel(GameObject canvas, GameObject reservationsobj, mainresrvations mr, thezoom tz)
     {
         var rp = ui.add<reserveprops>("reserveprop", reservationsobj, false);
         GameObject g = rp.gameObject;
         rp.cloud = mr.cloud;
         rp.cs = canvas.GetComponent<CanvasScaler>();
-        rp.tz = canvas.GetComponentInChildren<thezoom>(true);
+        rp.tz = tz;
         ui.text(g, "reservetitle", "Réservation");
         rp.rtfirstnametxt = (RectTransform)ui.text(g, "firstnamelabel", "Prénom").transform;
         rp.firstname = ui.input(g, "firstname");
@@ -97,8 +98,7 @@ static partial class scenes
         ril.cloud = mr.cloud;
         rp.ril = ril;
         rp.container = ril.gameObject;
-        ril.parentitem = ui.obj("reserveitems", ril.gameObject);
-        ril.parentitem.AddComponent<VerticalLayoutGroup>();
+        ril.parentitem = rows(ril.gameObject, "reserveitems");
         ril.itemmodel = countrow(ril.gameObject);
         rp.masklist = ui.obj("masklist", g, false);
         ui.text(rp.masklist, "masktext", "Réservation imprimée : lecture seule");
