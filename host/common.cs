@@ -1,4 +1,4 @@
-// Objects that several scenes hold alike: the dialog box and the zoom buttons.
+// Objects that several scenes hold alike: the dialog box, the zoom buttons and the wait panel.
 using UnityEngine;
 
 static partial class scenes
@@ -35,5 +35,14 @@ static partial class scenes
         z.cache = ui.obj("zoomcache", parent, false);
         z.thecanvas = canvases;
         return z;
+    }
+
+    // A wait panel, inactive until the code shows it, with its text and its turning spinner.
+    static GameObject waitpanel(GameObject parent, string name)
+    {
+        GameObject wait = ui.obj(name, parent, false);
+        ui.text(wait, "waittext", "Veuillez patienter...");
+        ui.image(wait, "waiticon").gameObject.AddComponent<rotatewaiticon>();
+        return wait;
     }
 }

@@ -10,9 +10,7 @@ static partial class scenes
         GameObject c = canvas.gameObject;
         var l = c.AddComponent<global::login>();
         ui.text(c, "version").gameObject.AddComponent<updateversion>();
-        GameObject wait = ui.obj("waitpanel", c, false);
-        ui.text(wait, "waittext", "Veuillez patienter...");
-        ui.image(wait, "waiticon").gameObject.AddComponent<rotatewaiticon>();
+        GameObject wait = waitpanel(c, "waitpanel");
         l.cloud = ui.add<pcloud>("pcloud", c);
         l.cloud.waitpanel = wait;
         l.waitpanel = wait;

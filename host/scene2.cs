@@ -15,9 +15,7 @@ static partial class scenes
     {
         Canvas canvas = ui.canvas("Canvas");
         GameObject c = canvas.gameObject;
-        GameObject cloudwait = ui.obj("cloudwaitpanel", c, false);
-        ui.text(cloudwait, "cloudwaittext", "Veuillez patienter...");
-        ui.image(cloudwait, "cloudwaiticon").gameObject.AddComponent<rotatewaiticon>();
+        GameObject cloudwait = waitpanel(c, "cloudwaitpanel");
         pcloud cloud = ui.add<pcloud>("pcloud", c);
         cloud.waitpanel = cloudwait;
         dlgbox dlg = dialog(c);
@@ -53,9 +51,7 @@ static partial class scenes
         ui.button(dates, "clone2cancel", "Annuler", mr.clone2cancel);
         mr.datesselection = dates;
 
-        mr.waitpanel = ui.obj("waitpanel", c, false);
-        ui.text(mr.waitpanel, "waittext", "Veuillez patienter...");
-        ui.image(mr.waitpanel, "waiticon").gameObject.AddComponent<rotatewaiticon>();
+        mr.waitpanel = waitpanel(c, "waitpanel");
 
         mr.showpropsobj = ui.obj("showpropsobj", c, false);
         mr.showprops = showprops(mr.showpropsobj, canvas, cloud, dlg, tz, reservationsobj);

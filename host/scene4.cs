@@ -12,9 +12,7 @@ static partial class scenes
         var m = c.AddComponent<mainplanning>();
         m.cs = c.GetComponent<CanvasScaler>();
         m.cloud = ui.add<pcloud>("pcloud", c);
-        GameObject wait = ui.obj("waitpanel", c, false);
-        ui.text(wait, "waittext", "Veuillez patienter...");
-        ui.image(wait, "waiticon").gameObject.AddComponent<rotatewaiticon>();
+        GameObject wait = waitpanel(c, "waitpanel");
         m.cloud.waitpanel = wait;
         ui.button(c, "backbutton", "Retour", m.onback);
 
