@@ -3,6 +3,7 @@
 // it, with PlayerPrefs in a file of the test's own; then drives the screen as a user would.
 using System;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -205,15 +206,41 @@ public sealed class app : IDisposable
         frames(2);
     }
 
+    // `s` crypted as pcloud crypts a request.
+    public string crypt(string s)
+    {
+        string crypted = "";
+        var holder = new GameObject("crypt");
+        holder.AddComponent<pcloud>().CryptString(s, ref crypted);
+        UnityEngine.Object.DestroyImmediate(holder);
+        return crypted;
+    }
+
     // Sends one request to the server as pcloud does and returns the decoded answer.
     public string send(string command)
     {
-        string crypted = "";
-        var sender = new GameObject("sender");
-        sender.AddComponent<pcloud>().CryptString(command, ref crypted);
-        UnityEngine.Object.DestroyImmediate(sender);
         using var client = new HttpClient();
-        return client.GetStringAsync(server + "/p_/_pxyz2.php?r=" + crypted).Result;
+        return client.GetStringAsync(server + "/p_/_pxyz2.php?r=" + crypt(command)).Result;
+    }
+
+    // Adds a user of owner 1 as the users screen does; `password` is the field as stored, "secret" crypted
+    // unless given. Returns its id.
+    public int adduser(string first = "Jean", string last = "Martin", string email = "", string phone = "", string status = "",
+        string password = null)
+    {
+        string answer = send("ADDUSER*1*1*" + string.Join("\u0001", first, last, email, phone, "", status, "", "", "", password ?? crypt("secret")));
+        Assert.StartsWith("*OKI*", answer);
+        return int.Parse(answer.Substring(5));
+    }
+
+    // Adds a show of `owner` as the app's ADDSHOW does; returns its id.
+    public int addshow(string name, DateTime dt, string prices = "Plein:20:0:1:0", string tva = "5.5;20", string capacity = "",
+        string peoples = "", int room = 1, int duree = 90, string status = "", int owner = 1)
+    {
+        string answer = send("ADDSHOW*" + owner + "*1*" + string.Join("\u0001", name, "-1", dt.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture),
+            room.ToString(), prices, tva, "0", "0", "", "", owner.ToString(), peoples, duree.ToString(), "", capacity, status));
+        Assert.StartsWith("*OKI*", answer);
+        return int.Parse(answer.Substring(5));
     }
 
     public void Dispose()

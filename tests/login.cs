@@ -27,11 +27,7 @@ public class logintests
     public void a_reservation_status_sees_reservations_and_scan_only()
     {
         using var a = new app();
-        string pw = "";
-        var go = new GameObject("crypt");
-        go.AddComponent<pcloud>().CryptString("secret", ref pw);
-        Object.DestroyImmediate(go);
-        Assert.StartsWith("*OKI*", a.send("ADDUSER*1*1*Rita\u0001Resa\u0001rita@venue.example\u0001\u0001\u0001RRESA\u0001\u0001\u0001\u0001" + pw));
+        a.adduser("Rita", "Resa", "rita@venue.example", status: "RRESA");
         a.login("rita@venue.example", "secret");
         Assert.Equal(new[] { "reservbutton", "scanbutton" }, menubuttons.Where(b => a.find(b) != null));
     }

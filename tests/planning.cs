@@ -12,16 +12,6 @@ public class planningtests
     static readonly DateTime month = new DateTime(DateTime.Now.Year, DateTime.Now.Month, 1);
     static readonly CultureInfo fr = new CultureInfo("fr-FR");
 
-    // Adds a show of owner 1 through the server; returns its id.
-    static int addshow(app a, string name, DateTime dt, int duree = 90, string peoples = "", int room = 1)
-    {
-        string record = string.Join("\u0001", name, "-1", dt.ToString("yyyy-MM-dd HH:mm:ss"), room.ToString(), "Plein:20:0:1:0", "5.5",
-            "0", "0", "", "", "1", peoples, duree.ToString(), "", "", "");
-        string answer = a.send("ADDSHOW*1*1*" + record);
-        Assert.StartsWith("*OKI*", answer);
-        return int.Parse(answer.Substring(5));
-    }
-
     // Field `field` of the row whose id is `id` in a list the server answers.
     static string field(app a, string command, int id, int field)
     {
@@ -72,8 +62,8 @@ public class planningtests
         DateTime day = month.AddDays(9);
         using var a = open(s =>
         {
-            addshow(s, "La nuit des rois", day.AddHours(20.5), 90, "1:0:0:Comédien:0");
-            addshow(s, "Le cid", day.AddHours(15), 90, "1:0:0:Comédien:1");
+            s.addshow("La nuit des rois", day.AddHours(20.5), tva: "5.5", peoples: "1:0:0:Comédien:0");
+            s.addshow("Le cid", day.AddHours(15), tva: "5.5", peoples: "1:0:0:Comédien:1");
         });
         string gs = field(a, "GETROOMS*1", 1, 2);
         Assert.Equal(fr.DateTimeFormat.GetMonthName(month.Month), a.text("monthtxt").ToLower());
@@ -93,7 +83,7 @@ public class planningtests
     public void month_and_year_buttons_redraw_the_grid_from_the_loaded_lists()
     {
         DateTime next = month.AddMonths(1);
-        using var a = open(s => addshow(s, "Hamlet", next.AddDays(4).AddHours(19)));
+        using var a = open(s => s.addshow("Hamlet", next.AddDays(4).AddHours(19), tva: "5.5"));
         string gs = field(a, "GETROOMS*1", 1, 2);
         int requests = a.serverlog.Length;
         a.click("nextmonth");
@@ -119,8 +109,8 @@ public class planningtests
         DateTime day = month.AddDays(9);
         using var a = open(s =>
         {
-            addshow(s, "La nuit des rois", day.AddHours(20.5), 90, "1:0:0:Comédien:0");
-            addshow(s, "Le cid", day.AddHours(15), 0, "1:0:0:Régisseur:1");
+            s.addshow("La nuit des rois", day.AddHours(20.5), tva: "5.5", peoples: "1:0:0:Comédien:0");
+            s.addshow("Le cid", day.AddHours(15), tva: "5.5", peoples: "1:0:0:Régisseur:1", duree: 0);
         });
         string gs = field(a, "GETROOMS*1", 1, 2);
         string who = field(a, "GETPEOPLES2*1", 1, 1) + " " + field(a, "GETPEOPLES2*1", 1, 2);
@@ -144,12 +134,12 @@ public class planningtests
             + "\nroom|2|Petite salle|PS|Place:50|12 rue de l'Annexe, 75002 Paris|||1|\n";
         using var a = open(s =>
         {
-            addshow(s, "Alpha", day.AddHours(14), 60);
-            addshow(s, "Beta", day.AddHours(15), 0);
-            addshow(s, "Gamma", day.AddHours(16), 30);
-            addshow(s, "Delta", day.AddHours(16), 30, "", 2);
-            addshow(s, "Epsilon", other.AddHours(10), 60, "1:0:0:Comédien:1");
-            addshow(s, "Zeta", other.AddHours(20), 60, "1:0:0:Comédien:1", 2);
+            s.addshow("Alpha", day.AddHours(14), tva: "5.5", duree: 60);
+            s.addshow("Beta", day.AddHours(15), tva: "5.5", duree: 0);
+            s.addshow("Gamma", day.AddHours(16), tva: "5.5", duree: 30);
+            s.addshow("Delta", day.AddHours(16), tva: "5.5", room: 2, duree: 30);
+            s.addshow("Epsilon", other.AddHours(10), tva: "5.5", peoples: "1:0:0:Comédien:1", duree: 60);
+            s.addshow("Zeta", other.AddHours(20), tva: "5.5", peoples: "1:0:0:Comédien:1", room: 2, duree: 60);
         }, seed);
         string who = field(a, "GETPEOPLES2*1", 1, 1) + " " + field(a, "GETPEOPLES2*1", 1, 2);
         Assert.Equal("GS 14:00 A\n<color=red>GS 15:00 B</color>\n<color=red>GS 16:00 G</color>\nPS 16:00 D", cell(day).infos.text);
@@ -170,8 +160,8 @@ public class planningtests
         int id = 0;
         using var a = open(s =>
         {
-            addshow(s, "Premier", day.AddHours(10));
-            id = addshow(s, "Second", day.AddHours(18));
+            s.addshow("Premier", day.AddHours(10), tva: "5.5");
+            id = s.addshow("Second", day.AddHours(18), tva: "5.5");
         });
         press(a, cell(day));
         press(a, a.findall("editbutton")[1].GetComponent<Button>());
@@ -193,8 +183,8 @@ public class planningtests
         DateTime day = month.AddDays(19);
         using var a = open(s =>
         {
-            addshow(s, "Le cid", month.AddDays(3).AddHours(15));
-            addshow(s, "La nuit des rois", month.AddDays(5).AddHours(20.5));
+            s.addshow("Le cid", month.AddDays(3).AddHours(15), tva: "5.5");
+            s.addshow("La nuit des rois", month.AddDays(5).AddHours(20.5), tva: "5.5");
         });
         string gs = field(a, "GETROOMS*1", 1, 2);
         press(a, cell(day).addbutton.GetComponent<Button>());

@@ -29,13 +29,6 @@ public class reports
         return d.ToString(new CultureInfo("fr-FR"));
     }
 
-    static int addshow(app a, string name, DateTime dt, string peoples = "")
-    {
-        string answer = a.send("ADDSHOW*1*1*" + string.Join("\u0001", name, "-1", iso(dt), "1", prices, "10;20", "0", "0", "", "", "1", peoples, "90", "", "", ""));
-        Assert.StartsWith("*OKI*", answer);
-        return int.Parse(answer.Substring(5));
-    }
-
     static int addres(app a, int show, string lastname, DateTime date, string types, string printed, string tpayd = "", string from = origin)
     {
         string answer = a.send("ADDRES*1*1*" + string.Join("\u0001", show.ToString(), "Paul", lastname, "", "paul@example.org", iso(date), "", types, printed, tpayd, "", from));
@@ -83,8 +76,8 @@ public class reports
     public void ticketsandvatpershow()
     {
         using var a = new app();
-        int hamlet = addshow(a, "Hamlet", hamletdt);
-        int othello = addshow(a, "Othello", new DateTime(2025, 4, 1, 20, 30, 0));
+        int hamlet = a.addshow("Hamlet", hamletdt, prices, "10;20");
+        int othello = a.addshow("Othello", new DateTime(2025, 4, 1, 20, 30, 0), prices, "10;20");
         addres(a, hamlet, "Durand", hamletdt, "0;0;1", "1001;1002;1003");
         addres(a, hamlet, "Petit", hamletdt, "1", "0");
         addres(a, othello, "Roux", hamletdt, "0", "1004");
@@ -109,8 +102,8 @@ public class reports
     public void paymentmethodspershow()
     {
         using var a = new app(seed("pm|3|1|Chèque culture|FFA500|10|0"));
-        int hamlet = addshow(a, "Hamlet", hamletdt);
-        int macbeth = addshow(a, "Macbeth", macbethdt);
+        int hamlet = a.addshow("Hamlet", hamletdt, prices, "10;20");
+        int macbeth = a.addshow("Macbeth", macbethdt, prices, "10;20");
         addres(a, hamlet, "Durand", hamletdt, "0;1", "1;2", paid(20, 1) + ";" + paid(15, 3));
         addres(a, macbeth, "Roux", hamletdt, "0;1;0", "3;4;5", paid(31, 2) + ";" + paid(20, 3));
         string r = report(a, 2, hamletdt.Date, hamletdt.Date.AddSeconds(86399), "Fait!");
@@ -137,8 +130,8 @@ public class reports
     public void peoplepershowbypaytype()
     {
         using var a = new app(seed("user|2|1|Jean|Martin|jean@venue.example|||ACTOR||||jean"));
-        addshow(a, "Hamlet", hamletdt, "2:2:150:Comédien:0;1:0:10:Auteur:0");
-        addshow(a, "Macbeth", macbethdt, "2:1:300:Régisseur:0;1:4:50:Auteur:0");
+        a.addshow("Hamlet", hamletdt, prices, "10;20", peoples: "2:2:150:Comédien:0;1:0:10:Auteur:0");
+        a.addshow("Macbeth", macbethdt, prices, "10;20", peoples: "2:1:300:Régisseur:0;1:4:50:Auteur:0");
         string r = report(a, 4, hamletdt.Date, hamletdt.Date.AddSeconds(86399), "Fait!");
         Assert.Contains("\n\n<color=black>1 Jean Martin</color>"
             + "\n<color=blue>Macbeth 14/03/2025 15:00:00</color>\n<color=purple>Forfait 300€</color>"
@@ -152,7 +145,7 @@ public class reports
     public void takingsperday()
     {
         using var a = new app();
-        int hamlet = addshow(a, "Hamlet", hamletdt);
+        int hamlet = a.addshow("Hamlet", hamletdt, prices, "10;20");
         addres(a, hamlet, "Durand", new DateTime(2025, 3, 12, 10, 0, 0), "0;1", "1;2");
         addres(a, hamlet, "Petit", new DateTime(2025, 3, 13, 11, 0, 0), "0", "0");
         addres(a, hamlet, "Roux", new DateTime(2025, 3, 14, 18, 0, 0), "0", "3");
@@ -171,7 +164,7 @@ public class reports
     public void noresult()
     {
         using var a = new app();
-        int hamlet = addshow(a, "Hamlet", hamletdt);
+        int hamlet = a.addshow("Hamlet", hamletdt, prices, "10;20");
         addres(a, hamlet, "Durand", hamletdt, "0", "1");
         Assert.Equal("En cours...\nAucun résultat!", report(a, 0, hamletdt.Date, hamletdt.Date.AddSeconds(86399), "Aucun résultat!"));
         a.pick("type", 1);
@@ -211,7 +204,7 @@ public class reports
     public void duplicatereservations()
     {
         using var a = new app();
-        int hamlet = addshow(a, "Hamlet", hamletdt);
+        int hamlet = a.addshow("Hamlet", hamletdt, prices, "10;20");
         int first = addres(a, hamlet, "Durand", hamletdt, "0;1", "0");
         int second = addres(a, hamlet, "Durand", hamletdt, "0;1", "0", "", origin + ";admin@venue.example:11/03/2025 09:00:00");
         addres(a, hamlet, "Durand", hamletdt, "0", "0");
@@ -228,7 +221,7 @@ public class reports
     public void tariffreferences()
     {
         using var a = new app();
-        int hamlet = addshow(a, "Hamlet", hamletdt);
+        int hamlet = a.addshow("Hamlet", hamletdt, prices, "10;20");
         addres(a, hamlet, "Durand", hamletdt, "0;1", "0");
         int bad = addres(a, hamlet, "Roux", hamletdt, "2;0;-1", "0");
         string r = check(a, 2);
@@ -242,9 +235,9 @@ public class reports
     public void duplicateshows()
     {
         using var a = new app();
-        int hamlet = addshow(a, "Hamlet", hamletdt);
-        int upper = addshow(a, "HAMLET", hamletdt);
-        addshow(a, "Hamlet", hamletdt.AddDays(1));
+        int hamlet = a.addshow("Hamlet", hamletdt, prices, "10;20");
+        int upper = a.addshow("HAMLET", hamletdt, prices, "10;20");
+        a.addshow("Hamlet", hamletdt.AddDays(1), prices, "10;20");
         addres(a, hamlet, "Durand", hamletdt, "0", "0");
         string r = check(a, 3);
         Assert.Matches(@"<color=#ff0000ff>Doublon trouvé \[(Hamlet|HAMLET)\] \[" + Regex.Escape(hamletdt.ToString()) + @"\]: spectacles:(" + hamlet + " et " + upper + "|" + upper + " et " + hamlet + @")</color>\r\n", r);

@@ -14,13 +14,7 @@ public class reservationstests
     // Tariffs: Plein in category Place at VAT index 1, Réduit in Place at index 0, Table in the
     // third category at index 0 (beyond the two VAT rates as a category number).
     const string prices = "Plein:20:0:1:0;Réduit:12.5:0:0:0;Table:30:2:0:0";
-
-    static int addshow(app a, string capacity = "Place:100;Balcon:50;Table:20")
-    {
-        string dt = DateTime.Now.AddDays(30).ToString("yyyy-MM-dd") + " 20:30:00";
-        string answer = a.send("ADDSHOW*1*1*Le Misanthrope\u0001-1\u0001" + dt + "\u00011\u0001" + prices + "\u00015.5;20\u00010\u00010\u0001\u0001\u00011\u0001\u000190\u0001\u0001" + capacity + "\u0001");
-        return int.Parse(answer.Substring(5));
-    }
+    const string places = "Place:100;Balcon:50;Table:20";
 
     static int addres(app a, int show, string first, string last, string types, string comment = "")
     {
@@ -136,7 +130,7 @@ public class reservationstests
     public void the_list_shows_each_reservation_with_its_counts_buttons_and_stats_and_sorts_and_searches()
     {
         using var a = new app();
-        int show = addshow(a);
+        int show = a.addshow("Le Misanthrope", DateTime.Today.AddDays(30).AddHours(20.5), prices, capacity: places);
         addres(a, show, "Zoé", "Martin", "0;0;2", "VIP");
         int alice = addres(a, show, "Alice", "Durand", "1");
         addres(a, show, "Bob", "Albert", "0;1");
@@ -175,7 +169,7 @@ public class reservationstests
     public void add_stores_the_form_and_ok_plus_print_opens_print_and_pay_on_it()
     {
         using var a = new app();
-        int show = addshow(a);
+        int show = a.addshow("Le Misanthrope", DateTime.Today.AddDays(30).AddHours(20.5), prices, capacity: places);
         addres(a, show, "Zoé", "Martin", "0");
         open(a, 1);
         a.click("addreservebutton");
@@ -216,7 +210,7 @@ public class reservationstests
     public void edit_works_while_nothing_is_printed_and_delete_is_refused_once_a_ticket_is()
     {
         using var a = new app();
-        int show = addshow(a);
+        int show = a.addshow("Le Misanthrope", DateTime.Today.AddDays(30).AddHours(20.5), prices, capacity: places);
         int zoe = addres(a, show, "Zoé", "Martin", "0;1");
         int alice = addres(a, show, "Alice", "Durand", "0");
         int bob = addres(a, show, "Bob", "Albert", "1");
@@ -253,7 +247,7 @@ public class reservationstests
     {
         using var a = new app();
         useprinter();
-        int show = addshow(a);
+        int show = a.addshow("Le Misanthrope", DateTime.Today.AddDays(30).AddHours(20.5), prices, capacity: places);
         int id = addres(a, show, "Zoé", "Martin", "0;1;2");
         open(a, 1);
         openpap(a, "Zoé", "printandpaybutton", 3);
@@ -301,7 +295,7 @@ public class reservationstests
     {
         using var a = new app();
         useprinter();
-        int show = addshow(a);
+        int show = a.addshow("Le Misanthrope", DateTime.Today.AddDays(30).AddHours(20.5), prices, capacity: places);
         int id = addres(a, show, "Zoé", "Martin", "0;1");
         pay(a, show, id, "1001;1002", "32.5$1$2025-02-01 10:00:00$1");
         open(a, 1);
@@ -323,7 +317,7 @@ public class reservationstests
     public void refund_writes_a_negative_journal_row_then_marks_the_chosen_tickets_refunded()
     {
         using var a = new app();
-        int show = addshow(a);
+        int show = a.addshow("Le Misanthrope", DateTime.Today.AddDays(30).AddHours(20.5), prices, capacity: places);
         int id = addres(a, show, "Zoé", "Martin", "0;1");
         pay(a, show, id, "1001;1002", "32.5$1$2025-02-01 10:00:00$1");
         open(a, 1);
@@ -355,7 +349,7 @@ public class reservationstests
     public void a_clerk_with_reservation_printing_only_sees_no_add_edit_delete_or_refund()
     {
         using var a = new app(seed("user|1|1|Admin", "user|2|1|Rita|Resa|rita@venue.example|||RRESA||||secret\nuser|1|1|Admin"));
-        int show = addshow(a);
+        int show = a.addshow("Le Misanthrope", DateTime.Today.AddDays(30).AddHours(20.5), prices, capacity: places);
         int id = addres(a, show, "Zoé", "Martin", "0");
         addres(a, show, "Alice", "Durand", "1");
         pay(a, show, id, "1001", "20$1$2025-02-01 10:00:00$1");
@@ -374,7 +368,7 @@ public class reservationstests
     public void each_payment_row_fills_and_adds_to_its_own_method_when_a_deleted_one_sits_between()
     {
         using var a = new app(seed("pm|2|1|CB|1E90FF|0|0", "pm|2|1|Chèque|FFD700|0|1\npm|3|1|CB|1E90FF|5|0"));
-        int show = addshow(a);
+        int show = a.addshow("Le Misanthrope", DateTime.Today.AddDays(30).AddHours(20.5), prices, capacity: places);
         addres(a, show, "Zoé", "Martin", "0;1");
         open(a, 1);
         openpap(a, "Zoé", "printandpaybutton", 2);

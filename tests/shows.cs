@@ -11,13 +11,8 @@ public class shows
 {
     static readonly CultureInfo fr = new CultureInfo("fr-FR");
 
-    // Stores a show on the server as the app's ADDSHOW does and returns its id.
-    static int addshow(app a, string name, DateTime dt, string prices = "Plein:20:0:0:100", string tva = "5.5;20", string peoples = "", int room = 1)
-    {
-        string answer = a.send("ADDSHOW*1*1*" + string.Join("\x01", name, "-1", dt.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture),
-            room.ToString(), prices, tva, "0", "0", "", "", "1", peoples, "60", "", "Place:100", ""));
-        return int.Parse(answer.Substring(5));
-    }
+    // The one tariff of the shows put on the server.
+    const string plein = "Plein:20:0:0:100";
 
     // The owner's shows as the server holds them: one field array per show.
     static string[][] stored(app a)
@@ -78,21 +73,14 @@ public class shows
         a.frames(1);
     }
 
-    // A user of the owner, added as the users screen does; returns its id.
-    static int adduser(app a, string email, string status, string phone)
-    {
-        a.send("ADDUSER*1*1*" + string.Join("\x01", "Jean", "Martin", email, phone, "", status, "", "", "", "pw"));
-        return int.Parse(a.send("GETPEOPLES2*1").Substring(5).Split('\x01').Select(r => r.Split('\x02')).Single(u => u[4] == email)[0]);
-    }
-
     [Fact]
     public void listsshowsbydatewithroomandfilters()
     {
         using var a = new app();
         DateTime day = DateTime.Today.AddDays(3).AddHours(20);
-        addshow(a, "Hamlet", day.AddDays(2));
-        addshow(a, "Phèdre", day);
-        addshow(a, "Tartuffe", DateTime.Today.AddDays(-5).AddHours(20));
+        a.addshow("Hamlet", day.AddDays(2), plein, capacity: "Place:100", duree: 60);
+        a.addshow("Phèdre", day, plein, capacity: "Place:100", duree: 60);
+        a.addshow("Tartuffe", DateTime.Today.AddDays(-5).AddHours(20), plein, capacity: "Place:100", duree: 60);
         open(a);
         string room = a.send("GETROOMS*1").Substring(5).Split('\x01')[0].Split('\x02')[2];
         Assert.Equal(new[] { day.ToString(fr) + " " + room + " Phèdre", day.AddDays(2).ToString(fr) + " " + room + " Hamlet" }, options(a));
@@ -113,7 +101,7 @@ public class shows
     public void addsashowwithitslistsandselectsit()
     {
         using var a = new app();
-        int actor = adduser(a, "acteur@venue.example", "ACTOR", "0612345678");
+        int actor = a.adduser(email: "acteur@venue.example", phone: "0612345678", status: "ACTOR", password: "pw");
         a.send("ADDCOMPANY*1*1*" + string.Join("\x01", "Les Tréteaux", "", "", "", "", "", "", ""));
         open(a);
         a.click("addshowbutton");
@@ -182,7 +170,7 @@ public class shows
     public void editsunderthelockandcancelchangesnothing()
     {
         using var a = new app();
-        int id = addshow(a, "Bérénice", DateTime.Today.AddDays(9).AddHours(20));
+        int id = a.addshow("Bérénice", DateTime.Today.AddDays(9).AddHours(20), plein, capacity: "Place:100", duree: 60);
         open(a);
         select(a, "Bérénice");
         edit(a);
@@ -210,8 +198,8 @@ public class shows
     public void ashowlockedbyanotheruserdoesnotopen()
     {
         using var a = new app();
-        int id = addshow(a, "Britannicus", DateTime.Today.AddDays(9).AddHours(20));
-        int other = adduser(a, "regie@venue.example", "ASHOW", "");
+        int id = a.addshow("Britannicus", DateTime.Today.AddDays(9).AddHours(20), plein, capacity: "Place:100", duree: 60);
+        int other = a.adduser(email: "regie@venue.example", status: "ASHOW", password: "pw");
         a.send("LOCKSHOW*1*" + other + "*" + id);
         open(a);
         select(a, "Britannicus");
@@ -226,7 +214,7 @@ public class shows
     {
         using var a = new app();
         DateTime dt = DateTime.Today.AddDays(1).AddHours(20).AddMinutes(45);
-        addshow(a, "Cinna", dt);
+        a.addshow("Cinna", dt, plein, capacity: "Place:100", duree: 60);
         open(a);
         select(a, "Cinna");
         a.click("cloneshowbutton");
@@ -260,8 +248,8 @@ public class shows
     public void deletesashowafterconfirmation()
     {
         using var a = new app();
-        addshow(a, "Esther", DateTime.Today.AddDays(9).AddHours(20));
-        addshow(a, "Athalie", DateTime.Today.AddDays(10).AddHours(20));
+        a.addshow("Esther", DateTime.Today.AddDays(9).AddHours(20), plein, capacity: "Place:100", duree: 60);
+        a.addshow("Athalie", DateTime.Today.AddDays(10).AddHours(20), plein, capacity: "Place:100", duree: 60);
         open(a);
         select(a, "Esther");
         a.click("deleteshowbutton");
@@ -279,7 +267,7 @@ public class shows
     public void avatchangeonpaidticketsisjournaled()
     {
         using var a = new app();
-        int id = addshow(a, "Mithridate", DateTime.Today.AddDays(9).AddHours(20), "Plein:20:0:0:100;Réduit:10:0:1:100");
+        int id = a.addshow("Mithridate", DateTime.Today.AddDays(9).AddHours(20), "Plein:20:0:0:100;Réduit:10:0:1:100", capacity: "Place:100", duree: 60);
         open(a);
         select(a, "Mithridate");
         string now = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
@@ -310,11 +298,11 @@ public class shows
     public void textstheunconfirmedteamorsaysthereisnobody()
     {
         using var a = new app();
-        int actor = adduser(a, "acteur@venue.example", "ACTOR", "0612345678");
-        int regis = adduser(a, "regis@venue.example", "REGIS", "0698765432");
-        int nophone = adduser(a, "auteur@venue.example", "ACTOR", "");
-        addshow(a, "Iphigénie", DateTime.Today.AddDays(9).AddHours(20), peoples: actor + ":2:100:Comédien:0;" + regis + ":2:80:Régisseur:0;" + nophone + ":2:80:Comédien:0");
-        addshow(a, "Zaïre", DateTime.Today.AddDays(10).AddHours(20), peoples: actor + ":2:100:Comédien:1");
+        int actor = a.adduser(email: "acteur@venue.example", phone: "0612345678", status: "ACTOR", password: "pw");
+        int regis = a.adduser(email: "regis@venue.example", phone: "0698765432", status: "REGIS", password: "pw");
+        int nophone = a.adduser(email: "auteur@venue.example", status: "ACTOR", password: "pw");
+        a.addshow("Iphigénie", DateTime.Today.AddDays(9).AddHours(20), plein, capacity: "Place:100", peoples: actor + ":2:100:Comédien:0;" + regis + ":2:80:Régisseur:0;" + nophone + ":2:80:Comédien:0", duree: 60);
+        a.addshow("Zaïre", DateTime.Today.AddDays(10).AddHours(20), plein, capacity: "Place:100", peoples: actor + ":2:100:Comédien:1", duree: 60);
         open(a);
         select(a, "Zaïre");
         edit(a);

@@ -14,32 +14,15 @@ public class statistics
 
     const string template0 = "1;contrat envoyé;B;120;;;2;contrat reçu signé et vérifié;b;120;1;;3;contrat envoyé signé;B;120;2;;4;caisse vérifiée;A;3;;;5;stats envoyées;A;3;4;;6;facture reçue;a;7;5;;7;paiement effectué;A;3;6;;8;déclaration des droits;A;4;3;;9;facture droits reçue;a;4;8;;10;droits payés;a;4;8;;";
 
-    // A show of the owner, in the owner's room (room 1 for owner 1, room 2 for owner 2); returns its id.
-    static int addshow(app a, string name, DateTime dt, string capacity = "Place:10;Repas:10;Boisson:10", string peoples = "", string status = "", int owner = 1)
-    {
-        string r = a.send("ADDSHOW*" + owner + "*1*" + string.Join("\u0001", name, "-1", dt.ToString("yyyy-MM-dd HH:mm:ss"), owner.ToString(),
-            "Plein:20:0:1:0;Repas:15:1:1:0;Boisson:5:2:1:0", "5.5;20", "0", "0", "", "", owner.ToString(), peoples, "90", "", capacity, status));
-        Assert.StartsWith("*OKI*", r);
-        return int.Parse(r.Substring(5));
-    }
+    // The tariffs and capacity of the shows put on the server (an owner's show goes in the owner's room).
+    const string prices = "Plein:20:0:1:0;Repas:15:1:1:0;Boisson:5:2:1:0";
+    const string places = "Place:10;Repas:10;Boisson:10";
 
     static void addres(app a, int showid, string types, DateTime date)
     {
         string printed = string.Join(";", types.Split(';').Select(t => "0"));
         Assert.StartsWith("*OKI*", a.send("ADDRES*1*1*" + string.Join("\u0001", showid.ToString(), "Jean", "Client", "", "jean@example.org",
             date.ToString("yyyy-MM-dd HH:mm:ss"), "", types, printed, "", "", "jean@example.org:" + date.ToString("dd/MM/yyyy HH:mm:ss"))));
-    }
-
-    // A user of owner 1; returns its id.
-    static int adduser(app a, string first, string email, string phone, string status)
-    {
-        string pw = "";
-        var go = new GameObject("crypt");
-        go.AddComponent<pcloud>().CryptString("secret", ref pw);
-        UnityEngine.Object.DestroyImmediate(go);
-        Assert.StartsWith("*OKI*", a.send("ADDUSER*1*1*" + string.Join("\u0001", first, "Martin", email, phone, "", status, "", "", "", pw)));
-        string row = a.send("GETPEOPLES2*1").Substring(5).Split('\u0001').First(r => r.Split('\u0002')[4] == email);
-        return int.Parse(row.Split('\u0002')[0]);
     }
 
     static string[] showrow(app a, int id)
@@ -82,8 +65,8 @@ public class statistics
     {
         using var a = new app();
         DateTime tomorrow = DateTime.Today.AddDays(1).AddHours(20.5);
-        int alpha = addshow(a, "Alpha", tomorrow);
-        addshow(a, "Beta", tomorrow.AddDays(1), "Place:10", "", template0.Replace("1;contrat envoyé;B;120;;;", "1;contrat envoyé;B;120;;1$01/12/2026 10:00:00$admin@venue.example;"));
+        int alpha = a.addshow("Alpha", tomorrow, prices, capacity: places);
+        a.addshow("Beta", tomorrow.AddDays(1), prices, capacity: "Place:10", status: template0.Replace("1;contrat envoyé;B;120;;;", "1;contrat envoyé;B;120;;1$01/12/2026 10:00:00$admin@venue.example;"));
         DateTime recent = DateTime.Now.AddMinutes(-2);
         DateTime older = DateTime.Now.AddHours(-30);
         addres(a, alpha, "0;0;1", recent);
@@ -156,8 +139,8 @@ public class statistics
         using var a = new app();
         DateTime d1 = DateTime.Today.AddDays(1).AddHours(20);
         DateTime d2 = DateTime.Today.AddDays(20).AddHours(20);
-        addshow(a, "Alpha", d1);
-        addshow(a, "Beta", d2);
+        a.addshow("Alpha", d1, prices, capacity: places);
+        a.addshow("Beta", d2, prices, capacity: places);
         board(a);
         Assert.Equal(new[] { "Alpha" }, names(a));
         a.type("enddatefilter", d2.ToString("dd/MM/yyyy 23:00"));
@@ -197,7 +180,7 @@ public class statistics
     public void a_booking_made_elsewhere_redraws_its_show_at_the_next_scan()
     {
         using var a = new app();
-        int alpha = addshow(a, "Alpha", DateTime.Today.AddDays(1).AddHours(20));
+        int alpha = a.addshow("Alpha", DateTime.Today.AddDays(1).AddHours(20), prices, capacity: places);
         addres(a, alpha, "0", DateTime.Now.AddHours(-1));
         board(a);
         oneshowitemref t = tile(a, "Alpha");
@@ -230,8 +213,8 @@ public class statistics
     public void the_status_checklist_takes_a_template_then_stores_ticked_steps_and_people()
     {
         using var a = new app();
-        int paul = adduser(a, "Paul", "paul@example.org", "0612345678", "ACTOR");
-        int alpha = addshow(a, "Alpha", DateTime.Today.AddDays(1).AddHours(20), "Place:10", paul + ":0:25:Comédien:0");
+        int paul = a.adduser("Paul", email: "paul@example.org", phone: "0612345678", status: "ACTOR");
+        int alpha = a.addshow("Alpha", DateTime.Today.AddDays(1).AddHours(20), prices, capacity: "Place:10", peoples: paul + ":0:25:Comédien:0");
         board(a);
         editstatus(a, "Alpha");
         Assert.StartsWith("Alpha GS ", a.text("selectstatshowinfos"));
@@ -265,10 +248,10 @@ public class statistics
     public void a_step_prepares_an_sms_or_an_email_that_send_posts_and_ticks_and_cancel_drops()
     {
         using var a = new app();
-        int paul = adduser(a, "Paul", "paul@example.org", "0612345678", "ACTOR");
-        int lea = adduser(a, "Léa", "lea@example.org", "", "REGIS");
+        int paul = a.adduser("Paul", email: "paul@example.org", phone: "0612345678", status: "ACTOR");
+        int lea = a.adduser("Léa", email: "lea@example.org", status: "REGIS");
         string status = step1 + ";2;stats envoyées (si pas cachet);A;3;;;";
-        int alpha = addshow(a, "Alpha", DateTime.Today.AddDays(1).AddHours(20), "Place:10", paul + ":0:25:Comédien:0;" + lea + ":0:25:Régisseur:0", status);
+        int alpha = a.addshow("Alpha", DateTime.Today.AddDays(1).AddHours(20), prices, capacity: "Place:10", peoples: paul + ":0:25:Comédien:0;" + lea + ":0:25:Régisseur:0", status: status);
         board(a);
         editstatus(a, "Alpha");
         refstatitem2 p = people(a)[0];
@@ -309,10 +292,10 @@ public class statistics
     public void the_history_text_lists_every_entry_with_its_own_date_and_sender()
     {
         using var a = new app();
-        int paul = adduser(a, "Paul", "paul@example.org", "", "ACTOR");
+        int paul = a.adduser("Paul", email: "paul@example.org", status: "ACTOR");
         string status = step1 + "2$01/12/2026 10:00:00$a@example.org$0$02/12/2026 11:00:00$b@example.org;"
             + "2;caisse vérifiée;A;3;;0$03/12/2026 12:00:00$c@example.org$1$04/12/2026 13:00:00$d@example.org;";
-        addshow(a, "Alpha", DateTime.Today.AddDays(1).AddHours(20), "Place:10", paul + ":0:25:Comédien:0", status);
+        a.addshow("Alpha", DateTime.Today.AddDays(1).AddHours(20), prices, capacity: "Place:10", peoples: paul + ":0:25:Comédien:0", status: status);
         board(a);
         editstatus(a, "Alpha");
         Assert.Equal("01/12/2026 10:00:00 a@example.org 02/12/2026 11:00:00 b@example.org ", step(a, step1.Split(';')[1]).histo.text);
@@ -365,9 +348,9 @@ public class statistics
     public void a_category_at_90_percent_alerts_stats_users_by_sms_once_per_level()
     {
         using var a = new app();
-        adduser(a, "Sam", "sam@example.org", "0699999999", "STATS");
-        adduser(a, "Tom", "tom@example.org", "0688888888", "RRESA");
-        int gamma = addshow(a, "Gamma", DateTime.Today.AddDays(1).AddHours(20), "Place:10");
+        a.adduser("Sam", email: "sam@example.org", phone: "0699999999", status: "STATS");
+        a.adduser("Tom", email: "tom@example.org", phone: "0688888888", status: "RRESA");
+        int gamma = a.addshow("Gamma", DateTime.Today.AddDays(1).AddHours(20), prices, capacity: "Place:10");
         addres(a, gamma, "0;0;0;0;0;0;0;0;0", DateTime.Now.AddHours(-1));
         board(a);
         a.until(() => showrow(a, gamma)[23] == "1");
@@ -393,8 +376,8 @@ public class statistics
             + "\nowner|2|Théâtre Deux|now|now|now\nroom|2|Petite salle|PS|Place:50||||2|\nuser|2|1|Olga|Scan|olga@venue.example|||STATS;SCANALLOWNERS||||olga\n";
         using var a = new app(seed);
         DateTime d = DateTime.Today.AddDays(1).AddHours(20);
-        addshow(a, "Alpha", d);
-        addshow(a, "Beta", d, "", "", "", 2);
+        a.addshow("Alpha", d, prices, capacity: places);
+        a.addshow("Beta", d, prices, room: 2, owner: 2);
         board(a, "olga@venue.example", "olga");
         Assert.Equal(new[] { "Alpha" }, names(a));
         Dropdown owners = a.get<Dropdown>("ddownerslist");
@@ -415,8 +398,8 @@ public class statistics
     {
         using var a = new app();
         DateTime d = DateTime.Today.AddDays(1).AddHours(20);
-        addshow(a, "Alpha", d);
-        int beta = addshow(a, "Beta", d.AddHours(1));
+        a.addshow("Alpha", d, prices, capacity: places);
+        int beta = a.addshow("Beta", d.AddHours(1), prices, capacity: places);
         board(a);
         GameObject content = a.find("content");
         click(tile(a, "Beta").GetComponentInChildren<Button>());

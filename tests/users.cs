@@ -6,25 +6,11 @@ using Xunit;
 
 public class users
 {
-    static string crypt(string s)
-    {
-        string crypted = "";
-        var holder = new GameObject("crypt");
-        holder.AddComponent<pcloud>().CryptString(s, ref crypted, 0);
-        Object.DestroyImmediate(holder);
-        return crypted;
-    }
-
     static string decrypt(string s)
     {
         string clear = "";
         pcloud.DecryptString(s, ref clear);
         return clear;
-    }
-
-    static void adduser(app a, string first, string last, string email, string phone, string status)
-    {
-        Assert.StartsWith("*OKI*", a.send("ADDUSER*1*1*" + string.Join("\u0001", first, last, email, phone, "", status, "", "", "", crypt("123456"))));
     }
 
     // The stored users as field arrays (GETPEOPLES2 layout).
@@ -63,8 +49,8 @@ public class users
     public void list()
     {
         using var a = new app();
-        adduser(a, "Zoé", "Adam", "zoe@venue.example", "0600000001", "STATS");
-        adduser(a, "alice", "Zed", "alice@venue.example", "0600000002", "RRESA;ACTOR");
+        a.adduser("Zoé", "Adam", "zoe@venue.example", "0600000001", "STATS", a.crypt("123456"));
+        a.adduser("alice", "Zed", "alice@venue.example", "0600000002", "RRESA;ACTOR", a.crypt("123456"));
         open(a);
         userlistref alice = row("alice");
         userlistref zoe = row("Zoé");
@@ -156,7 +142,7 @@ public class users
         using var a = new app();
         foreach (string code in codes)
         {
-            adduser(a, code, "Test", code.ToLowerInvariant() + "@venue.example", "", code);
+            a.adduser(code, "Test", code.ToLowerInvariant() + "@venue.example", "", code, a.crypt("123456"));
         }
         open(a);
         foreach (string code in codes)
