@@ -11,7 +11,7 @@ public class logintests
     static readonly string[] menubuttons = { "reservbutton", "userbutton", "planbutton", "statsbutton", "stats2button", "maintbutton", "scanbutton", "companiesbutton" };
 
     [Fact]
-    public void login_reaches_the_menu_with_the_owner_and_the_buttons_of_the_status()
+    public void loginreachesthemenuwiththeownerandthebuttonsofthestatus()
     {
         using var a = new app();
         a.type("id", "admin@venue.example");
@@ -24,7 +24,7 @@ public class logintests
     }
 
     [Fact]
-    public void a_reservation_status_sees_reservations_and_scan_only()
+    public void areservationstatusseesreservationsandscanonly()
     {
         using var a = new app();
         a.adduser("Rita", "Resa", "rita@venue.example", status: "RRESA");
@@ -33,7 +33,7 @@ public class logintests
     }
 
     [Fact]
-    public void a_wrong_password_an_empty_field_and_a_stopped_server_each_keep_the_login()
+    public void awrongpasswordanemptyfieldandastoppedservereachkeepthelogin()
     {
         using var a = new app();
         a.type("id", "admin@venue.example");
@@ -52,7 +52,7 @@ public class logintests
     }
 
     [Fact]
-    public void remember_me_fills_both_fields_at_the_next_start_only_when_on()
+    public void remembermefillsbothfieldsatthenextstartonlywhenon()
     {
         using var a = new app();
         a.type("id", "admin@venue.example");
@@ -75,7 +75,7 @@ public class logintests
     }
 
     [Fact]
-    public void show_password_switches_the_input_type_both_ways()
+    public void showpasswordswitchestheinputtypebothways()
     {
         using var a = new app();
         a.type("password", "admin");
@@ -87,7 +87,7 @@ public class logintests
     }
 
     [Fact]
-    public void each_menu_button_loads_its_scene_and_home_returns_to_the_login()
+    public void eachmenubuttonloadsitssceneandhomereturnstothelogin()
     {
         using var a = new app();
         a.login();
@@ -106,7 +106,7 @@ public class logintests
     }
 
     [Fact]
-    public void the_printer_setup_is_kept_and_the_test_print_reaches_the_printer()
+    public void theprintersetupiskeptandthetestprintreachestheprinter()
     {
         using var a = new app();
         a.login();

@@ -57,7 +57,7 @@ public class planningtests
     }
 
     [Fact]
-    public void the_month_grid_starts_on_monday_with_short_lines_orange_when_unconfirmed()
+    public void themonthgridstartsonmondaywithshortlinesorangewhenunconfirmed()
     {
         DateTime day = month.AddDays(9);
         using var a = open(s =>
@@ -80,7 +80,7 @@ public class planningtests
     }
 
     [Fact]
-    public void month_and_year_buttons_redraw_the_grid_from_the_loaded_lists()
+    public void monthandyearbuttonsredrawthegridfromtheloadedlists()
     {
         DateTime next = month.AddMonths(1);
         using var a = open(s => s.addshow("Hamlet", next.AddDays(4).AddHours(19), tva: "5.5"));
@@ -104,7 +104,7 @@ public class planningtests
     }
 
     [Fact]
-    public void selecting_a_day_lists_its_shows_with_long_text_and_comments()
+    public void selectingadaylistsitsshowswithlongtextandcomments()
     {
         DateTime day = month.AddDays(9);
         using var a = open(s =>
@@ -126,7 +126,7 @@ public class planningtests
     }
 
     [Fact]
-    public void overlaps_in_one_room_and_a_team_member_in_two_places_turn_red()
+    public void overlapsinoneroomandateammemberintwoplacesturnred()
     {
         DateTime day = month.AddDays(11);
         DateTime other = day.AddDays(1);
@@ -154,7 +154,7 @@ public class planningtests
     }
 
     [Fact]
-    public void a_listed_show_edit_button_opens_its_properties_on_top_and_the_calendar_reloads_after()
+    public void alistedshoweditbuttonopensitspropertiesontopandthecalendarreloadsafter()
     {
         DateTime day = month.AddDays(2);
         int id = 0;
@@ -178,7 +178,7 @@ public class planningtests
     }
 
     [Fact]
-    public void the_add_button_lists_the_shows_by_name_and_ok_adds_a_clone_on_that_day()
+    public void theaddbuttonliststheshowsbynameandokaddsacloneonthatday()
     {
         DateTime day = month.AddDays(19);
         using var a = open(s =>

@@ -127,7 +127,7 @@ public class reservationstests
     static readonly byte[] raster = { 29, 118, 48, 51 };
 
     [Fact]
-    public void the_list_shows_each_reservation_with_its_counts_buttons_and_stats_and_sorts_and_searches()
+    public void thelistshowseachreservationwithitscountsbuttonsandstatsandsortsandsearches()
     {
         using var a = new app();
         int show = a.addshow("Le Misanthrope", DateTime.Today.AddDays(30).AddHours(20.5), prices, capacity: places);
@@ -166,7 +166,7 @@ public class reservationstests
     }
 
     [Fact]
-    public void add_stores_the_form_and_ok_plus_print_opens_print_and_pay_on_it()
+    public void addstorestheformandokplusprintopensprintandpayonit()
     {
         using var a = new app();
         int show = a.addshow("Le Misanthrope", DateTime.Today.AddDays(30).AddHours(20.5), prices, capacity: places);
@@ -207,7 +207,7 @@ public class reservationstests
     }
 
     [Fact]
-    public void edit_works_while_nothing_is_printed_and_delete_is_refused_once_a_ticket_is()
+    public void editworkswhilenothingisprintedanddeleteisrefusedonceaticketis()
     {
         using var a = new app();
         int show = a.addshow("Le Misanthrope", DateTime.Today.AddDays(30).AddHours(20.5), prices, capacity: places);
@@ -243,7 +243,7 @@ public class reservationstests
     }
 
     [Fact]
-    public void print_and_pay_allocates_numbers_writes_the_journal_prints_each_ticket_and_stores_payment_and_scan()
+    public void printandpayallocatesnumberswritesthejournalprintseachticketandstorespaymentandscan()
     {
         using var a = new app();
         useprinter();
@@ -291,7 +291,7 @@ public class reservationstests
     }
 
     [Fact]
-    public void reprint_prints_the_chosen_tickets_again_with_their_stored_numbers()
+    public void reprintprintsthechosenticketsagainwiththeirstorednumbers()
     {
         using var a = new app();
         useprinter();
@@ -314,7 +314,7 @@ public class reservationstests
     }
 
     [Fact]
-    public void refund_writes_a_negative_journal_row_then_marks_the_chosen_tickets_refunded()
+    public void refundwritesanegativejournalrowthenmarksthechosenticketsrefunded()
     {
         using var a = new app();
         int show = a.addshow("Le Misanthrope", DateTime.Today.AddDays(30).AddHours(20.5), prices, capacity: places);
@@ -346,7 +346,7 @@ public class reservationstests
     }
 
     [Fact]
-    public void a_clerk_with_reservation_printing_only_sees_no_add_edit_delete_or_refund()
+    public void aclerkwithreservationprintingonlyseesnoaddeditdeleteorrefund()
     {
         using var a = new app(seed("user|1|1|Admin", "user|2|1|Rita|Resa|rita@venue.example|||RRESA||||secret\nuser|1|1|Admin"));
         int show = a.addshow("Le Misanthrope", DateTime.Today.AddDays(30).AddHours(20.5), prices, capacity: places);
@@ -365,7 +365,7 @@ public class reservationstests
     }
 
     [Fact]
-    public void each_payment_row_fills_and_adds_to_its_own_method_when_a_deleted_one_sits_between()
+    public void eachpaymentrowfillsandaddstoitsownmethodwhenadeletedonesitsbetween()
     {
         using var a = new app(seed("pm|2|1|CB|1E90FF|0|0", "pm|2|1|Chèque|FFD700|0|1\npm|3|1|CB|1E90FF|5|0"));
         int show = a.addshow("Le Misanthrope", DateTime.Today.AddDays(30).AddHours(20.5), prices, capacity: places);

@@ -17,7 +17,7 @@ public class smalltests
     }
 
     [Fact]
-    public void the_scan_screen_reports_a_desktop_without_webcam_and_shows_the_qr_texture()
+    public void thescanscreenreportsadesktopwithoutwebcamandshowstheqrtexture()
     {
         using var a = new app();
         a.login();
@@ -28,7 +28,7 @@ public class smalltests
     }
 
     [Fact]
-    public void local_mode_writes_and_reads_a_global_keeps_its_objects_and_going_remote_destroys_them()
+    public void localmodewritesandreadsaglobalkeepsitsobjectsandgoingremotedestroysthem()
     {
         using var a = new app();
         a.pick("servermodedd", 1);
@@ -50,7 +50,7 @@ public class smalltests
     }
 
     [Fact]
-    public void each_test_request_reports_once_and_a_request_sent_while_one_is_in_flight_reports_nothing()
+    public void eachtestrequestreportsonceandarequestsentwhileoneisinflightreportsnothing()
     {
         using var a = new app();
         a.pick("servermodedd", 1);
@@ -69,7 +69,7 @@ public class smalltests
     }
 
     [Fact]
-    public void the_zoom_buttons_change_every_listed_canvas_and_zoom_in_stops_at_width_400()
+    public void thezoombuttonschangeeverylistedcanvasandzoominstopsatwidth400()
     {
         using var a = new app();
         a.login();
@@ -91,7 +91,7 @@ public class smalltests
     }
 
     [Fact]
-    public void the_spinner_turns_while_waiting_the_clock_and_version_show_and_the_rotating_graphic_turns()
+    public void thespinnerturnswhilewaitingtheclockandversionshowandtherotatinggraphicturns()
     {
         using var a = new app();
         Assert.Equal(Application.productName + " " + Application.version, a.text("version"));

@@ -61,7 +61,7 @@ public class statistics
     }
 
     [Fact]
-    public void the_board_shows_days_tiles_totals_last_bookings_chart_and_gateways()
+    public void theboardshowsdaystilestotalslastbookingschartandgateways()
     {
         using var a = new app();
         DateTime tomorrow = DateTime.Today.AddDays(1).AddHours(20.5);
@@ -134,7 +134,7 @@ public class statistics
     }
 
     [Fact]
-    public void filters_and_presets_reload_the_board()
+    public void filtersandpresetsreloadtheboard()
     {
         using var a = new app();
         DateTime d1 = DateTime.Today.AddDays(1).AddHours(20);
@@ -177,7 +177,7 @@ public class statistics
     }
 
     [Fact]
-    public void a_booking_made_elsewhere_redraws_its_show_at_the_next_scan()
+    public void abookingmadeelsewhereredrawsitsshowatthenextscan()
     {
         using var a = new app();
         int alpha = a.addshow("Alpha", DateTime.Today.AddDays(1).AddHours(20), prices, capacity: places);
@@ -210,7 +210,7 @@ public class statistics
     const string step1 = "1;devis (ou contrat et déclaration pour cachet demandée) et dispos demandés;B;120;;";
 
     [Fact]
-    public void the_status_checklist_takes_a_template_then_stores_ticked_steps_and_people()
+    public void thestatuschecklisttakesatemplatethenstorestickedstepsandpeople()
     {
         using var a = new app();
         int paul = a.adduser("Paul", email: "paul@example.org", phone: "0612345678", status: "ACTOR");
@@ -245,7 +245,7 @@ public class statistics
     }
 
     [Fact]
-    public void a_step_prepares_an_sms_or_an_email_that_send_posts_and_ticks_and_cancel_drops()
+    public void asteppreparesansmsoranemailthatsendpostsandticksandcanceldrops()
     {
         using var a = new app();
         int paul = a.adduser("Paul", email: "paul@example.org", phone: "0612345678", status: "ACTOR");
@@ -289,7 +289,7 @@ public class statistics
     }
 
     [Fact]
-    public void the_history_text_lists_every_entry_with_its_own_date_and_sender()
+    public void thehistorytextlistseveryentrywithitsowndateandsender()
     {
         using var a = new app();
         int paul = a.adduser("Paul", email: "paul@example.org", status: "ACTOR");
@@ -318,7 +318,7 @@ public class statistics
     }
 
     [Fact]
-    public void this_week_and_next_week_run_from_monday_to_sunday_on_a_sunday_too()
+    public void thisweekandnextweekrunfrommondaytosundayonasundaytoo()
     {
         string tz = Environment.GetEnvironmentVariable("TZ");
         try
@@ -345,7 +345,7 @@ public class statistics
     }
 
     [Fact]
-    public void a_category_at_90_percent_alerts_stats_users_by_sms_once_per_level()
+    public void acategoryat90percentalertsstatsusersbysmsonceperlevel()
     {
         using var a = new app();
         a.adduser("Sam", email: "sam@example.org", phone: "0699999999", status: "STATS");
@@ -370,7 +370,7 @@ public class statistics
     }
 
     [Fact]
-    public void a_scanallowners_user_switches_owner_and_back_restores_the_login_owner()
+    public void ascanallownersuserswitchesownerandbackrestorestheloginowner()
     {
         string seed = System.IO.File.ReadAllText(System.IO.Path.Combine(app.root, "stubs", "server", "seed.txt"))
             + "\nowner|2|Théâtre Deux|now|now|now\nroom|2|Petite salle|PS|Place:50||||2|\nuser|2|1|Olga|Scan|olga@venue.example|||STATS;SCANALLOWNERS||||olga\n";
@@ -394,7 +394,7 @@ public class statistics
     }
 
     [Fact]
-    public void a_tile_opens_its_show_over_the_board_which_reloads_after_and_scene_2_opened_later_stays()
+    public void atileopensitsshowovertheboardwhichreloadsafterandscene2openedlaterstays()
     {
         using var a = new app();
         DateTime d = DateTime.Today.AddDays(1).AddHours(20);
