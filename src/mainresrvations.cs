@@ -596,8 +596,8 @@ public class mainresrvations : MonoBehaviour
             int i = updateingtvaforashow_resapos;
             {
                 // printed, refunded and types are parallel ';' lists indexed by ticket. A
-                // non-empty printed slot holds the ticket id. A refunded slot equal to "1"
-                // excludes the ticket.
+                // printed slot other than "" and "0" holds the ticket id. A refunded slot equal
+                // to "1" excludes the ticket.
                 string[] pritab = cloud.p_reserves[i].printed.Split(';');
                 string[] reftab = cloud.p_reserves[i].refunded.Split(';');
                 string[] typtab = cloud.p_reserves[i].types.Split(';');
@@ -611,7 +611,7 @@ public class mainresrvations : MonoBehaviour
                 for (int j = 0;j < typtab.Length; j++)
                 {
                     int tarif = -1;
-                    if (pritab.Length > j && pritab[j] != "")
+                    if (pritab.Length > j && pritab[j] != "" && pritab[j] != "0")
                     {
                         if(!int.TryParse(typtab[j], out tarif))
                         {
@@ -820,7 +820,7 @@ public class mainresrvations : MonoBehaviour
                 for (int j = 0; j < typtab.Length; j++)
                 {
                     int tarif = -1;
-                    if (pritab.Length > j && pritab[j] != "")
+                    if (pritab.Length > j && pritab[j] != "" && pritab[j] != "0")
                     {
                         
                         if (!int.TryParse(typtab[j], out tarif))

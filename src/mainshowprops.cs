@@ -181,18 +181,12 @@ public class mainshowprops : MonoBehaviour
 
 	public void onok()
 	{
-		// Any field that fails to parse aborts the save silently. Fields assigned before that
-		// point, including oldprices and prices, keep their new values.
+		// Any field that fails to parse aborts the save silently, before the name, prices, VAT
+		// rates, team and categories are assigned, so oldprices and prices keep their values.
 		if (!DateTime.TryParse(dt.text, new CultureInfo("fr-FR"), DateTimeStyles.None, out theshow.dt))
 		{
 			return;
 		}
-		theshow.showname = showname.text;
-		oldprices = theshow.prices;
-        theshow.prices = pl.getuis();
-		theshow.tva = tl.saves;
-		theshow.peoples = tlist.getuis();
-		theshow.capacity = cacl.getuis();
 		if(!double.TryParse(dauteur.text.Replace(',', '.'),  NumberStyles.Any, CultureInfo.InvariantCulture, out theshow.dauteur))
 		{
 			return;
@@ -207,6 +201,12 @@ public class mainshowprops : MonoBehaviour
 		{
 			return;
 		}
+		theshow.showname = showname.text;
+		oldprices = theshow.prices;
+        theshow.prices = pl.getuis();
+		theshow.tva = tl.saves;
+		theshow.peoples = tlist.getuis();
+		theshow.capacity = cacl.getuis();
 		theshow.infoforticket = infosfortickets.text;
 		theshow.shortdesc = shortdesc.text;
 		theshow.longdesc = longdesc.text;
@@ -654,8 +654,8 @@ public class mainshowprops : MonoBehaviour
 		{
 			// Each team entry is fields joined by ':' and entries are joined by ';'. Field 0 is
 			// the user id, field 3 the role and field 4 the confirmed flag. An entry with fewer
-			// than 5 fields throws here.
-			string[] pts = theshow.peoples.Split(';');
+			// than 5 fields throws here; an empty team has no entry.
+			string[] pts = theshow.peoples.Split(';', StringSplitOptions.RemoveEmptyEntries);
 			string txt = "";
 			int cpt2send = 0;
 			for(int i = 0;i < pts.Length;i++)

@@ -267,6 +267,9 @@ public class reserveprops : MonoBehaviour
 
     public void moveres()
     {
-
+        if (showdd.value > 0)
+        {
+            thereserve.showid = cloud.p_shows[ddindexs[showdd.value - 1]].id;
+        }
     }
 }

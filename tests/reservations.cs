@@ -243,6 +243,22 @@ public class reservationstests
     }
 
     [Fact]
+    public void movingareservationlistsitunderthepickedshow()
+    {
+        using var a = new app();
+        int show = a.addshow("Le Misanthrope", DateTime.Today.AddDays(30).AddHours(20.5), prices, capacity: places);
+        int other = a.addshow("Dom Juan", DateTime.Today.AddDays(31).AddHours(20.5), prices, capacity: places);
+        int zoe = addres(a, show, "Zoé", "Martin", "0;1");
+        open(a, 1);
+        press(a, child(row(a, "Zoé"), "editbutton"));
+        a.until(() => a.find("moveshowdd") != null);
+        a.pick("moveshowdd", a.get<TMP_Dropdown>("moveshowdd").options.FindIndex(o => o.text.EndsWith(" Dom Juan")));
+        a.click("reserveok");
+        a.until(() => rows(a).Length == 0);
+        Assert.Equal("0;1", stored(a, other, zoe)[8]);
+    }
+
+    [Fact]
     public void printandpayallocatesnumberswritesthejournalprintseachticketandstorespaymentandscan()
     {
         using var a = new app();

@@ -294,6 +294,72 @@ public class shows
         Assert.Contains("id res:" + res, rows[1][10]);
     }
 
+    // A show of two tariffs with one reservation paid (tickets 1001 and 1002), open in its
+    // properties with the two tariffs' VAT rates swapped.
+    static int swapvatonpaidshow(app a, string name, bool unpaid = false)
+    {
+        int id = a.addshow(name, DateTime.Today.AddDays(9).AddHours(20), "Plein:20:0:0:100;Réduit:10:0:1:100", capacity: "Place:100", duree: 60);
+        open(a);
+        select(a, name);
+        string now = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
+        string res = string.Join("\x01", id.ToString(), "Anne", "Roy", "", "", now, "", "0;1", "0;0", "", "", "email:" + now);
+        a.send("PAY*1*1*" + a.send("ADDRES*1*1*" + res).Substring(5) + "*30$1$" + now + "$1*1001;1002*" + id);
+        if (unpaid)
+        {
+            a.send("ADDRES*1*1*" + res);
+        }
+        int journal = a.send("GETTRANSACTIONS*1").Split('\x01').Length;
+        pcloud cloud = a.get<pcloud>("pcloud");
+        a.until(() => cloud.p_reserves.Count == (unpaid ? 2 : 1) && cloud.p_reserves[0].printed == "1001;1002" && a.find("editshowbutton") != null);
+        edit(a);
+        pickat(a, "ddtva", 0, 1);
+        pickat(a, "ddtva", 1, 0);
+        return journal;
+    }
+
+    // Confirms the VAT change and returns the tickets field of each journal row written since.
+    static string[] journaledtickets(app a, string name, int journal)
+    {
+        a.click("showpropsok");
+        a.until(() => a.find("okcanceldlg") != null);
+        a.click("dlgok");
+        a.until(() => stored(a, name)[5] == "Plein:20:0:1:100:4286611584;Réduit:10:0:0:100:4286611584");
+        return a.send("GETTRANSACTIONS*1").Substring(5).Split('\x01').Skip(journal).Select(r => r.Split('\x02')[8]).ToArray();
+    }
+
+    [Fact]
+    public void avatchangejournalsonlyprintedseats()
+    {
+        using var a = new app();
+        int journal = swapvatonpaidshow(a, "Pharnace", true);
+        Assert.Equal(new[] { "tickets:1001,1002", "tickets:1001,1002" }, journaledtickets(a, "Pharnace", journal));
+    }
+
+    [Fact]
+    public void arefusedokkeepsthevatchange()
+    {
+        using var a = new app();
+        int journal = swapvatonpaidshow(a, "Xipharès");
+        a.type("dauteur", "huit");
+        a.click("showpropsok");
+        a.idle();
+        Assert.NotNull(a.find("showprops"));
+        a.type("dauteur", "8");
+        Assert.Equal(2, journaledtickets(a, "Xipharès", journal).Length);
+    }
+
+    [Fact]
+    public void smstoashowwithnoteamsaysnobodyisconcerned()
+    {
+        using var a = new app();
+        a.addshow("Polyeucte", DateTime.Today.AddDays(9).AddHours(20), plein, capacity: "Place:100", duree: 60);
+        open(a);
+        select(a, "Polyeucte");
+        edit(a);
+        a.click("sendsmstoteambutton");
+        Assert.Equal("Aucun équipier concerné", a.text("okdlgtxt"));
+    }
+
     [Fact]
     public void textstheunconfirmedteamorsaysthereisnobody()
     {
