@@ -290,9 +290,7 @@ public class mainpeople : MonoBehaviour
 
     public void clone(int pos)
     {
-        // Clone reuses the listed user object and replaces its password, so that entry's pw
-        // changes even if the panel is cancelled.
-        userprop.GetComponent<userprops>().theuser = cloud.p_users[pos];
+        userprop.GetComponent<userprops>().theuser = (pcloud.p_user)cloud.p_users[pos].Clone();
         userprop.GetComponent<userprops>().theuser.pw = "";
         // Six random digits form the new password, for example "402917", before it goes through
         // CryptString.

@@ -2669,15 +2669,15 @@ public class mainstatsnewv2 : MonoBehaviour {
 					uint.TryParse(rtoinfos[(rtoinfosos - 1) * 3], out stattotal);
 				}
 
-				if (val) {
+				if (subitem >= 0 && val) {
 					// Bit subitem + 1 is set or cleared, then the value is masked with 0xfffe. Bit
 					// 0 is therefore always clear and only bits 1–15 remain, so at most 15 people
 					// fit and a mask never equals the plain 1 written by oneditstattoggle. With
-					// subitem -1, from the company email, the bit set is bit 0 and it is cleared
-					// again, so only the date and sender change.
+					// subitem -1, from the company email, neither branch runs: the stored value
+					// stays and only the date and sender change.
 					stattotal |= ((uint)1) << (subitem + 1);
 					stattotal &= 0xfffe;
-				} else {
+				} else if (subitem >= 0) {
 					stattotal &= ~(1u << (subitem + 1));
 					stattotal &= 0xfffe;
 				}

@@ -212,7 +212,7 @@ public class pcloud : MonoBehaviour
     }
 
   };
-  public class p_user
+  public class p_user:System.ICloneable
   {
     public int id;
     public string firstname;
@@ -229,6 +229,11 @@ public class pcloud : MonoBehaviour
     public string phone;
     public string postaladd;
     public string pw;
+
+    public object Clone()
+    {
+      return this.MemberwiseClone();
+    }
 
     static int RandomDigit()
     {

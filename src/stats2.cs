@@ -327,14 +327,20 @@ public class stats2 : MonoBehaviour {
                     List<int> reserveposs=new List<int>();
                     List<uint> totalnbs=new List<uint>();
                     List<double> totalamounts=new List<double>();
-                    for (i=0; i<3; i++) {
+                    // The category slots add up each index over the filtered shows, so they are
+                    // sized by the show with the most categories. Only totalnbs[0] is read below,
+                    // so only the first category's count reaches the day total.
+                    string[] catandcaps=new string[0];
+                    for (i=0; i<showposs.Count; i++) {
+                        string[] caps=reservelist.getcapacity(cloud, cloud.p_shows[showposs[i]].id).Split(';');
+                        if (caps.Length>catandcaps.Length) {
+                            catandcaps=caps;
+                        }
+                    }
+                    for (i=0; i<catandcaps.Length; i++) {
                         totalamounts.Add(0d);
                         totalnbs.Add(0u);
                     }
-                    // Category labels come from the first show in the whole list, not from the
-                    // filtered shows. Only totalnbs[0] is read below, so only the first category's
-                    // count reaches the day total.
-                    string[] catandcaps=reservelist.getcapacity(cloud, cloud.p_shows[0].id).Split(';');
                     for (i=0; i<cloud.p_reserves.Count; i++) {
                         if (cloud.p_reserves[i].date>=countdate && cloud.p_reserves[i].date<=countdate2) {
                             reserveposs.Add(cloud.getreserveposfromid(cloud.p_reserves[i].id));
@@ -722,9 +728,8 @@ public class stats2 : MonoBehaviour {
             List<double> ttcs3=new List<double>();
             List<uint> totaltx2=new List<uint>();
             string nonemis = reservelist.toplacestr(cloud, cloud.p_reserves[reservepos].showid, cloud.p_reserves[reservepos].types, ref total2, ref total2amounts, ref ttcs3, ref totaltx2, cloud.p_reserves[reservepos].printed, cloud.p_reserves[reservepos].refunded, true, false, true, onlyplace);
-            // The loop is bounded by what toplacestr returned, not by totalnbs.Count. If it
-            // returns more categories than the capacity string lists, this indexing goes past the
-            // caller's lists.
+            // The loop is bounded by what toplacestr returned, so each caller sizes its lists for
+            // at least the categories toplacestr gives for the show.
             for (int k=0; k<totalnbs2.Count; k++) {
                 totalamounts[k] += ttcs2[k];
                 totalnbs[k] += totalnbs2[k];

@@ -158,6 +158,22 @@ public class reports
             + "\n<color=blue>Total:  Montant TTC=51, Nb places=3</color>", r);
     }
 
+    // Type 7 over shows whose categories differ (Place only; the room's Place and Table), then a type 1 report.
+    [Fact]
+    public void takingsperdayacrosscategories()
+    {
+        using var a = new app();
+        int macbeth = a.addshow("Macbeth", macbethdt, prices, "10;20", "Place:10");
+        int hamlet = a.addshow("Hamlet", hamletdt, "Plein:20:0:1:0;Table:30:1:1:0", "10;20");
+        addres(a, macbeth, "Durand", hamletdt, "0", "1");
+        addres(a, hamlet, "Roux", hamletdt, "0;1", "2;3");
+        string r = report(a, 7, hamletdt.Date, hamletdt.Date.AddSeconds(86399), "Total:");
+        Assert.Equal("En cours...\n<color=black>" + hamletdt.Date.ToString("D") + " Montant TTC=70, Nb places=2</color>"
+            + "\n<color=blue>Total:  Montant TTC=70, Nb places=2</color>", r);
+        a.pick("type", 1);
+        a.until(() => a.text("results").Contains("Fait!"));
+    }
+
     // Type 0 gives no result even with a matching show; picking a type reruns the report, and so
     // does a show filter that matches nothing.
     [Fact]

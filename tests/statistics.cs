@@ -288,6 +288,26 @@ public class statistics
         a.until(() => showrow(a, alpha)[22].StartsWith(step1 + "6$"));
     }
 
+    // The company stats e-mail changes only the date and sender of "stats envoyées", not its value.
+    [Fact]
+    public void thecompanystatsemailleavesthestepasstored()
+    {
+        using var a = new app();
+        string company = a.send("ADDCOMPANY*1*1*Les Tréteaux\u0001\u0001cie@example.org\u0001\u0001\u0001\u0001\u0001").Substring(5);
+        string status = template0.Replace(";5;stats envoyées;A;3;4;;", ";5;stats envoyées;A;3;4;1$01/12/2026 10:00:00$a@example.org;");
+        int alpha = int.Parse(a.send("ADDSHOW*1*1*" + string.Join("\u0001", "Alpha", company, DateTime.Today.AddDays(1).AddHours(20).ToString("yyyy-MM-dd HH:mm:ss"),
+            "1", prices, "5.5;20", "0", "0", "", "", "1", "", "90", "", "Place:10", status)).Substring(5));
+        board(a);
+        editstatus(a, "Alpha");
+        click(step(a, "stats envoyées").doitbutton.GetComponent<Button>());
+        Assert.Equal("cie@example.org", a.text("tobesentto"));
+        a.click("send");
+        a.until(() => showrow(a, alpha)[22].Contains("$admin@venue.example;6;"));
+        Assert.Contains(";5;stats envoyées;A;3;4;1$", showrow(a, alpha)[22]);
+        a.frames(1);
+        Assert.StartsWith("Oui ", step(a, "stats envoyées").histo.text);
+    }
+
     [Fact]
     public void thehistorytextlistseveryentrywithitsowndateandsender()
     {

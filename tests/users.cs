@@ -110,6 +110,22 @@ public class users
         Assert.Equal(1, stored(a).Count(f => f[1] == "Léa"));
     }
 
+    // Cloner then Annuler leaves the listed user's password as it was.
+    [Fact]
+    public void clonecancelkeepspassword()
+    {
+        using var a = new app();
+        a.adduser("Léa", password: a.crypt("123456"));
+        open(a);
+        clickin(a, row("Léa"), "clonebutton");
+        a.click("cancelbutton");
+        clickin(a, row("Léa"), "editbutton");
+        Assert.Equal("123456", a.text("pw"));
+        a.click("okbutton");
+        a.idle();
+        Assert.Equal("123456", decrypt(stored(a).Single(f => f[1] == "Léa")[14]));
+    }
+
     [Fact]
     public void smsinvitation()
     {
