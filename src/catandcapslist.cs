@@ -30,6 +30,7 @@ public class catandcapslist : MonoBehaviour
 
     public void onadd()
     {
+        saves = getuis();
         if (saves == "")
         {
             saves = ":0";
@@ -42,7 +43,7 @@ public class catandcapslist : MonoBehaviour
 
     public void delete(int pos)
     {
-        string[] groups = saves.Split(';');
+        string[] groups = getuis().Split(';');
         if (groups.Length>pos)
         {
             List<string> foos = new List<string>(groups);

@@ -913,12 +913,15 @@ public class mainresrvations : MonoBehaviour
     }
 
     /// <summary>
-    /// Whatever the dialog result, the add form is reopened after an error.
+    /// Whatever the dialog result, the add form is reopened after an error, with what was typed.
     /// </summary>
     void onaddokerror(int r)
     {
         dlg.OnDlgResult -= onaddokerror;
-        addshow();
+        showprops.OnOk += OnShowAddOk;
+        showprops.OnCancel += OnShowAddCancel;
+        showpropsobj.SetActive(true);
+        reservationsobj.SetActive(false);
     }
     void addshowerror(String s)
     {
@@ -998,6 +1001,9 @@ public class mainresrvations : MonoBehaviour
 
     public void addshow()
     {
+        showprops.theshow = new pcloud.p_show();
+        showprops.oneormorepaydres = false;
+        showprops.addtvaprcbutton.SetActive(true);
         showprops.iscreating = true;
         showprops.OnOk += OnShowAddOk;
         showprops.OnCancel += OnShowAddCancel;
@@ -1008,6 +1014,8 @@ public class mainresrvations : MonoBehaviour
     public void cloneshow()
     {
         showprops.theshow = (pcloud.p_show)cloud.p_shows[ddindexs[showdd.value - 1]].Clone();        
+        showprops.oneormorepaydres = false;
+        showprops.addtvaprcbutton.SetActive(true);
         showprops.iscreating = true;
         showprops.OnOk += OnShowCloneOk;
         showprops.OnCancel += OnShowCloneCancel;

@@ -82,7 +82,7 @@ public class mainshowprops : MonoBehaviour
 
 	public void ontvaschange(string tvas)
 	{
-		pl.publishprices(theshow.prices, tvas);
+		pl.publishprices(pl.getuis(), tvas);
 	}
 
 	/// <summary>

@@ -208,6 +208,8 @@ public class pcloud : MonoBehaviour
       owner = 0;
       peoples = "";
       infoforticket = "";
+      capacity = "";
+      status = "";
       warnings = "";
     }
 

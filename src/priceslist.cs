@@ -68,7 +68,7 @@ public class priceslist : MonoBehaviour
     }
     public void onadd()
     {
-        
+        saves = getuis();
         // An empty line splits into one empty entry, so the first row must not get a leading ";".
         if (saves == "")
         {
@@ -82,7 +82,7 @@ public class priceslist : MonoBehaviour
     }
     public  void delete(int pos)
     {
-        string[] arr = saves.Split(";");
+        string[] arr = getuis().Split(";");
         if (arr.Length > pos)
         {
             List<string> list = arr.ToList();

@@ -167,6 +167,52 @@ public class shows
     }
 
     [Fact]
+    public void addopensanemptyform()
+    {
+        using var a = new app();
+        int id = a.addshow("Polyeucte", DateTime.Today.AddDays(9).AddHours(20), plein, capacity: "Place:100", duree: 60);
+        string now = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
+        a.send("ADDRES*1*1*" + string.Join("\x01", id.ToString(), "Anne", "Roy", "", "", now, "", "0", "1001", "20$1$" + now + "$1", "", "email:" + now));
+        open(a);
+        select(a, "Polyeucte");
+        a.until(() => a.get<pcloud>("pcloud").p_reserves.Count == 1);
+        edit(a);
+        Assert.Null(a.find("addtvaprcbutton"));
+        a.click("showpropscancel");
+        a.until(() => a.find("showprops") == null);
+        a.click("addshowbutton");
+        a.until(() => a.find("showprops") != null && a.get<Dropdown>("companydd").options.Count > 0);
+        Assert.Equal("", a.text("showname"));
+        Assert.True(a.get<InputField>("showname").interactable);
+        Assert.NotNull(a.find("addtvaprcbutton"));
+        Assert.Null(a.find("ifname"));
+        Assert.Null(a.find("ifcatname"));
+    }
+
+    [Fact]
+    public void typedrowsstaywhenrowsareaddedordeleted()
+    {
+        using var a = new app();
+        open(a);
+        a.click("addshowbutton");
+        a.until(() => a.find("showprops") != null && a.get<Dropdown>("companydd").options.Count > 0);
+        a.click("addprice");
+        typeat(a, "ifname", 0, "Plein");
+        a.click("addprice");
+        typeat(a, "ifname", 1, "Réduit");
+        a.click("addtvaprcbutton");
+        typeat(a, "ifatva", 0, "5.5");
+        a.click("deleteprice");
+        a.click("addcatandcap");
+        typeat(a, "ifcatname", 0, "Place");
+        a.click("addcatandcap");
+        typeat(a, "ifcatname", 1, "Table");
+        a.click("deletecat");
+        Assert.Equal(new[] { "Plein" }, a.findall("ifname").Select(g => g.GetComponent<InputField>().text));
+        Assert.Equal(new[] { "Place" }, a.findall("ifcatname").Select(g => g.GetComponent<InputField>().text));
+    }
+
+    [Fact]
     public void editsunderthelockandcancelchangesnothing()
     {
         using var a = new app();
