@@ -90,16 +90,16 @@ static class screen
                     sb.AppendLine(n + "toggle " + go.name + " " + (t.isOn ? "on" : "off") + " \"" + label(go) + "\"");
                     break;
                 case InputField f:
-                    sb.AppendLine(n + "input " + go.name + " \"" + (f.inputType == InputField.InputType.Password ? new string('*', f.text.Length) : f.text) + "\"");
+                    sb.AppendLine(n + "input " + go.name + " \"" + (f.inputType == InputField.InputType.Password ? new string('*', f.text.Length) : f.text) + "\"" + (f.interactable ? "" : " (disabled)"));
                     break;
                 case TMP_InputField f:
-                    sb.AppendLine(n + "input " + go.name + " \"" + f.text + "\"");
+                    sb.AppendLine(n + "input " + go.name + " \"" + f.text + "\"" + (f.interactable ? "" : " (disabled)"));
                     break;
                 case Dropdown d:
-                    sb.AppendLine(n + "dropdown " + go.name + " = " + d.value + " " + options(d.options.Select(o => o.text)));
+                    sb.AppendLine(n + "dropdown " + go.name + " = " + d.value + " " + options(d.options.Select(o => o.text)) + (d.interactable ? "" : " (disabled)"));
                     break;
                 case TMP_Dropdown d:
-                    sb.AppendLine(n + "dropdown " + go.name + " = " + d.value + " " + options(d.options.Select(o => o.text)));
+                    sb.AppendLine(n + "dropdown " + go.name + " = " + d.value + " " + options(d.options.Select(o => o.text)) + (d.interactable ? "" : " (disabled)"));
                     break;
             }
             inlabel = true;
@@ -188,6 +188,10 @@ static class screen
     // Types into an input field: it takes the focus, its text changes, then editing ends.
     public static void type(Component c, string value)
     {
+        if (c is Selectable s && !s.interactable)
+        {
+            throw new ArgumentException("control is disabled");
+        }
         if (c is InputField f)
         {
             f.Select();
@@ -208,6 +212,10 @@ static class screen
 
     public static void pick(Component c, int index)
     {
+        if (c is Selectable s && !s.interactable)
+        {
+            throw new ArgumentException("control is disabled");
+        }
         if (c is Dropdown d)
         {
             d.value = index;

@@ -4,6 +4,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -288,6 +289,25 @@ public class reservationstests
         Assert.Equal(3, count(p, printerline("\n*** scanné ***\n")));
         Assert.All(tickets(a), t => Assert.True(t.printed));
         Assert.Equal(first.ToString(), tickets(a)[0].ticketserialnumber.text);
+    }
+
+    [Fact]
+    public void tenticketsprintwholeandinorder()
+    {
+        using var a = new app();
+        useprinter();
+        int show = a.addshow("Le Misanthrope", DateTime.Today.AddDays(30).AddHours(20.5), prices, capacity: places);
+        int id = addres(a, show, "Zoé", "Martin", string.Join(";", Enumerable.Repeat("0", 10)));
+        open(a, 1);
+        openpap(a, "Zoé", "printandpaybutton", 10);
+        a.click("selall");
+        press(a, child(methods(a)[0], "allbutton"));
+        a.click("printandpaybutton");
+        a.until(() => count(printed(a), raster) == 10 && count(printed(a), new byte[] { 29, 86, 49 }) == 10);
+        int first = int.Parse(stored(a, show, id)[9].Split(';')[0]);
+        string order = string.Concat(Regex.Matches(Encoding.Latin1.GetString(printed(a)), "num.ro : \\d+|\u001Dv03|\u001DV1")
+            .Select(m => m.Value.StartsWith("num") ? m.Value.Substring(9) + "," : m.Value == "\u001Dv03" ? "qr," : "cut;"));
+        Assert.Equal(string.Concat(Enumerable.Range(first, 10).Select(n => n + ",qr,cut;")), order);
     }
 
     [Fact]

@@ -295,6 +295,40 @@ public class shows
     }
 
     [Fact]
+    public void thenameofashowwithpaidticketstakesnotyping()
+    {
+        using var a = new app();
+        int id = a.addshow("Mithridate", DateTime.Today.AddDays(9).AddHours(20), plein, capacity: "Place:100", duree: 60);
+        string now = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
+        int res = int.Parse(a.send("ADDRES*1*1*" + string.Join("\x01", id.ToString(), "Anne", "Roy", "", "", now, "", "0", "0", "", "", "email:" + now)).Substring(5));
+        a.send("PAY*1*1*" + res + "*20$1$" + now + "$1*1001*" + id);
+        open(a);
+        select(a, "Mithridate");
+        edit(a);
+        Assert.Contains("input showname \"Mithridate\" (disabled)", a.show());
+        Assert.Equal("control is disabled", Assert.Throws<ArgumentException>(() => a.type("showname", "Andromaque")).Message);
+        Assert.Equal("Mithridate", a.text("showname"));
+    }
+
+    [Fact]
+    public void atariffscolourpickedissavedandshownagain()
+    {
+        using var a = new app();
+        a.addshow("Polyeucte", DateTime.Today.AddDays(9).AddHours(20), plein, capacity: "Place:100", duree: 60);
+        open(a);
+        select(a, "Polyeucte");
+        edit(a);
+        a.click("setcolor");
+        a.type("colorvalue", "FF8000");
+        a.click("colorok");
+        a.click("showpropsok");
+        a.until(() => stored(a, "Polyeucte")[5] == "Plein:20:0:0:100:4278223103");
+        a.idle();
+        edit(a);
+        Assert.Contains("(color #FF8000)", a.show());
+    }
+
+    [Fact]
     public void textstheunconfirmedteamorsaysthereisnobody()
     {
         using var a = new app();

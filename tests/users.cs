@@ -111,6 +111,20 @@ public class users
     }
 
     [Fact]
+    public void achangedemailisthelogin()
+    {
+        using var a = new app();
+        a.adduser("Léa", "Martin", "lea@venue.example");
+        open(a);
+        clickin(a, row("Léa"), "editbutton");
+        a.type("email", "lea.martin@venue.example");
+        a.click("okbutton");
+        a.until(() => stored(a).Single(f => f[1] == "Léa")[4] == "lea.martin@venue.example");
+        Assert.StartsWith("*OKI*", a.send("LOGIN*lea.martin@venue.example*secret"));
+        Assert.Equal("*NOK*", a.send("LOGIN*lea@venue.example*secret"));
+    }
+
+    [Fact]
     public void smsinvitation()
     {
         using var a = new app();

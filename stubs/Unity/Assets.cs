@@ -1,7 +1,8 @@
 // Stand-ins for the store assets the scripts use: AwesomeCharts (charts keep their data sets and
 // entries), UIWidgets (calendar and 24-hour time picker), Bitsplash.DatePicker (multi-date selection),
-// EasyQRCodeUnity and QRCoder.Unity (QR textures, encoded by the NuGet package QRCoder) and
-// UE.Email (records the message in the log; sends nothing). Nothing is drawn.
+// EasyQRCodeUnity and QRCoder.Unity (QR textures, encoded by the NuGet package QRCoder),
+// UE.Email (records the message in the log; sends nothing) and SixThreeZero.UI (colour picker).
+// Nothing is drawn.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -247,12 +248,38 @@ namespace UE.Email
 
 namespace SixThreeZero.UI
 {
-    // The colour picker closes at once with the colour it was opened with.
+    using UnityEditor.Events;
+    using UnityEngine.UI;
+
+    // The colour picker: a panel with the colour as RRGGBB, OK (calls back with the colour typed there
+    // and closes) and Cancel (closes).
     public static class UI_ColorPicker
     {
         public static void Display(Color32 color, bool useAlpha, bool closeOnSelect, Action<Color32> onSelected)
         {
-            onSelected(color);
+            var panel = new GameObject("colorpicker");
+            InputField value = part<InputField>(panel, "colorvalue");
+            value.text = color.r.ToString("X2") + color.g.ToString("X2") + color.b.ToString("X2");
+            UnityEventTools.AddPersistentListener(part<Button>(panel, "colorok", "OK").onClick, () =>
+            {
+                uint v = uint.Parse(value.text, NumberStyles.HexNumber);
+                onSelected(new Color32((byte)(v >> 16), (byte)(v >> 8), (byte)v, 255));
+                UnityEngine.Object.Destroy(panel);
+            });
+            UnityEventTools.AddPersistentListener(part<Button>(panel, "colorcancel", "Cancel").onClick, () => UnityEngine.Object.Destroy(panel));
+        }
+
+        static T part<T>(GameObject panel, string name, string label = null) where T : Component
+        {
+            var go = new GameObject(name);
+            go.transform.SetParent(panel.transform);
+            if (label != null)
+            {
+                var text = new GameObject("Text");
+                text.transform.SetParent(go.transform);
+                text.AddComponent<Text>().text = label;
+            }
+            return go.AddComponent<T>();
         }
     }
 }

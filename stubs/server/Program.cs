@@ -260,7 +260,7 @@ public class server
             {
                 continue;
             }
-            Task.Run(() => printerconnection(client));
+            printerconnection(client);
         }
     }
 

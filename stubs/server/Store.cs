@@ -417,6 +417,7 @@ public class store
                     return "*ERR*no such user";
                 }
                 setuser(u, f, 1);
+                u.login = u.email;
                 return "*OKI*";
             }
             case "DELETEUSER":
