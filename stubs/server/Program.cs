@@ -20,7 +20,6 @@ using System.Web;
 public class server
 {
     static readonly object logsync = new object();
-    static readonly object printersync = new object();
     static readonly Regex smspath = new Regex(@"/1\.0/sms/[^/]+/jobs/?$");
     static string logfile;
     static string printerfile;
@@ -276,13 +275,10 @@ public class server
                 int n;
                 while ((n = ns.Read(buf, 0, buf.Length)) > 0)
                 {
-                    lock (printersync)
+                    using (FileStream fs = new FileStream(printerfile, FileMode.Append, FileAccess.Write))
                     {
-                        using (FileStream fs = new FileStream(printerfile, FileMode.Append, FileAccess.Write))
-                        {
-                            fs.Write(buf, 0, n);
-                            fs.Flush();
-                        }
+                        fs.Write(buf, 0, n);
+                        fs.Flush();
                     }
                     total += n;
                 }
