@@ -63,6 +63,8 @@ public class reserveprops : MonoBehaviour
         email.text = thereserve.email;
         phone.text = thereserve.phone;
         comment.text = thereserve.comment;
+        // Each opening starts on the placeholder, which moves nothing.
+        showdd.value = 0;
     }
 
 
@@ -254,6 +256,11 @@ public class reserveprops : MonoBehaviour
         thereserve.email = email.text;
         thereserve.phone = phone.text;
         thereserve.comment = comment.text;
+        // The picked show is written back here with the other fields, so Annuler moves nothing.
+        if (showdd.value > 0)
+        {
+            thereserve.showid = cloud.p_shows[ddindexs[showdd.value - 1]].id;
+        }
         // Hidden before OnOk is raised, so a handler may enable the screen again.
         gameObject.SetActive(false);
         if (OnOk != null) OnOk();
@@ -267,9 +274,6 @@ public class reserveprops : MonoBehaviour
 
     public void moveres()
     {
-        if (showdd.value > 0)
-        {
-            thereserve.showid = cloud.p_shows[ddindexs[showdd.value - 1]].id;
-        }
+
     }
 }

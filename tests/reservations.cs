@@ -260,6 +260,41 @@ public class reservationstests
     }
 
     [Fact]
+    public void annulerkeepsthereservationunderitsshowandeachformopensontheplaceholder()
+    {
+        using var a = new app();
+        int show = a.addshow("Le Misanthrope", DateTime.Today.AddDays(30).AddHours(20.5), prices, capacity: places);
+        int other = a.addshow("Dom Juan", DateTime.Today.AddDays(31).AddHours(20.5), prices, capacity: places);
+        int zoe = addres(a, show, "Zoé", "Martin", "0;1");
+        int paul = addres(a, show, "Paul", "Durand", "1");
+        open(a, 2);
+        void edit(string name, bool move, string button)
+        {
+            press(a, child(row(a, name), "editbutton"));
+            a.until(() => a.find("moveshowdd") != null);
+            Assert.Equal(0, a.get<TMP_Dropdown>("moveshowdd").value);
+            if (move)
+            {
+                a.pick("moveshowdd", a.get<TMP_Dropdown>("moveshowdd").options.FindIndex(o => o.text.EndsWith(" Dom Juan")));
+            }
+            else
+            {
+                a.type("comment", "rappeler");
+            }
+            a.click(button);
+        }
+        edit("Zoé", true, "reservecancel");
+        edit("Zoé", false, "reserveok");
+        a.until(() => stored(a, show, zoe)?[11] == "rappeler");
+        Assert.Null(stored(a, other, zoe));
+        edit("Zoé", true, "reserveok");
+        a.until(() => rows(a).Length == 1);
+        edit("Paul", true, "reserveok");
+        a.until(() => rows(a).Length == 0);
+        Assert.NotNull(stored(a, other, paul));
+    }
+
+    [Fact]
     public void printandpayallocatesnumberswritesthejournalprintseachticketandstorespaymentandscan()
     {
         using var a = new app();
