@@ -354,7 +354,7 @@ public class reservationstests
         a.click("selall");
         press(a, child(methods(a)[0], "allbutton"));
         a.click("printandpaybutton");
-        a.until(() => count(printed(a), raster) == 10 && count(printed(a), new byte[] { 29, 86, 49 }) == 10);
+        a.until(() => count(printed(a), raster) == 10 && count(printed(a), new byte[] { 29, 86, 49 }) == 10 && stored(a, show, id)[9].Split(';')[0] != "0");
         int first = int.Parse(stored(a, show, id)[9].Split(';')[0]);
         string order = string.Concat(Regex.Matches(Encoding.Latin1.GetString(printed(a)), "num.ro : \\d+|\u001Dv03|\u001DV1")
             .Select(m => m.Value.StartsWith("num") ? m.Value.Substring(9) + "," : m.Value == "\u001Dv03" ? "qr," : "cut;"));
