@@ -873,7 +873,7 @@ public class mainstatsnewv2 : MonoBehaviour {
 
 										//4 : stats envoyées (si pas cachet)
 										if (itemnum == 4) {
-											if (singleswhatsapp[1] == "0") {
+											if (singleswhatsapp[1] == "0" || singleswhatsapp[1] == "5") {
 												checkthisone = true;
 											}
 										}

@@ -308,6 +308,21 @@ public class statistics
         Assert.StartsWith("Oui ", step(a, "stats envoyées").histo.text);
     }
 
+    // A performer paid by percentage after rights (pay mode 5) is one of the people "stats envoyées"
+    // tracks on the tile as in the editor: ticked, the step is done.
+    [Fact]
+    public void statssentcountsapercentageafterrightsperformeronthetiletoo()
+    {
+        using var a = new app();
+        int paul = a.adduser("Paul", email: "paul@example.org", status: "ACTOR");
+        a.addshow("Alpha", DateTime.Today.AddDays(1).AddHours(20), prices, capacity: "Place:10", peoples: paul + ":5:25:Comédien:0",
+            status: "1;stats envoyées (si pas cachet);B;3;;2$01/12/2026 10:00:00$a@example.org;");
+        board(a);
+        Assert.Equal(Color.green, tile(a, "Alpha").statimgs[0].color);
+        editstatus(a, "Alpha");
+        Assert.Equal(Color.green, people(a).Single().GetComponent<Image>().color);
+    }
+
     [Fact]
     public void thehistorytextlistseveryentrywithitsowndateandsender()
     {
