@@ -1690,9 +1690,9 @@ public class mainstatsnewv2 : MonoBehaviour {
 				}
 
 				osirs[i].amount.text = amount.ToString("0.00") + "€";
-				osirs[i].averageamount.text = (amount / nbs[0]).ToString("0.00") + "€";
+				osirs[i].averageamount.text = (nbs.Count > 0 ? amount / nbs[0] : 0).ToString("0.00") + "€";
 				osirs[i].damount = amount;
-				osirs[i].nplaces = (int)nbs[0];
+				osirs[i].nplaces = nbs.Count > 0 ? (int)nbs[0] : 0;
 				osirs[i].nrepas = nbs.Count > 1 ? (int)nbs[1] : 0;
 				osirs[i].nboissons = nbs.Count > 2 ? (int)nbs[2] : 0;
 

@@ -176,6 +176,24 @@ public class statistics
         }
     }
 
+    // A show in a room with no capacity sits on the board beside the others, whose counts and totals
+    // still come.
+    [Fact]
+    public void ashowwithnocapacityleavestheothertilesandtotalsfilled()
+    {
+        string seed = System.IO.File.ReadAllText(System.IO.Path.Combine(app.root, "stubs", "server", "seed.txt"))
+            + "\nroom|2|Petite salle|PS|||||1|\n";
+        using var a = new app(seed);
+        DateTime d = DateTime.Today.AddDays(1).AddHours(20);
+        a.addshow("Alpha", d, prices, room: 2);
+        int beta = a.addshow("Beta", d.AddHours(1), prices, capacity: places);
+        addres(a, beta, "0", DateTime.Now.AddHours(-1));
+        board(a);
+        Assert.Equal("0.00€", tile(a, "Alpha").amount.text);
+        Assert.Equal("1 (10%)", tile(a, "Beta").places.text);
+        Assert.Equal("1", a.text("shownresa"));
+    }
+
     [Fact]
     public void abookingmadeelsewhereredrawsitsshowatthenextscan()
     {
