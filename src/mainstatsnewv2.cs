@@ -2857,7 +2857,7 @@ public class mainstatsnewv2 : MonoBehaviour {
 
 		httpMethod = "POST";
 		apiUrl = "https://eu.api.ovh.com/1.0/sms/" + SmsServiceName + "/jobs";
-		data = "{ \"charset\": \"UTF-8\", \"receivers\": [ \"" + num + "\" ], \"message\": \"" + msg + "\", \"priority\": \"high\",\"senderForResponse\": true, \"sender\": \"YOURSENDER\"}";
+		data = "{ \"charset\": \"UTF-8\", \"receivers\": [ \"" + System.Web.HttpUtility.JavaScriptStringEncode(num) + "\" ], \"message\": \"" + System.Web.HttpUtility.JavaScriptStringEncode(msg) + "\", \"priority\": \"high\",\"senderForResponse\": true, \"sender\": \"YOURSENDER\"}";
 
 		Int32 unixTimestamp = (Int32)(System.DateTime.UtcNow.Subtract(new System.DateTime(1970, 1, 1))).TotalSeconds;
 		string timeStamp = unixTimestamp.ToString();

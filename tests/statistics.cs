@@ -288,12 +288,11 @@ public class statistics
         Assert.Equal(status, showrow(a, alpha)[22]);
 
         click(people(a)[0].doit);
-        a.type("tobesent", "Bonjour Paul, devis svp");
+        a.type("tobesent", "Bonjour \"Paul\",\ndevis svp");
         a.click("send");
         Assert.Null(a.find("sendcheck"));
         a.until(() => showrow(a, alpha)[22].StartsWith(step1 + "2$"));
-        a.until(() => a.serverlog.Contains("Bonjour Paul, devis svp"));
-        Assert.Contains("+33612345678", a.serverlog);
+        a.until(() => a.serverlog.Contains("SMS +33612345678 Bonjour \"Paul\",\\ndevis svp"));
 
         a.frames(1);
         refstatitem2 l = people(a)[1];

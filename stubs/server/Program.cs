@@ -146,7 +146,8 @@ public class server
             }
             if (smspath.IsMatch(ctx.Request.Url.AbsolutePath))
             {
-                reply(ctx, sms(body), "application/json");
+                string job = sms(body);
+                reply(ctx, job ?? "{\"message\":\"Invalid JSON received\"}", "application/json", job == null ? 400 : 200);
                 return;
             }
 
@@ -187,18 +188,18 @@ public class server
         }
     }
 
-    static void reply(HttpListenerContext ctx, string text, string type)
+    static void reply(HttpListenerContext ctx, string text, string type, int status = 200)
     {
         byte[] bytes = new UTF8Encoding(false).GetBytes(text);
-        ctx.Response.StatusCode = 200;
+        ctx.Response.StatusCode = status;
         ctx.Response.ContentType = type;
         ctx.Response.ContentLength64 = bytes.Length;
         ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);
         ctx.Response.OutputStream.Close();
     }
 
-    // The OVH job body is built by string concatenation in the app, so a quote or a newline in the
-    // message makes it invalid JSON; then the receivers and message are read from the raw text.
+    // Like the OVH gateway, a body that is not valid JSON is refused (null here, 400 to the app) and
+    // no message is recorded.
     static string sms(byte[] body)
     {
         string text = Encoding.UTF8.GetString(body);
@@ -224,16 +225,8 @@ public class server
         }
         catch (JsonException)
         {
-            Match r = Regex.Match(text, "\"receivers\"\\s*:\\s*\\[([^\\]]*)\\]");
-            if (r.Success)
-            {
-                foreach (string x in r.Groups[1].Value.Split(','))
-                {
-                    receivers.Add(x.Trim().Trim('"'));
-                }
-            }
-            Match m = Regex.Match(text, "\"message\"\\s*:\\s*\"(.*)\"\\s*,\\s*\"priority\"", RegexOptions.Singleline);
-            message = m.Success ? m.Groups[1].Value : text;
+            log("SMS refused: invalid JSON");
+            return null;
         }
         log("SMS " + string.Join(",", receivers) + " " + store.escape(message));
         int id = Interlocked.Increment(ref smsjobs);
