@@ -2869,7 +2869,7 @@ public class mainstatsnewv2 : MonoBehaviour {
 		string signature = "$1$" + HashSHA1(preHash);
 		System.Console.WriteLine(signature);
 
-		UnityWebRequest req2 = UnityWebRequest.Post(apiUrl, data, "application/json");
+		using UnityWebRequest req2 = UnityWebRequest.Post(apiUrl, data, "application/json");
 		req2.method = httpMethod;
 		req2.SetRequestHeader("Content-Type", "application/json");
 		req2.SetRequestHeader("X-Ovh-Application", apiApplicationKey);
