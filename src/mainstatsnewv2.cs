@@ -457,7 +457,8 @@ public class mainstatsnewv2 : MonoBehaviour {
 						int pdpos = sds3.IndexOf('h');
 						if (pdpos >= 0) {
 							sds3 = sds3.Substring(0, pdpos) + ":" + sds3.Substring(pdpos + 1, 2) + ":00";
-							DateTime.TryParse(sds2 + " " + sds3, new System.Globalization.CultureInfo(@"fr-FR"), DateTimeStyles.None, out resdate);
+							if (!DateTime.TryParse(sds2 + " " + sds3, new System.Globalization.CultureInfo(@"fr-FR"), DateTimeStyles.None, out resdate))
+								resdate = R.date;
 						}
 					}
 				}
@@ -471,12 +472,13 @@ public class mainstatsnewv2 : MonoBehaviour {
 							sds = sds.Substring(0, dpos);
 						// For wix, the text after the first ':' and before '(TREF=' is parsed in
 						// en-US form.
-						DateTime.TryParse(sds, new System.Globalization.CultureInfo(@"en-US"), DateTimeStyles.None, out resdate);
+						if (!DateTime.TryParse(sds, new System.Globalization.CultureInfo(@"en-US"), DateTimeStyles.None, out resdate))
+							resdate = R.date;
 					}
 				}
 			}
 		}
-		// When a TryParse fails, resdate is DateTime.MinValue, not R.date.
+		// When a TryParse fails, R.date is kept.
 		return resdate;
 	}
 
