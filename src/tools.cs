@@ -133,6 +133,8 @@ public class tools : MonoBehaviour
         {
             results.text = "Erreur à la récupération de la liste des salles";
             Debug.LogError("Erreur à la récupération de la liste des salles");
+            stopbutton.SetActive(false);
+            doitbutton.SetActive(true);
             yield break;
         }
 
@@ -145,6 +147,8 @@ public class tools : MonoBehaviour
         {
             results.text = "Erreur à la récupération de la liste des spectacles";
             Debug.LogError("Erreur à la récupération de la liste des spectacles");
+            stopbutton.SetActive(false);
+            doitbutton.SetActive(true);
             yield break;
         }
 
@@ -227,6 +231,11 @@ public class tools : MonoBehaviour
                     int errc = 0;
                     for (int i = 0; i < cloud.p_reserves.Count; i++)
                     {
+                        // A frame is given back every hundred reservations, so a stop can be pressed and seen.
+                        if (i % 100 == 99)
+                        {
+                            yield return null;
+                        }
                         if (pleasestop == true)
                         {
                             results.text = "<color=#ff0000ff>Stoppé par l'utilisateur</color>";
@@ -318,10 +327,10 @@ public class tools : MonoBehaviour
                             for (int p = 0; p < types.Length; p++)
                             {
                                 int v = -1;
-                                int.TryParse(types[p], out v);
-                                if ((v<0)||(v >= parts.Length))
+                                // An entry that is not a number is a bad reference too; a booking with no ticket has none.
+                                if ((!int.TryParse(types[p], out v) && (cloud.p_reserves[i].types.Length > 0))||(v<0)||(v >= parts.Length))
                                 {
-                                    results.text = results.text + "<color=#ff0000ff>Erreur de référence au tarif #"+v.ToString()+ "pour le spectacle:" + showid.ToString()+" id resa:"+cloud.p_reserves[i].id.ToString() + "</color>\r\n";
+                                    results.text = results.text + "<color=#ff0000ff>Erreur de référence au tarif #"+types[p]+ "pour le spectacle:" + showid.ToString()+" id resa:"+cloud.p_reserves[i].id.ToString() + "</color>\r\n";
                                     errc++;
                                 }
                             }
@@ -372,6 +381,11 @@ public class tools : MonoBehaviour
                     int errc = 0;
                     for (int i = 0; i < cloud.p_shows.Count; i++)
                     {
+                        // A frame is given back every hundred shows, so a stop can be pressed and seen.
+                        if (i % 100 == 99)
+                        {
+                            yield return null;
+                        }
                         for (int j = i + 1; j < cloud.p_shows.Count; j++)
                         {
 
