@@ -280,8 +280,13 @@ public class stats2 : MonoBehaviour {
         List<double> _bigtotaltva = new List<double>();
 
         if (type.value==7) {
-            // Days are counted from the start date at midnight. With the default MaxValue end date
-            // this loop would not stop on its own, so this report needs an end date.
+            // Days are counted from the start date at midnight. With an open bound (a date left
+            // empty or unreadable) the day loop would run for ages, so this report needs both dates.
+            if (startdate==DateTime.MinValue || enddate==DateTime.MaxValue) {
+                results.text+="\n<color=#ff0000ff>Dates de début et de fin requises</color>";
+                inrefresh=false;
+                yield break;
+            }
             DateTime countdate=new DateTime(startdate.Year,startdate.Month,startdate.Day,0,0,0);
             DateTime countdate2=new DateTime(startdate.Year,startdate.Month,startdate.Day,23,59,59);
             showids="";
@@ -318,6 +323,7 @@ public class stats2 : MonoBehaviour {
             yield return new WaitUntil(() => cloud.getreserves2(showids, login.loginowner, true)>=0);
             yield return new WaitUntil(() => getresok!=0);
             if (getresok<0) {
+                results.text="Erreur à la récupération de la liste des réservations";
                 Debug.LogError("Erreur à la récupération de la liste des réservations");
             } else {
                 while (countdate<enddate) {	
@@ -413,6 +419,7 @@ public class stats2 : MonoBehaviour {
         yield return new WaitUntil(() => cloud.getreserves2(showids, login.loginowner, true)>=0);
         yield return new WaitUntil(() => getresok!=0);
         if (getresok<0) {
+            results.text="Erreur à la récupération de la liste des réservations";
             Debug.LogError("Erreur à la récupération de la liste des réservations");
         } else {
             int _i;
