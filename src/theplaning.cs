@@ -262,8 +262,8 @@ public class theplaning : MonoBehaviour
                 ddi = 0;
             }
         }
-        // If the month ends on a Sunday, ddi is 0 and a full row of seven blanks is added.
-        for (int i = ddi; i < 7; i++)
+        // If the month ends on a Sunday, ddi is 0 and no blank is added.
+        for (int i = ddi; (ddi > 0) && (i < 7); i++)
         {
             addcell(DateTime.MinValue, ddl, "", "");
         }
@@ -309,13 +309,11 @@ public class theplaning : MonoBehaviour
         {
             if (s.Length > 0) s += "\n";
             string roomname = cloud.getshortroomname(cloud.p_shows[showsid[j]].room);
-            // PP needs a length of at least 2 but PR more than 2, so a room named exactly PR is
-            // not coloured.
             if (roomname.Length >= 2 && roomname.Substring(0, 2) == "PP")
             {
                 s += "<color=#7C00FA>" + roomname + "</color>";
             }
-            else if (roomname.Length > 2 && roomname.Substring(0, 2) == "PR")
+            else if (roomname.Length >= 2 && roomname.Substring(0, 2) == "PR")
             {
                 s += "<color=#FF00B4>" + roomname + "</color>";
             }
@@ -494,15 +492,14 @@ public class theplaning : MonoBehaviour
                 for (int i = 0; i < comp2.Length; i++)
                 {
                     string[] comp1 = comp2[i].Split(':');
-                    if (comp1.Length >= 4)
+                    if (comp1.Length >= 5)
                     {
                         int tuid = -1;
                         int.TryParse(comp1[0], out tuid);
                         int i2 = cloud.getuserposfromid(tuid);
                         if (i2 >= 0)
                         {
-                            // Index 4 is the confirmation flag, read after only checking for four
-                            // parts.
+                            // Index 4 is the confirmation flag; entries without it are skipped.
                             if (comp1[4] == "0")
                             {
                                 if (comp1[3] == "Comédien" || comp1[3] == "Régisseur")
