@@ -56,6 +56,7 @@ public class planningtests
         a.idle();
     }
 
+    // A team entry without its confirmation flag (four fields) is shown unmarked.
     [Fact]
     public void themonthgridstartsonmondaywithshortlinesorangewhenunconfirmed()
     {
@@ -64,8 +65,10 @@ public class planningtests
         {
             s.addshow("La nuit des rois", day.AddHours(20.5), tva: "5.5", peoples: "1:0:0:Comédien:0");
             s.addshow("Le cid", day.AddHours(15), tva: "5.5", peoples: "1:0:0:Comédien:1");
+            s.addshow("Macbeth", day.AddDays(3).AddHours(18), tva: "5.5", peoples: "1:0:0:Comédien");
         });
         string gs = field(a, "GETROOMS*1", 1, 2);
+        Assert.Equal(gs + " 18:00 M", cell(day.AddDays(3)).infos.text);
         Assert.Equal(fr.DateTimeFormat.GetMonthName(month.Month), a.text("monthtxt").ToLower());
         Assert.Equal(month.Year.ToString(), a.text("yeartxt"));
         Transform first = a.find("weeks").transform.GetChild(0);

@@ -156,6 +156,10 @@ public class reports
             + "\n<color=black>" + new DateTime(2025, 3, 13).ToString("D") + " Montant TTC=0, Nb places=0</color>"
             + "\n<color=black>" + new DateTime(2025, 3, 14).ToString("D") + " Montant TTC=20, Nb places=1</color>"
             + "\n<color=blue>Total:  Montant TTC=51, Nb places=3</color>", r);
+        a.type("startdatefilter", "31/12/9999");
+        a.type("enddatefilter", "");
+        a.until(() => a.text("results").Contains("requises"));
+        Assert.Equal("En cours...\n<color=#ff0000ff>Dates de début et de fin requises</color>", a.text("results"));
     }
 
     // Type 7 over shows whose categories differ (Place only; the room's Place and Table), then a type 1 report.
@@ -260,10 +264,17 @@ public class reports
         Assert.Contains("\n3 élément analysés, 1 erreurs de doublons trouvés", r);
     }
 
+    // Stop while fetching, stop during a duplicate scan, then a run whose room list cannot be fetched: each gives
+    // the run button back.
     [Fact]
     public void stopandback()
     {
         using var a = new app();
+        int hamlet = a.addshow("Hamlet", hamletdt, prices, "10;20");
+        for (int i = 0; i < 300; i++)
+        {
+            addres(a, hamlet, "Durand", hamletdt, "0", "0");
+        }
         a.login();
         a.click("maintbutton");
         a.until(() => a.find("doitbutton") != null);
@@ -273,6 +284,17 @@ public class reports
         Assert.Null(a.find("stopbutton"));
         a.until(() => a.find("doitbutton") != null);
         Assert.Equal("<color=#ff0000ff>Stoppé par l'utilisateur</color>\n<color=#ff0000ff>Terminé</color>", a.text("results"));
+        a.pick("type", 1);
+        a.click("doitbutton");
+        a.until(() => a.text("results").Contains("Doublon trouvé"));
+        a.click("stopbutton");
+        a.until(() => a.find("doitbutton") != null);
+        Assert.Equal("<color=#ff0000ff>Stoppé par l'utilisateur</color>\n<color=#ff0000ff>Terminé</color>", a.text("results"));
+        a.stopserver();
+        a.click("doitbutton");
+        a.until(() => a.find("doitbutton") != null);
+        Assert.Null(a.find("stopbutton"));
+        Assert.Equal("Erreur à la récupération de la liste des salles", a.text("results"));
         a.click("backbutton");
         a.until(() => a.find("ownername") != null);
     }
