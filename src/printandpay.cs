@@ -123,7 +123,7 @@ public class printandpay : MonoBehaviour
     }
 
     /// <summary>
-    /// This fills the payment method at visible index ypos with whatever is still owed; if the
+    /// This adds whatever is still owed to the payment method at visible index ypos; if the
     /// methods already cover the total it leaves the field as it is.
     /// </summary>
     public void onall(int ypos)
@@ -171,7 +171,9 @@ public class printandpay : MonoBehaviour
                     var pmref = parentpm.transform.GetChild(i).GetComponent<paymethodref>();
                     if (sum2 >= sum)
                         break;
-                    pmref.amount.text = (sum - sum2).ToString("0.00");
+                    double d = 0;
+                    double.TryParse(pmref.amount.text.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out d);
+                    pmref.amount.text = (d + sum - sum2).ToString("0.00");
                     return;
                 }
                 j++;
@@ -294,12 +296,12 @@ public class printandpay : MonoBehaviour
 
         if (refundmode)
         {
-            // The amounts must match the total exactly as doubles; values typed with more than two
-            // decimals, or rounding in the sums, can keep the button disabled.
-            refundbutton.GetComponent<Button>().interactable = (sum == sum2) && (sum > 0);
+            // The amounts must match the total to the cent, as they are shown, so that rounding in
+            // the sums of doubles does not keep the button disabled.
+            refundbutton.GetComponent<Button>().interactable = (Math.Round(sum, 2) == Math.Round(sum2, 2)) && (sum > 0);
         }
         else
-            payandprintbutton.GetComponent<Button>().interactable = (sum == sum2) && (sum > 0 || j > 0);
+            payandprintbutton.GetComponent<Button>().interactable = (Math.Round(sum, 2) == Math.Round(sum2, 2)) && (sum > 0 || j > 0);
 
         if (cloud.p_reserves.Count > pos)
         {
@@ -413,11 +415,12 @@ public class printandpay : MonoBehaviour
         cloud.OnSuccess += ongetpmok;
         cloud.OnError += ongetpmerr;
         // A negative return means the request was never sent, so no callback will come to unhook
-        // the handlers; they are removed here instead.
+        // the handlers or end the init; the error handler does both here instead.
         if (cloud.getpms(login.loginowner) < 0)
         {
             cloud.OnSuccess -= ongetpmok;
             cloud.OnError -= ongetpmerr;
+            ongetpmerr("cloud getpms return <0");
         }
     }
 
@@ -654,7 +657,7 @@ public class printandpay : MonoBehaviour
 
     /// <summary>
     /// The payment chain is addticket (which reserves u serial numbers), then addjournal, then
-    /// printing, then pay; futuretpaid is only stored locally once pay succeeds.
+    /// pay, then printing; futuretpaid is only stored locally once pay succeeds.
     /// </summary>
     public void onprintandpay()
     {
@@ -751,7 +754,7 @@ public class printandpay : MonoBehaviour
             {
                 // Rows are read from the top of the texture down, because Unity textures start at
                 // the bottom row; any pixel that is not pure white prints as black.
-                if (t2d.GetPixel(i, t2d.height - j) != Color.white)
+                if (t2d.GetPixel(i, t2d.height - 1 - j) != Color.white)
                 {
                     for (int k = 0; k < size; k++)
                         for (int l = 0; l < size; l++)
@@ -827,9 +830,11 @@ public class printandpay : MonoBehaviour
             pt.disconnect();
             return 0;
         }
-        catch (System.Exception)
+        catch (System.Exception ex)
         {
             pt.disconnect();
+            Debug.LogError("trprint: " + ex);
+            dlg.errbox("Erreur lors de l'impression du ticket " + ticketnum.ToString());
             return -1;
         }
     }
@@ -890,7 +895,7 @@ public class printandpay : MonoBehaviour
         {
             cloud.OnError -= onrefunderr;
             cloud.OnSuccess -= onrefundok;
-            onpayerr("cloud refund return <0");
+            onrefunderr("cloud refund return <0");
         }
     }
 
@@ -922,6 +927,7 @@ public class printandpay : MonoBehaviour
         int j = 0;
         j = 0;
         var lsc = new List<int>();
+        toprint = new List<Action>();
         for (i = 0; i < parent.transform.childCount; i++)
         {
             if (parent.transform.GetChild(i).gameObject.activeSelf)
@@ -931,11 +937,13 @@ public class printandpay : MonoBehaviour
                 {
                     if (scanned.activeSelf && scanned.GetComponent<Toggle>().isOn)
                         lsc.Add(j);
-                    th.printed = true;
                     // Serial numbers are handed out one after another from the first one the
                     // server returned, matching the REFERENCE list built before.
                     p1[j] = TICKETNUM.ToString();
-                    trprint(th, showname, dt, roomname, roomid, TICKETNUM, j);
+                    // The ticket is marked and printed by onpayok, once the server has recorded
+                    // the payment.
+                    int num = TICKETNUM, tpos = j;
+                    toprint.Add(() => { th.printed = true; trprint(th, showname, dt, roomname, roomid, num, tpos); });
                     TICKETNUM++;
                 }
                 j++;
@@ -960,8 +968,8 @@ public class printandpay : MonoBehaviour
         cloud.OnError += onpayerr;
         cloud.OnSuccess += onpayok;
 
-        // The tickets are already printed before the server records the payment; if this step
-        // fails, only the journal is reversed.
+        // The tickets are printed only once the server has recorded the payment; if this step
+        // fails, nothing is printed and the journal is reversed.
         if (cloud.pay(login.loginid, cloud.p_reserves[pos].id, futuretpaid, futureprinted, cloud.p_reserves[pos].showid, login.loginowner) < 0)
         {
             cloud.OnError -= onpayerr;
@@ -970,6 +978,7 @@ public class printandpay : MonoBehaviour
         }
     }
     int TICKETNUM;
+    List<Action> toprint;
     public void onaddticketsuccess(string s)
     {
         // If the response cannot be parsed, TryParse sets n to 0, and the value 12345 is not kept.
@@ -1075,11 +1084,12 @@ public class printandpay : MonoBehaviour
     {
     }
     /// <summary>
-    /// The local reservation is updated only after the server confirms, and the amounts are then
-    /// cleared so the pay button turns off.
+    /// The local reservation is updated only after the server confirms, the amounts are then
+    /// cleared so the pay button turns off, and the chosen tickets are printed.
     /// </summary>
     public void onpayok(string s)
     {
+        pendingtransaction = false;
         cloud.p_reserves[pos].tpayd = futuretpaid;
         cloud.p_reserves[pos].printed = futureprinted;
 
@@ -1097,6 +1107,8 @@ public class printandpay : MonoBehaviour
                 pmref.amount.text = "";
             }
         }
+        foreach (var f in toprint)
+            f();
     }
 
     public void oncanceltransactionerr(string s)
@@ -1123,10 +1135,10 @@ public class printandpay : MonoBehaviour
             Debug.LogError("remboursement paiement ticket(s) suite à une erreur de communcation avec le serveur pendant la création des tickets: " + REFERENCE);
             cloud.OnError += oncanceltransactionerr;
             cloud.OnSuccess += oncanceltransactionok;
-            // The reversal puts a minus sign in front of each formatted string; for lists of
-            // several VAT rates, only the first value is negated, and a negative total becomes
-            // "--".
-            if (cloud.addjournal(0, login.loginowner, "", login.loginid, "-" + HT, TTVA, "-" + TVA, "-" + TTC, REFERENCE, MP, SPECTACLE, "remboursement paiement ticket(s) suite à une erreur de communcation avec le serveur pendant la création des tickets") < 0)
+            // The reversal negates each value of the per-rate lists and the total: a minus sign
+            // is put in front of each formatted value, or taken off one that is already negative.
+            string neg(string v) => string.Join(";", v.Split(';').Select(x => x.StartsWith("-") ? x.Substring(1) : "-" + x));
+            if (cloud.addjournal(0, login.loginowner, "", login.loginid, neg(HT), TTVA, neg(TVA), neg(TTC), REFERENCE, MP, SPECTACLE, "remboursement paiement ticket(s) suite à une erreur de communcation avec le serveur pendant la création des tickets") < 0)
                 dlg.errbox("Erreur lors de l'annulation de la transaction en cours. cloud.addjournal");
         }
     }

@@ -362,6 +362,57 @@ public class reservationstests
     }
 
     [Fact]
+    public void fillingapartlypaidmethodaddswhatisowedandthecentexacttotalenablespay()
+    {
+        using var a = new app();
+        int show = a.addshow("Le Misanthrope", DateTime.Today.AddDays(30).AddHours(20.5), "Plein:12.1:0:0:0;Réduit:12.2:0:0:0", capacity: "Place:100");
+        addres(a, show, "Zoé", "Martin", "0;1");
+        open(a, 1);
+        openpap(a, "Zoé", "printandpaybutton", 2);
+        a.click("selall");
+        screen.type(methods(a)[0].amount, "10");
+        press(a, child(methods(a)[0], "allbutton"));
+        Assert.Equal(24.3.ToString("0.00"), methods(a)[0].amount.text);
+        a.frames(1);
+        Assert.True(a.get<Button>("printandpaybutton").interactable);
+    }
+
+    [Fact]
+    public void apayrefusedafterthejournalprintsnothingandreverseseachvatrate()
+    {
+        using var a = new app();
+        useprinter();
+        int show = a.addshow("Le Misanthrope", DateTime.Today.AddDays(30).AddHours(20.5), prices, capacity: places);
+        int id = addres(a, show, "Zoé", "Martin", "0;1");
+        open(a, 1);
+        openpap(a, "Zoé", "printandpaybutton", 2);
+        a.click("selall");
+        press(a, child(methods(a)[0], "allbutton"));
+        Assert.StartsWith("*OKI*", a.send("DELETERES*1*" + id + "*1*" + show));
+        a.click("printandpaybutton");
+        a.until(() => lastjournal(a)[12].StartsWith("remboursement paiement"));
+        a.frames(10);
+        string f(double d) => d.ToString("0.00");
+        Assert.Equal(new[] { f(-16.67) + ";" + f(-11.85), f(20) + ";" + f(5.5), f(-3.33) + ";" + f(-0.65), f(-32.5) }, lastjournal(a).Skip(4).Take(4));
+        Assert.Equal(0, count(printed(a), raster));
+        Assert.All(tickets(a), t => Assert.False(t.printed));
+    }
+
+    [Fact]
+    public void printandpayopenedwhilethelistreloadsshowsitserror()
+    {
+        using var a = new app();
+        int show = a.addshow("Le Misanthrope", DateTime.Today.AddDays(30).AddHours(20.5), prices, capacity: places);
+        addres(a, show, "Zoé", "Martin", "0");
+        open(a, 1);
+        addres(a, show, "Alice", "Durand", "1");
+        a.until(() => a.get<pcloud>("pcloud").currequest != 0);
+        press(a, child(row(a, "Zoé"), "printandpaybutton"));
+        a.until(() => a.find("errdlgtxt") != null);
+        Assert.Contains("ongetpmerr", a.text("errdlgtxt"));
+    }
+
+    [Fact]
     public void reprintprintsthechosenticketsagainwiththeirstorednumbers()
     {
         using var a = new app();
