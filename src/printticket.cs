@@ -69,6 +69,7 @@ public class printticket : MonoBehaviour
                 catch (Exception ex)
                 {
                     Debug.LogError(string.Format("CLIENT SOCKET exception : {0}", ex));
+                    clientSocket.Close();
                     connected = false;
                     return -1;
                 }
@@ -190,9 +191,15 @@ public class printticket : MonoBehaviour
 
         if (connected)
         {
-            sendtoprinter("Test\n");
-            sendtoprinter(new byte[]{ 0x1D, 0x28, 0x4C, 0x06, 0x00, 0x30, 0x45, 0x20, 0x20, 0x01, 0x01});
-            disconnect();
+            try
+            {
+                sendtoprinter("Test\n");
+                sendtoprinter(new byte[]{ 0x1D, 0x28, 0x4C, 0x06, 0x00, 0x30, 0x45, 0x20, 0x20, 0x01, 0x01});
+            }
+            finally
+            {
+                disconnect();
+            }
         }
     }
 
