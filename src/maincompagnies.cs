@@ -283,9 +283,9 @@ public class maincompagnies : MonoBehaviour
 
     public void clone(int pos)
     {
-        // Clone hands over the listed object itself with creation set, so the added company is
-        // built from that same instance.
-        compagnieprop.GetComponent<compagnieprops>().thecompagnie = cloud.p_companies[pos];
+        // Clone hands over a copy of the listed object with creation set, so the listed entry
+        // stays as it was whatever the panel does.
+        compagnieprop.GetComponent<compagnieprops>().thecompagnie = (pcloud.p_company)cloud.p_companies[pos].Clone();
         compagnieprop.GetComponent<compagnieprops>().thisiscreation = true;
         compagnieprop.GetComponent<compagnieprops>().OnOk += onpropok;
         compagnieprop.GetComponent<compagnieprops>().OnCancel += onpropcancel;

@@ -88,7 +88,7 @@ public class pcloud : MonoBehaviour
       infoforticket = "";
     }
   };
-  public class p_company
+  public class p_company:System.ICloneable
   {
     public int id;
     public string name;
@@ -111,6 +111,11 @@ public class pcloud : MonoBehaviour
       responsable = "";
       tel = "";
       pays = "";
+    }
+
+    public object Clone()
+    {
+      return this.MemberwiseClone();
     }
   };
   public class p_reserve:System.ICloneable

@@ -81,4 +81,22 @@ public class companies
         a.until(() => rows("Comédie").Length == 1);
         Assert.Single(stored(a), f => f[1] == "Comédie");
     }
+
+    // Cloner, a changed name, then OK with the server gone leaves the listed company as it was.
+    [Fact]
+    public void clonethatfailskeepsthelistedcompany()
+    {
+        using var a = new app();
+        Assert.StartsWith("*OKI*", a.send("ADDCOMPANY*1*1*aube\u0001Yves\u0001aube@venue.example\u00010100000002\u0001\u0001Nantes\u000144000\u0001France"));
+        a.login();
+        a.click("companiesbutton");
+        a.until(() => row("aube") != null);
+        clickin(a, row("aube"), "clonebutton");
+        a.type("name", "Copie");
+        a.stopserver();
+        a.click("okbutton");
+        a.idle();
+        clickin(a, row("aube"), "editbutton");
+        Assert.Equal("aube", a.text("name"));
+    }
 }
