@@ -1256,7 +1256,7 @@ public class pcloud : MonoBehaviour
     currequest = 5;
     phase = 1;
     string ToCrypt; string Crypted;
-    ToCrypt = "UPDATESHOW*" + owner.ToString() + "*" + show.id.ToString() + "*" + user.ToString() + "*" + show.showname.Replace("'", "''") + '\x01' +
+    ToCrypt = "UPDATESHOW*" + owner.ToString() + "*" + show.id.ToString() + "*" + user.ToString() + "*" + show.showname.Replace("'", "''").Replace("*", " ") + '\x01' +
         show.company.ToString() + '\x01' + show.dt.ToString("yyyy-MM-dd HH:mm:ss") + '\x01' +
         show.room.ToString() + '\x01' + show.prices.Replace("'", "''") + '\x01' +
         show.tva + '\x01' + show.dauteur.ToString(new System.Globalization.CultureInfo("en-US")) + '\x01' + show.frais.ToString(new System.Globalization.CultureInfo("en-US")) + '\x01' +
