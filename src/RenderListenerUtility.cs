@@ -10,11 +10,13 @@ public class RenderListenerUtility : MonoBehaviour
     public static event Action<bool> onPause;
 
     /// <summary>
-    /// Creates the hosting GameObject on first use of the type, so no scene setup is needed.
+    /// Creates the hosting GameObject on first use of the type, so no scene setup is needed. It is
+    /// kept across scene loads, as it is made only once.
     /// </summary>
     static RenderListenerUtility()
     {
         instance = new GameObject("RenderUtility").AddComponent<RenderListenerUtility>();
+        DontDestroyOnLoad(instance.gameObject);
     }
 
     // Start is called before the first frame update

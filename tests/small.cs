@@ -111,4 +111,19 @@ public class smalltests
         a.frames(10);
         Assert.Equal(z + 1f, graphic.eulerAngles.z, 3);
     }
+
+    // The pause and quit listener made on first use still hears the quit after a scene load.
+    [Fact]
+    public void therenderlistenerhearsthequitafterasceneload()
+    {
+        using var a = new app();
+        int quits = 0;
+        Action counted = () => quits++;
+        RenderListenerUtility.onQuit += counted;
+        a.login();
+        Engine.Broadcast("OnApplicationQuit");
+        RenderListenerUtility.onQuit -= counted;
+        Assert.Equal(1, quits);
+    }
+
 }
