@@ -21,7 +21,8 @@ public sealed class CameraSetting
     }
 
     /// <summary>
-    /// Returns a task that completes with 1 once camera permission is granted.
+    /// Returns a task that completes with 1 once camera permission is granted. Other platforms
+    /// ask for no permission here, so it completes with 1 at once.
     /// </summary>
     public static Task<int> RequestCameraPermissions()
     {
@@ -30,6 +31,10 @@ public sealed class CameraSetting
         {
             CameraPermissionHelper requester = new GameObject("MediaDeviceQuery Permissions Helper").AddComponent<CameraPermissionHelper>();
             requester.StartCoroutine(ObtainCameraPermission(requester));
+        }
+        else
+        {
+            permissionTask.SetResult(1);
         }
 
         return permissionTask.Task;

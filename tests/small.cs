@@ -126,4 +126,12 @@ public class smalltests
         Assert.Equal(1, quits);
     }
 
+    // Off Android no permission is asked, so the task is done at once.
+    [Fact]
+    public void thecamerapermissioniscompleteatonceonadesktop()
+    {
+        System.Threading.Tasks.Task<int> t = CameraSetting.RequestCameraPermissions();
+        Assert.True(t.IsCompleted);
+        Assert.Equal(1, t.Result);
+    }
 }
