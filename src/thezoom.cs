@@ -59,7 +59,7 @@ public class thezoom : MonoBehaviour
                 if (dd1 != 0)
                 {
                     // ee is the pinch ratio; per moved frame, pinching in adds 100/ee, e.g. ee 0.5
-                    // adds 200, and spreading subtracts ee*100 while width is over 400.
+                    // adds 200, and spreading subtracts ee*100 while width is over 400, down to 400.
                     float ee = dd2 / dd1;
                     if (ee < 1)
                     {
@@ -82,8 +82,9 @@ public class thezoom : MonoBehaviour
                             Vector2 r = thecanvas[i].GetComponent<CanvasScaler>().referenceResolution;
                             if (r.x > 400)
                             {
-                                r.x -= ee * 100;
-                                r.y -= ee * 100;
+                                float d = Mathf.Min(ee * 100, r.x - 400);
+                                r.x -= d;
+                                r.y -= d;
                             }
                             thecanvasextent[i] = new Vector2(r.x, r.y);
 
