@@ -62,6 +62,10 @@ public class tvaslist : MonoBehaviour
             items = l.ToArray();
             saves = string.Join(";", items);
             publishtvas(saves);
+            if (OnTvasChange != null)
+            {
+                OnTvasChange(saves);
+            }
         }
     }
 

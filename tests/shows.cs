@@ -190,7 +190,7 @@ public class shows
     }
 
     [Fact]
-    public void typedrowsstaywhenrowsareaddedordeleted()
+    public void typedrowsstayandtariffsfollowtherateswhenrowsareaddedordeleted()
     {
         using var a = new app();
         open(a);
@@ -203,6 +203,10 @@ public class shows
         a.click("addtvaprcbutton");
         typeat(a, "ifatva", 0, "5.5");
         a.click("deleteprice");
+        a.click("addtvaprcbutton");
+        typeat(a, "ifatva", 1, "20");
+        a.click("deletetva");
+        Assert.Equal(new[] { "5.5" }, a.get<Dropdown>("ddtva").options.Select(o => o.text));
         a.click("addcatandcap");
         typeat(a, "ifcatname", 0, "Place");
         a.click("addcatandcap");
