@@ -941,7 +941,14 @@ public class mainresrvations : MonoBehaviour
         if (pleaseremovesceneafterexitprops != -1)
         {            
             SceneManager.UnloadSceneAsync(2);           
-            mainplanning.pleaserefresh = 2;
+            if (pleaseremovesceneafterexitprops == 2)
+            {
+                mainstatsnewv2.pleaserefresh = true;
+            }
+            else
+            {
+                mainplanning.pleaserefresh = 2;
+            }
         }
     }
 

@@ -430,6 +430,8 @@ public class statistics
         a.type("showname", "Beta bis");
         a.click("showpropsok");
         a.until(() => a.find("mainresrvations") == null && showrow(a, beta)[1] == "Beta bis");
+        // The board's reload is asked for at once, not left to its next scan.
+        Assert.False(settled(a));
         a.until(() => content.GetComponentsInChildren<oneshowitemref>().Any(t => t.showname.text == "Beta bis"), 12);
         Assert.Equal(new[] { "Alpha", "Beta bis" }, names(a));
 
