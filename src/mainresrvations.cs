@@ -112,6 +112,7 @@ public class mainresrvations : MonoBehaviour
         cloud.OnError += ongetshowerror;
         if (cloud.getshows(login.loginowner, false) < 0)
         {
+            refreshinprogress = false;
             cloud.OnSuccess -= ongetshowsuccess;
             cloud.OnError -= ongetshowerror;           
         }
@@ -131,6 +132,7 @@ public class mainresrvations : MonoBehaviour
         cloud.OnError += ongetuserserror;
         if (cloud.getusers(login.loginowner) < 0)
         {
+            refreshinprogress = false;
             cloud.OnSuccess -= ongetuserssuccess;
             cloud.OnError -= ongetuserserror;            
         }
@@ -167,6 +169,7 @@ public class mainresrvations : MonoBehaviour
         cloud.OnError += ongetroomserror;
         if (cloud.getrooms(login.loginowner, false) < 0)
         {
+            refreshinprogress = false;
             cloud.OnSuccess -= ongetroomsuccess;
             cloud.OnError -= ongetroomserror;
         }
