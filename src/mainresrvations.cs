@@ -1125,7 +1125,11 @@ public class mainresrvations : MonoBehaviour
     {
         cloud.OnSuccess += deleteshowok;
         cloud.OnError += deleteshowerror;
-        cloud.deleteshow(login.loginid, cloud.p_shows[ddindexs[showdd.value - 1]].id, login.loginowner);
+        if (cloud.deleteshow(login.loginid, cloud.p_shows[ddindexs[showdd.value - 1]].id, login.loginowner) < 0)
+        {
+            cloud.OnSuccess -= deleteshowok;
+            cloud.OnError -= deleteshowerror;
+        }
     }
 
     public void getshowlockok(string s)
