@@ -223,15 +223,10 @@ public class mainshowprops : MonoBehaviour
 	}
 
 	/// <summary>
-	/// OnCancel fires here and again when the screen closes in Update. Listeners therefore see it
-	/// twice.
+	/// OnCancel fires once, when the screen closes in Update.
 	/// </summary>
 	public void oncancel()
 	{
-		if(OnCancel != null)
-		{
-			OnCancel();
-		}
 		if(iscreating)
 		{
 			pleasequitcancel = 1;
