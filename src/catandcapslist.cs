@@ -67,7 +67,11 @@ public class catandcapslist : MonoBehaviour
             Destroy(itemsparent.transform.GetChild(child).gameObject);
         }
 
-        if (s == "") return;
+        if (s == "")
+        {
+            contentrc.sizeDelta = new Vector2(contentrc.sizeDelta.x, 0);
+            return;
+        }
         for (int itemindex = 0; itemindex < groups.Length; itemindex++)
         {
             string[] item = groups[itemindex].Split(':');

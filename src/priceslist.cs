@@ -107,6 +107,7 @@ public class priceslist : MonoBehaviour
         }
         if (s=="")
         {
+            contentrc.sizeDelta = new Vector2(contentrc.sizeDelta.x, 0);
             return;
         }
         for (int i = 0; i < prices.Length; i++)

@@ -84,6 +84,7 @@ public class tvaslist : MonoBehaviour
         }
         if(s=="")
         {
+            contentrc.sizeDelta = new Vector2(contentrc.sizeDelta.x, 0);
             return;
         }
 
