@@ -112,6 +112,7 @@ public class mainresrvations : MonoBehaviour
         cloud.OnError += ongetshowerror;
         if (cloud.getshows(login.loginowner, false) < 0)
         {
+            refreshinprogress = false;
             cloud.OnSuccess -= ongetshowsuccess;
             cloud.OnError -= ongetshowerror;           
         }
@@ -131,6 +132,7 @@ public class mainresrvations : MonoBehaviour
         cloud.OnError += ongetuserserror;
         if (cloud.getusers(login.loginowner) < 0)
         {
+            refreshinprogress = false;
             cloud.OnSuccess -= ongetuserssuccess;
             cloud.OnError -= ongetuserserror;            
         }
@@ -167,6 +169,7 @@ public class mainresrvations : MonoBehaviour
         cloud.OnError += ongetroomserror;
         if (cloud.getrooms(login.loginowner, false) < 0)
         {
+            refreshinprogress = false;
             cloud.OnSuccess -= ongetroomsuccess;
             cloud.OnError -= ongetroomserror;
         }
@@ -941,7 +944,14 @@ public class mainresrvations : MonoBehaviour
         if (pleaseremovesceneafterexitprops != -1)
         {            
             SceneManager.UnloadSceneAsync(2);           
-            mainplanning.pleaserefresh = 2;
+            if (pleaseremovesceneafterexitprops == 2)
+            {
+                mainstatsnewv2.pleaserefresh = true;
+            }
+            else
+            {
+                mainplanning.pleaserefresh = 2;
+            }
         }
     }
 
@@ -1115,7 +1125,11 @@ public class mainresrvations : MonoBehaviour
     {
         cloud.OnSuccess += deleteshowok;
         cloud.OnError += deleteshowerror;
-        cloud.deleteshow(login.loginid, cloud.p_shows[ddindexs[showdd.value - 1]].id, login.loginowner);
+        if (cloud.deleteshow(login.loginid, cloud.p_shows[ddindexs[showdd.value - 1]].id, login.loginowner) < 0)
+        {
+            cloud.OnSuccess -= deleteshowok;
+            cloud.OnError -= deleteshowerror;
+        }
     }
 
     public void getshowlockok(string s)

@@ -62,6 +62,10 @@ public class tvaslist : MonoBehaviour
             items = l.ToArray();
             saves = string.Join(";", items);
             publishtvas(saves);
+            if (OnTvasChange != null)
+            {
+                OnTvasChange(saves);
+            }
         }
     }
 
@@ -80,6 +84,7 @@ public class tvaslist : MonoBehaviour
         }
         if(s=="")
         {
+            contentrc.sizeDelta = new Vector2(contentrc.sizeDelta.x, 0);
             return;
         }
 
