@@ -414,6 +414,7 @@ public class reservelist : MonoBehaviour
         List<uint> tarifsnonprinted = new List<uint>();
         List<uint> tarifsscanned = new List<uint>();
         List<uint> tarifsrefunded = new List<uint>();
+        List<uint> tarifsprintedrefunded = new List<uint>();
         uint tarifsqtotal = 0;
         uint tarifsnonprintedtotal = 0;
         uint tarifsscannedtotal = 0;
@@ -426,6 +427,7 @@ public class reservelist : MonoBehaviour
             tarifsnonprinted.Add(0);
             tarifsscanned.Add(0);
             tarifsrefunded.Add(0);
+            tarifsprintedrefunded.Add(0);
         }
         // Destroy only takes effect at the end of the frame, which is why the sort is deferred
         // through pleasesortreseves instead of being run here.
@@ -496,10 +498,11 @@ public class reservelist : MonoBehaviour
                         tarifsnonprinted[i]++;
                         tarifsnonprintedtotal++;
                     }
-                    if ((sr.Length > capacitystrokenpos) && (sr[capacitystrokenpos] != ""))
+                    if ((sr.Length > capacitystrokenpos) && (sr[capacitystrokenpos] == "1"))
                     {
                         ff++;
                         tarifsrefunded[i]++;
+                        if ((sp.Length > capacitystrokenpos) && (sp[capacitystrokenpos] != "0")) tarifsprintedrefunded[i]++;
                     }
                     if ((sc.Length > capacitystrokenpos) && (sc[capacitystrokenpos].Length > 0))
                     {
@@ -614,10 +617,11 @@ public class reservelist : MonoBehaviour
                 if (first) stats.text += ", ";
                 else stats.text += "\nImprimés : ";
                 first = true;
-                // The printed percentage is taken against the seats booked in that category,
-                // refunded ones included. tarifsq[i] is at least the printed count here, so it is
-                // never zero.
-                stats.text += tarifsnonprinted[i] - tarifsrefunded[i];
+                // Printed seats that were refunded are taken off the count; refunded seats that
+                // were never printed are not. The printed percentage is taken against the seats
+                // booked in that category, refunded ones included. tarifsq[i] is at least the
+                // printed count here, so it is never zero.
+                stats.text += tarifsnonprinted[i] - tarifsprintedrefunded[i];
                 int tmper = 0;
                 int.TryParse(cts[i].Split(':')[1], out tmper);
                 if (tmper > 0)

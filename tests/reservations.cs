@@ -454,4 +454,24 @@ public class reservationstests
         press(a, child(methods(a)[1], "allbutton"));
         Assert.Equal(5.0.ToString("0.00"), methods(a)[1].amount.text);
     }
+
+    // Refund flags hold "1" for a refunded seat and "0" or "" otherwise; a refunded seat that was
+    // never printed is not taken off the printed count.
+    [Fact]
+    public void thestatscountonlyrefundedseatsandtakeoffonlyprintedonesfromprinted()
+    {
+        using var a = new app();
+        int show = a.addshow("Le Misanthrope", DateTime.Today.AddDays(30).AddHours(20.5), prices, capacity: places);
+        int zoe = addres(a, show, "Zoé", "Martin", "0;0");
+        int bob = addres(a, show, "Bob", "Albert", "2;2");
+        pay(a, show, zoe, "1001;1002", "40$1$2025-02-01 10:00:00$1");
+        pay(a, show, bob, "1003;0", "30$1$2025-02-01 10:00:00$1");
+        Assert.StartsWith("*OKI*", a.send("REFUND*1*1*" + zoe + "*40$1$2025-02-01 10:00:00$1*1;0*" + show));
+        Assert.StartsWith("*OKI*", a.send("REFUND*1*1*" + bob + "*30$1$2025-02-01 10:00:00$1*1;1*" + show));
+        open(a, 2);
+        string stats = a.get<TMP_Text>("stats").text;
+        Assert.StartsWith("Réservés: 1/100 Place", stats);
+        Assert.Contains("\nImprimés : 1/2 Place <color=red>(100%)</color> Remboursés : 1, 0/2 Table <color=#005500>(50%)</color> Remboursés : 2", stats);
+    }
+
 }
