@@ -54,8 +54,8 @@ public class reserveitemslist : MonoBehaviour
     void dosettypes()
     {
         string s = spleasesettypes;
-        // l also contains inactive children such as the template, yet indexes are taken from the
-        // whole array.
+        // Rows exist only for categories with at least five fields, so each ticket is counted on
+        // the row whose type matches its index rather than by position in l.
         reseveitemref[] l = parentitem.GetComponentsInChildren<reseveitemref>();
         for (int i = 0; i < l.Length; i++)
         {
@@ -70,15 +70,18 @@ public class reserveitemslist : MonoBehaviour
             for (int i = 0; i < a.Length; i++)
             {
                 int n = 0;
-                // Entries that fail to parse become 0 and count toward the first row; indexes out
-                // of range are ignored.
+                // Entries that fail to parse become 0 and count toward the row of type 0; indexes
+                // with no row are ignored.
                 int.TryParse(a[i], out n);
-                if (n >= 0 && n < l.Length)
+                for (int k = 0; k < l.Length; k++)
                 {
-                    int nn = 0;
-                    int.TryParse(l[n].ifnumber.text, out nn);
-                    nn++;
-                    l[n].ifnumber.text = nn.ToString();
+                    if (l[k].type == n)
+                    {
+                        int nn = 0;
+                        int.TryParse(l[k].ifnumber.text, out nn);
+                        nn++;
+                        l[k].ifnumber.text = nn.ToString();
+                    }
                 }
             }
         }

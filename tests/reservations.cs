@@ -474,4 +474,17 @@ public class reservationstests
         Assert.Contains("\nImprimés : 1/2 Place <color=red>(100%)</color> Remboursés : 1, 0/2 Table <color=#005500>(50%)</color> Remboursés : 2", stats);
     }
 
+    // A tariff with fewer than five fields gets no row, so the rows after it are found by type.
+    [Fact]
+    public void editingshowseachtariffcountonitsownrowwhenanearliertariffhasnorow()
+    {
+        using var a = new app();
+        int show = a.addshow("Le Misanthrope", DateTime.Today.AddDays(30).AddHours(20.5), "Libre:0;" + prices, capacity: places);
+        addres(a, show, "Zoé", "Martin", "1;2;2;3");
+        open(a, 1);
+        press(a, child(row(a, "Zoé"), "editbutton"));
+        a.until(() => a.find("totalinfos") != null && a.text("totalinfos") != "Contenu: 0€ (0 éléments)");
+        Assert.Equal(new[] { "1", "2", "1" }, a.find("reserveitems").GetComponentsInChildren<reseveitemref>().Select(r => r.ifnumber.text));
+        Assert.Equal("Contenu: 75€ (4 éléments)", a.text("totalinfos"));
+    }
 }
