@@ -20,8 +20,8 @@ public class reseveitemref : MonoBehaviour
     {
         uint n = 0;
         uint.TryParse(ifnumber.text,out n);
-        // Increment stops at maxnumber - 1, while typing is clamped to maxnumber itself.
-        if (n + 1 < maxnumber)
+        // Increment stops at maxnumber, the same limit typing is clamped to.
+        if (n < maxnumber)
         {
             n++;
             ifnumber.text = n.ToString();
@@ -47,7 +47,7 @@ public class reseveitemref : MonoBehaviour
         uint.TryParse(ifnumber.text,out n);
         // Text that does not parse counts as zero; on clamping, the line total is left for the
         // next change event.
-        if(n >= maxnumber)
+        if(n > maxnumber)
         {
             ifnumber.text = maxnumber.ToString();
             return;
