@@ -1,4 +1,4 @@
-// Issue 2: log in, remember me, show/hide password, menu buttons, printer setup and test print.
+// Log in, remember me, show/hide password, menu buttons, printer setup and test print.
 using System.IO;
 using System.Linq;
 using UnityEngine;

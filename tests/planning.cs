@@ -1,4 +1,4 @@
-// Issue 5: the planning calendar (scene 4): month view, navigation, a day's list, edit and add from a day.
+// Scene 4: the planning calendar: month view, navigation, a day's list, edit and add from a day.
 using System;
 using System.Globalization;
 using System.Linq;

@@ -1,4 +1,4 @@
-// Issue 7: the reservations of a show in scene 2: list, add, edit, delete, print and pay, reprint,
+// The reservations of a show in scene 2: list, add, edit, delete, print and pay, reprint,
 // refund.
 using System;
 using System.IO;

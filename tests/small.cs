@@ -1,4 +1,4 @@
-// Issue 10: the scan screen, local-server mode, the zoom buttons and the small components.
+// The scan screen, local-server mode, the zoom buttons and the small components.
 using System;
 using System.Globalization;
 using System.Linq;

@@ -1,4 +1,4 @@
-// Issue 8: the statistics board (scene 6).
+// Scene 6: the statistics board.
 using System;
 using System.Globalization;
 using System.Linq;
