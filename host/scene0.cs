@@ -6,8 +6,7 @@ static partial class scenes
 {
     static void login()
     {
-        Canvas canvas = ui.canvas("Canvas");
-        GameObject c = canvas.gameObject;
+        GameObject c = ui.canvas("Canvas").gameObject;
         var l = c.AddComponent<global::login>();
         ui.text(c, "version").gameObject.AddComponent<updateversion>();
         GameObject wait = waitpanel(c, "waitpanel");
