@@ -120,7 +120,7 @@ namespace UnityEngine.UI
 
         public bool isFocused
         {
-            get { return focused == (Object)this; }
+            get { return focused == this; }
         }
 
         // Focus moves at the end of the frame, as the event system does.
