@@ -39,7 +39,6 @@ public class companies
         a.click("companiesbutton");
         a.until(() => row("aube") != null);
         compagnielistref aube = row("aube");
-        compagnielistref zebre = row("Zèbre");
         Assert.Equal("Yves", aube.responsable.text);
         Assert.Equal("0100000002 aube@venue.example Nantes", aube.infos.text);
 
@@ -53,7 +52,7 @@ public class companies
         Assert.Equal("Paul", row("Comédie").responsable.text);
         Assert.Equal("Paris", stored(a).Single(f => f[1] == "Comédie")[4]);
         aube = row("aube");
-        zebre = row("Zèbre");
+        compagnielistref zebre = row("Zèbre");
         Assert.True(aube.transform.GetSiblingIndex() < zebre.transform.GetSiblingIndex());
         a.click("sortonresponsable");
         Assert.True(zebre.transform.GetSiblingIndex() < aube.transform.GetSiblingIndex());
