@@ -33,7 +33,6 @@ namespace TMPro
         }
 
         [SerializeField] string m_Text = "";
-        public TMP_Text textComponent;
         public OnChangeEvent onValueChanged = new OnChangeEvent();
         public SubmitEvent onEndEdit = new SubmitEvent();
 
@@ -48,10 +47,6 @@ namespace TMPro
                     return;
                 }
                 m_Text = value;
-                if (textComponent != null)
-                {
-                    textComponent.text = value;
-                }
                 onValueChanged.Invoke(value);
             }
         }

@@ -95,7 +95,6 @@ namespace UnityEngine.UI
 
         [SerializeField] string m_Text = "";
         public InputType inputType;
-        public Text textComponent;
         public OnChangeEvent onValueChanged = new OnChangeEvent();
         public SubmitEvent onEndEdit = new SubmitEvent();
 
@@ -110,10 +109,6 @@ namespace UnityEngine.UI
                     return;
                 }
                 m_Text = value;
-                if (textComponent != null)
-                {
-                    textComponent.text = value;
-                }
                 onValueChanged.Invoke(value);
             }
         }
