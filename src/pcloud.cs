@@ -1186,11 +1186,6 @@ public class pcloud : MonoBehaviour
 
     CryptString(ToCrypt, ref Crypted);
 
-
-   
-    string testd ="";
-    DecryptString(Crypted, ref testd);
-
     answer = "";
 
     StartCoroutine(GetRequest(endpoint + "?r=" + Crypted));
