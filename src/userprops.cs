@@ -101,9 +101,9 @@ public class userprops : MonoBehaviour
         theuser.phone = phone.text;
         theuser.postaladd = postaladdr.text;
         theuser.status = status.getui();
-        string efface = "";
-        cloud.CryptString(pw.text, ref efface, 0);
-        theuser.pw = efface;
+        string cryptedpw = "";
+        cloud.CryptString(pw.text, ref cryptedpw, 0);
+        theuser.pw = cryptedpw;
         userprop.SetActive(false);
         users.SetActive(true);
         if (OnOk != null)
@@ -129,9 +129,9 @@ public class userprops : MonoBehaviour
         email.text = theuser.email;
         phone.text = theuser.phone;
         postaladdr.text = theuser.postaladd;
-        string efface = "";
-        pcloud.DecryptString(theuser.pw, ref efface);
-        pw.text = efface;
+        string clearpw = "";
+        pcloud.DecryptString(theuser.pw, ref clearpw);
+        pw.text = clearpw;
         status.refresh(theuser.status);
     }
 }
