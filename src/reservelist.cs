@@ -411,12 +411,12 @@ public class reservelist : MonoBehaviour
     public void publishteserves()
     {
         List<uint> tarifsq = new List<uint>();
-        List<uint> tarifsnonprinted = new List<uint>();
+        List<uint> tarifsprinted = new List<uint>();
         List<uint> tarifsscanned = new List<uint>();
         List<uint> tarifsrefunded = new List<uint>();
         List<uint> tarifsprintedrefunded = new List<uint>();
         uint tarifsqtotal = 0;
-        uint tarifsnonprintedtotal = 0;
+        uint tarifsprintedtotal = 0;
         uint tarifsscannedtotal = 0;
         string cap = getcapacity(cloud, showid);
         if (cap.Length == 0) return;
@@ -424,7 +424,7 @@ public class reservelist : MonoBehaviour
         for (int i = 0; i < cts.Length; i++)
         {
             tarifsq.Add(0);
-            tarifsnonprinted.Add(0);
+            tarifsprinted.Add(0);
             tarifsscanned.Add(0);
             tarifsrefunded.Add(0);
             tarifsprintedrefunded.Add(0);
@@ -495,8 +495,8 @@ public class reservelist : MonoBehaviour
                     if ((sp.Length > capacitystrokenpos) && (sp[capacitystrokenpos] != "0"))
                     {
                         tmpprinted++;
-                        tarifsnonprinted[i]++;
-                        tarifsnonprintedtotal++;
+                        tarifsprinted[i]++;
+                        tarifsprintedtotal++;
                     }
                     if ((sr.Length > capacitystrokenpos) && (sr[capacitystrokenpos] == "1"))
                     {
@@ -612,7 +612,7 @@ public class reservelist : MonoBehaviour
         bool first = false;
         for (int i = 0; i < cts.Length; i++)
         {
-            if (tarifsnonprinted[i] > 0)
+            if (tarifsprinted[i] > 0)
             {
                 if (first) stats.text += ", ";
                 else stats.text += "\nImprimés : ";
@@ -621,7 +621,7 @@ public class reservelist : MonoBehaviour
                 // were never printed are not. The printed percentage is taken against the seats
                 // booked in that category, refunded ones included. tarifsq[i] is at least the
                 // printed count here, so it is never zero.
-                stats.text += tarifsnonprinted[i] - tarifsprintedrefunded[i];
+                stats.text += tarifsprinted[i] - tarifsprintedrefunded[i];
                 int tmper = 0;
                 int.TryParse(cts[i].Split(':')[1], out tmper);
                 if (tmper > 0)
@@ -632,7 +632,7 @@ public class reservelist : MonoBehaviour
                 if (tmper > 0)
                 {
                     stats.text += " ";
-                    int tmp45 = (int)(tarifsnonprinted[i] * 100 / tarifsq[i]);
+                    int tmp45 = (int)(tarifsprinted[i] * 100 / tarifsq[i]);
                     if (tmp45 < 90)
                     {
                         stats.text += "<color=#005500>";
