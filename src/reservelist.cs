@@ -317,16 +317,16 @@ public class reservelist : MonoBehaviour
     }
     public void sortreserves()
     {
-        int nctok = itemsparent.transform.childCount;
+        int n = itemsparent.transform.childCount;
         List<itemrefs> l = new List<itemrefs>();
-        for (int i = 0; i < nctok; i++)
+        for (int i = 0; i < n; i++)
         {
             l.Add(itemsparent.transform.GetChild(i).GetComponentInChildren<itemrefs>());
         }
         // Sorting only reorders the existing rows through their sibling index. No row is created
         // or destroyed.
         l.Sort(Compare);
-        for (int i = 0; i < nctok; i++)
+        for (int i = 0; i < n; i++)
         {
             l[i].gameObject.transform.SetSiblingIndex(i);
         }
