@@ -350,7 +350,7 @@ public class reservelist : MonoBehaviour
                 nrsvok++;
             }
         }
-        return nrsvok / (float)nplaces;
+        return nrsvok / nplaces;
     }
     /// <summary>
     /// Counts the "1" flags in refunded, but divides by the number of entries in printed, so the
@@ -377,7 +377,7 @@ public class reservelist : MonoBehaviour
             }
         }
         irefunded = (int)nrefunded;
-        return nrefunded / (float)nplaces;
+        return nrefunded / nplaces;
     }
     /// <summary>
     /// Any non-empty scanned entry counts as scanned, divided by the number of printed entries. For
@@ -401,7 +401,7 @@ public class reservelist : MonoBehaviour
                 nrsvok++;
             }
         }
-        return nrsvok / (float)nplaces;
+        return nrsvok / nplaces;
     }
     /// <summary>
     /// Rebuilds every row from cloud.p_reserves and recomputes the per-category totals shown in
