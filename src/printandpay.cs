@@ -884,8 +884,7 @@ public class printandpay : MonoBehaviour
                 j++;
             }
         }
-        var r = string.Join(';', refunded);
-        futurerefunded = r;
+        futurerefunded = string.Join(';', refunded);
 
 
         cloud.OnError += onrefunderr;
@@ -962,8 +961,7 @@ public class printandpay : MonoBehaviour
             }
             cloud.scanned(login.loginid, cloud.p_reserves[pos].id, string.Join(';', sctab), cloud.p_reserves[pos].showid, login.loginowner);
         }
-        var p1f = string.Join(';', p1);
-        futureprinted = p1f;
+        futureprinted = string.Join(';', p1);
 
         cloud.OnError += onpayerr;
         cloud.OnSuccess += onpayok;
