@@ -914,7 +914,6 @@ public class printandpay : MonoBehaviour
         pendingtransaction = true;
         cloud.OnError -= onaddjournalerr;
         cloud.OnSuccess -= onaddjournalok;
-        var p = cloud.getshowposfromid(cloud.p_reserves[pos].showid);
         var showname = cloud.p_shows[cloud.getshowposfromid(cloud.p_reserves[pos].showid)].showname;
         var dt = cloud.p_shows[cloud.getshowposfromid(cloud.p_reserves[pos].showid)].dt.ToString(new CultureInfo("fr-FR"));
         var roomid = cloud.p_shows[cloud.getshowposfromid(cloud.p_reserves[pos].showid)].room;
