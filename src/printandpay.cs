@@ -70,8 +70,8 @@ public class printandpay : MonoBehaviour
             r = cloud.p_reserves[pos].refunded.Split(';');
         }
 
-        // This compares s with itself, so the loop body never runs and scanned is not padded; line
-        // 106 guards the index instead.
+        // This compares s with itself, so the loop body never runs and scanned is not padded; the
+        // s.Length > i check below guards the index instead.
         while (s.Length < s.Length)
         {
             cloud.p_reserves[pos].scanned += ";";
