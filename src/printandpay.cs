@@ -70,8 +70,8 @@ public class printandpay : MonoBehaviour
             r = cloud.p_reserves[pos].refunded.Split(';');
         }
 
-        // This compares s with itself, so the loop body never runs and scanned is not padded; line
-        // 106 guards the index instead.
+        // This compares s with itself, so the loop body never runs and scanned is not padded; the
+        // s.Length > i check below guards the index instead.
         while (s.Length < s.Length)
         {
             cloud.p_reserves[pos].scanned += ";";
@@ -884,8 +884,7 @@ public class printandpay : MonoBehaviour
                 j++;
             }
         }
-        var r = string.Join(';', refunded);
-        futurerefunded = r;
+        futurerefunded = string.Join(';', refunded);
 
 
         cloud.OnError += onrefunderr;
@@ -915,7 +914,6 @@ public class printandpay : MonoBehaviour
         pendingtransaction = true;
         cloud.OnError -= onaddjournalerr;
         cloud.OnSuccess -= onaddjournalok;
-        var p = cloud.getshowposfromid(cloud.p_reserves[pos].showid);
         var showname = cloud.p_shows[cloud.getshowposfromid(cloud.p_reserves[pos].showid)].showname;
         var dt = cloud.p_shows[cloud.getshowposfromid(cloud.p_reserves[pos].showid)].dt.ToString(new CultureInfo("fr-FR"));
         var roomid = cloud.p_shows[cloud.getshowposfromid(cloud.p_reserves[pos].showid)].room;
@@ -962,8 +960,7 @@ public class printandpay : MonoBehaviour
             }
             cloud.scanned(login.loginid, cloud.p_reserves[pos].id, string.Join(';', sctab), cloud.p_reserves[pos].showid, login.loginowner);
         }
-        var p1f = string.Join(';', p1);
-        futureprinted = p1f;
+        futureprinted = string.Join(';', p1);
 
         cloud.OnError += onpayerr;
         cloud.OnSuccess += onpayok;
