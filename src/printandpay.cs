@@ -868,7 +868,6 @@ public class printandpay : MonoBehaviour
 
         int i;
         int j = 0;
-        j = 0;
 
         for (i = 0; i < parent.transform.childCount; i++)
         {
@@ -923,7 +922,6 @@ public class printandpay : MonoBehaviour
 
         int i;
         int j = 0;
-        j = 0;
         var lsc = new List<int>();
         toprint = new List<Action>();
         for (i = 0; i < parent.transform.childCount; i++)
