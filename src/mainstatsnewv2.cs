@@ -40,8 +40,8 @@ public class mainstatsnewv2 : MonoBehaviour {
 
 		switch (predefdd.value) {
 			case 0:
-				startdatefilter.text = (dtn - new TimeSpan(8, 0, 0, 0)).ToString((IFormatProvider)new System.Globalization.CultureInfo(@"fr-FR"));
-				enddatefilter.text = (dte + new TimeSpan(15, 0, 0, 0)).ToString((IFormatProvider)new System.Globalization.CultureInfo(@"fr-FR"));
+				startdatefilter.text = (dtn - new TimeSpan(8, 0, 0, 0)).ToString(new System.Globalization.CultureInfo(@"fr-FR"));
+				enddatefilter.text = (dte + new TimeSpan(15, 0, 0, 0)).ToString(new System.Globalization.CultureInfo(@"fr-FR"));
 				pleaserefresh = true;
 				break;
 
@@ -55,21 +55,21 @@ public class mainstatsnewv2 : MonoBehaviour {
 					int numberOfDaysSinceWeedStartedAtMonday = dow;
 					int numberOfDaysUntilWeekEnds = 6 - numberOfDaysSinceWeedStartedAtMonday;
 
-					startdatefilter.text = (dtn - new TimeSpan(numberOfDaysSinceWeedStartedAtMonday, 0, 0, 0)).ToString((IFormatProvider)new System.Globalization.CultureInfo(@"fr-FR"));
-					enddatefilter.text = (dte + new TimeSpan(numberOfDaysUntilWeekEnds, 0, 0, 0)).ToString((IFormatProvider)new System.Globalization.CultureInfo(@"fr-FR"));
+					startdatefilter.text = (dtn - new TimeSpan(numberOfDaysSinceWeedStartedAtMonday, 0, 0, 0)).ToString(new System.Globalization.CultureInfo(@"fr-FR"));
+					enddatefilter.text = (dte + new TimeSpan(numberOfDaysUntilWeekEnds, 0, 0, 0)).ToString(new System.Globalization.CultureInfo(@"fr-FR"));
 					pleaserefresh = true;
 				}
 				break;
 
 			case 2:
-				startdatefilter.text = (dtn - new TimeSpan(0, 0, 0, 0)).ToString((IFormatProvider)new System.Globalization.CultureInfo(@"fr-FR"));
-				enddatefilter.text = (dte + new TimeSpan(1, 0, 0, 0)).ToString((IFormatProvider)new System.Globalization.CultureInfo(@"fr-FR"));
+				startdatefilter.text = (dtn - new TimeSpan(0, 0, 0, 0)).ToString(new System.Globalization.CultureInfo(@"fr-FR"));
+				enddatefilter.text = (dte + new TimeSpan(1, 0, 0, 0)).ToString(new System.Globalization.CultureInfo(@"fr-FR"));
 				pleaserefresh = true;
 				break;
 
 			case 3:
-				startdatefilter.text = (dtn - new TimeSpan(8, 0, 0, 0)).ToString((IFormatProvider)new System.Globalization.CultureInfo(@"fr-FR"));
-				enddatefilter.text = (dte + new TimeSpan(15, 0, 0, 0)).ToString((IFormatProvider)new System.Globalization.CultureInfo(@"fr-FR"));
+				startdatefilter.text = (dtn - new TimeSpan(8, 0, 0, 0)).ToString(new System.Globalization.CultureInfo(@"fr-FR"));
+				enddatefilter.text = (dte + new TimeSpan(15, 0, 0, 0)).ToString(new System.Globalization.CultureInfo(@"fr-FR"));
 				pleaserefresh = true;
 				break;
 			case 4: {
@@ -82,22 +82,22 @@ public class mainstatsnewv2 : MonoBehaviour {
 
 					// Subtracting dow − 7 moves forward. On Wednesday the start is today + 5 (next
 					// Monday) and the end is today + 11 (next Sunday).
-					startdatefilter.text = (dtn - new TimeSpan(numberOfDaysSinceWeedStartedAtMonday - 7, 0, 0, 0)).ToString((IFormatProvider)new System.Globalization.CultureInfo(@"fr-FR"));
-					enddatefilter.text = (dte + new TimeSpan(numberOfDaysUntilWeekEnds + 7, 0, 0, 0)).ToString((IFormatProvider)new System.Globalization.CultureInfo(@"fr-FR"));
+					startdatefilter.text = (dtn - new TimeSpan(numberOfDaysSinceWeedStartedAtMonday - 7, 0, 0, 0)).ToString(new System.Globalization.CultureInfo(@"fr-FR"));
+					enddatefilter.text = (dte + new TimeSpan(numberOfDaysUntilWeekEnds + 7, 0, 0, 0)).ToString(new System.Globalization.CultureInfo(@"fr-FR"));
 					pleaserefresh = true;
 				}
 				break;
 
 			case 5:
-				startdatefilter.text = (dtn - new TimeSpan(0, 0, 0, 0)).ToString((IFormatProvider)new System.Globalization.CultureInfo(@"fr-FR"));
-				enddatefilter.text = (dte + new TimeSpan(31, 0, 0, 0)).ToString((IFormatProvider)new System.Globalization.CultureInfo(@"fr-FR"));
+				startdatefilter.text = (dtn - new TimeSpan(0, 0, 0, 0)).ToString(new System.Globalization.CultureInfo(@"fr-FR"));
+				enddatefilter.text = (dte + new TimeSpan(31, 0, 0, 0)).ToString(new System.Globalization.CultureInfo(@"fr-FR"));
 				pleaserefresh = true;
 				break;
 			case 6:
 				// Fixed calendar range, independent of today. It is chosen at start when
 				// login.statdisplay is set.
-				startdatefilter.text = (new DateTime(2024, 06, 27, 0, 0, 0)).ToString((IFormatProvider)new System.Globalization.CultureInfo(@"fr-FR"));
-				enddatefilter.text = (new DateTime(2024, 07, 22, 23, 59, 59)).ToString((IFormatProvider)new System.Globalization.CultureInfo(@"fr-FR"));
+				startdatefilter.text = (new DateTime(2024, 06, 27, 0, 0, 0)).ToString(new System.Globalization.CultureInfo(@"fr-FR"));
+				enddatefilter.text = (new DateTime(2024, 07, 22, 23, 59, 59)).ToString(new System.Globalization.CultureInfo(@"fr-FR"));
 				pleaserefresh = true;
 				break;
 		}
@@ -140,8 +140,8 @@ public class mainstatsnewv2 : MonoBehaviour {
 
 		Screen.sleepTimeout = SleepTimeout.NeverSleep;
 
-		startdatefilter.text = (dtn - new TimeSpan(8, 0, 0, 0)).ToString((IFormatProvider)new System.Globalization.CultureInfo(@"fr-FR"));
-		enddatefilter.text = (dte + new TimeSpan(15, 0, 0, 0)).ToString((IFormatProvider)new System.Globalization.CultureInfo(@"fr-FR"));
+		startdatefilter.text = (dtn - new TimeSpan(8, 0, 0, 0)).ToString(new System.Globalization.CultureInfo(@"fr-FR"));
+		enddatefilter.text = (dte + new TimeSpan(15, 0, 0, 0)).ToString(new System.Globalization.CultureInfo(@"fr-FR"));
 
 		if (login.statdisplay) {
 			predefdd.value = 6;
@@ -1391,7 +1391,7 @@ public class mainstatsnewv2 : MonoBehaviour {
 					// SMS go only for owner 1, to users with ALL or STATS status and a phone, and
 					// only until 10 minutes after the show starts. The flag is set either way.
 					if (cloud.p_shows[cloud.getshowposfromid(showid)].dt + new TimeSpan(0, 10, 0) >= DateTime.Now && login.loginowner == 1)
-						StartCoroutine(sendSms("Alerte surbook " + cloud.p_shows[cloud.getshowposfromid(showid)].showname + " " + cloud.p_shows[cloud.getshowposfromid(showid)].dt.ToString((IFormatProvider)new System.Globalization.CultureInfo(@"fr-FR")), cloud.p_users[i].phone));
+						StartCoroutine(sendSms("Alerte surbook " + cloud.p_shows[cloud.getshowposfromid(showid)].showname + " " + cloud.p_shows[cloud.getshowposfromid(showid)].dt.ToString(new System.Globalization.CultureInfo(@"fr-FR")), cloud.p_users[i].phone));
 				}
 			}
 
@@ -1406,7 +1406,7 @@ public class mainstatsnewv2 : MonoBehaviour {
 			for (int i = 0; i < cloud.p_users.Count; i++) {
 				if (pcloud.checkstatus(cloud.p_users[i].status, "ALL", "STATS") && cloud.p_users[i].phone.Length > 0) {
 					if (cloud.p_shows[cloud.getshowposfromid(showid)].dt + new TimeSpan(0, 10, 0) >= DateTime.Now && login.loginowner == 1)
-						StartCoroutine(sendSms("Alerte remplissage >=90% " + cloud.p_shows[cloud.getshowposfromid(showid)].showname + " " + cloud.p_shows[cloud.getshowposfromid(showid)].dt.ToString((IFormatProvider)new System.Globalization.CultureInfo(@"fr-FR")), cloud.p_users[i].phone));
+						StartCoroutine(sendSms("Alerte remplissage >=90% " + cloud.p_shows[cloud.getshowposfromid(showid)].showname + " " + cloud.p_shows[cloud.getshowposfromid(showid)].dt.ToString(new System.Globalization.CultureInfo(@"fr-FR")), cloud.p_users[i].phone));
 				}
 			}
 
@@ -1641,7 +1641,7 @@ public class mainstatsnewv2 : MonoBehaviour {
 					int thismax = 0;
 					int.TryParse(tmpcaps[h].Split(':', StringSplitOptions.None)[1], out thismax);
 
-					bigtotalnbs[h] += (uint)nbs[h];
+					bigtotalnbs[h] += nbs[h];
 
 					totalnres += nbs[h];
 
@@ -1840,7 +1840,7 @@ public class mainstatsnewv2 : MonoBehaviour {
 	}
 
 	private string getreservetxtinfos(pcloud.p_reserve R) {
-		string txtinfos = R.date.ToString((IFormatProvider)new System.Globalization.CultureInfo(@"fr-FR")) + ":";
+		string txtinfos = R.date.ToString(new System.Globalization.CultureInfo(@"fr-FR")) + ":";
 
 		List<uint> nrs = new List<uint>();
 		List<double> realsprices = new List<double>();
@@ -1867,7 +1867,7 @@ public class mainstatsnewv2 : MonoBehaviour {
 	}
 
 	private string getshowinfos(pcloud.p_show S) {
-		return S.showname + " " + getroominfos(cloud.p_rooms[cloud.getroomposfromid(S.room)]) + " " + S.dt.ToString((IFormatProvider)new System.Globalization.CultureInfo(@"fr-FR"));
+		return S.showname + " " + getroominfos(cloud.p_rooms[cloud.getroomposfromid(S.room)]) + " " + S.dt.ToString(new System.Globalization.CultureInfo(@"fr-FR"));
 	}
 
 	private string getroominfos(pcloud.p_room R) {
@@ -2686,7 +2686,7 @@ public class mainstatsnewv2 : MonoBehaviour {
 
 				// The whole history is replaced by one triple: the new mask, the current fr-FR
 				// date and the sender.
-				rtoinfos2 = stattotal + "$" + DateTime.Now.ToString((IFormatProvider)new System.Globalization.CultureInfo(@"FR-fr")) + "$" + login.loginemail;
+				rtoinfos2 = stattotal + "$" + DateTime.Now.ToString(new System.Globalization.CultureInfo(@"FR-fr")) + "$" + login.loginemail;
 
 				rtos[j + 5] = rtoinfos2;
 
@@ -2731,7 +2731,7 @@ public class mainstatsnewv2 : MonoBehaviour {
 
 		for (int j = 0; j < rtos.Length; j += 6) {
 			if (int.TryParse(rtos[j], out int npos) && npos == j / 6 + 1 && npos == item + 1) {
-				string rtoinfos2 = (val ? "1" : "0") + "$" + DateTime.Now.ToString((IFormatProvider)new System.Globalization.CultureInfo(@"FR-fr")) + "$" + login.loginemail;
+				string rtoinfos2 = (val ? "1" : "0") + "$" + DateTime.Now.ToString(new System.Globalization.CultureInfo(@"FR-fr")) + "$" + login.loginemail;
 
 				rtos[j + 5] = rtoinfos2;
 
