@@ -106,14 +106,14 @@ public class mainplanning : MonoBehaviour
         if (Screen.orientation == ScreenOrientation.Portrait || Screen.orientation == ScreenOrientation.PortraitUpsideDown)
         {
             Vector2 w;
-            w = tz.getcanvasxetents(((Component)cs).gameObject.GetComponent<Canvas>());
+            w = tz.getcanvasxetents(cs.gameObject.GetComponent<Canvas>());
             cse = new Vector2(w.x, w.y);
             cs.referenceResolution = new Vector2(cse.x, cse.y);
         }
         else
         {
             Vector2 w;
-            w = tz.getcanvasxetents(((Component)cs).gameObject.GetComponent<Canvas>());
+            w = tz.getcanvasxetents(cs.gameObject.GetComponent<Canvas>());
             // In landscape cse holds half the width, for one of two side by side halves; 1200 wide
             // gives 600, and the reference height is fixed at 600.
             cse = new Vector2(w.x / 2, w.y);
