@@ -23,7 +23,7 @@ public class CustomAxisValueFormatterExample : MonoBehaviour
     {
         public string FormatAxisValue(int index, float value, float minValue, float maxValue)
         {
-            return value.ToString("F" + 0.ToString()) + " $";
+            return value.ToString("F0") + " $";
         }
     }
 }
