@@ -2490,10 +2490,10 @@ public class mainstatsnewv2 : MonoBehaviour {
 			double tsvoles;
 			double tsprixdroit;
 			double tsprice;
-			double dauteur = 50;
+			double prc = 50;
 			List<double> sprices = new List<double>();
 			List<double> realsprices = new List<double>();
-			txt = stat2.showstatforthesereservesposs(ref sprices, ref realsprices, out tsvoletva, out tsprixdroit, out tsvoles, out tsprice, tmppwsalts_pos, ref tmppwsalts_n, ref tmppwsalts_prices, tmpcaps, true, cloud.p_shows[cureditstat].dauteur, dauteur, true, 0);
+			txt = stat2.showstatforthesereservesposs(ref sprices, ref realsprices, out tsvoletva, out tsprixdroit, out tsvoles, out tsprice, tmppwsalts_pos, ref tmppwsalts_n, ref tmppwsalts_prices, tmpcaps, true, cloud.p_shows[cureditstat].dauteur, prc, true, 0);
 
 			txt += "A facturer HT: " + tsvoles.ToString("0.00") + "€\n";
 		}
