@@ -2398,9 +2398,9 @@ public class mainstatsnewv2 : MonoBehaviour {
 	private string getstatforoneperson(double prc, int showpos, int mode = 0) {
 		string txt = "";
 
-		List<int> tmppwsalts_pos = new List<int>();
-		List<uint> tmppwsalts_n = new List<uint>();
-		List<double> tmppwsalts_prices = new List<double>();
+		List<int> reserveposs = new List<int>();
+		List<uint> totalnbs = new List<uint>();
+		List<double> totalamounts = new List<double>();
 
 		var capa = reservelist.getcapacity(cloud, cloud.p_shows[cureditstat].id);
 
@@ -2409,14 +2409,14 @@ public class mainstatsnewv2 : MonoBehaviour {
 			// One counter per 'Place' capacity entry.
 			for (int h = 0; h < tmpcaps.Length; h++) {
 				if (tmpcaps[h].Split(':', StringSplitOptions.None)[0] == "Place") {
-					tmppwsalts_prices.Add(0);
-					tmppwsalts_n.Add(0);
+					totalamounts.Add(0);
+					totalnbs.Add(0);
 				}
 			}
 
 			for (int h = 0; h < cloud.p_reserves.Count; h++) {
 				if (cloud.p_shows[cureditstat].id == cloud.p_reserves[h].showid) {
-					tmppwsalts_pos.Add(cloud.getreserveposfromid(cloud.p_reserves[h].id));
+					reserveposs.Add(cloud.getreserveposfromid(cloud.p_reserves[h].id));
 				}
 			}
 
@@ -2430,7 +2430,7 @@ public class mainstatsnewv2 : MonoBehaviour {
 				List<double> sprices = new List<double>();
 				List<double> realsprices = new List<double>();
 
-				txt = stat2.showstatforthesereservesposs(ref sprices, ref realsprices, out tsvoletva, out tsprixdroit, out tsvoles, out tsprice, tmppwsalts_pos, ref tmppwsalts_n, ref tmppwsalts_prices, tmpcaps, true, cloud.p_shows[cureditstat].dauteur, prc, true, 0);
+				txt = stat2.showstatforthesereservesposs(ref sprices, ref realsprices, out tsvoletva, out tsprixdroit, out tsvoles, out tsprice, reserveposs, ref totalnbs, ref totalamounts, tmpcaps, true, cloud.p_shows[cureditstat].dauteur, prc, true, 0);
 
 				txt += "A facturer HT: " + tsvoles.ToString("0.00") + "x" + (prc * 2.0f).ToString() + "%=" + (tsvoles * (prc * 2.0f) / 100).ToString("0.00") + "€\n";
 			}
@@ -2441,7 +2441,7 @@ public class mainstatsnewv2 : MonoBehaviour {
 				double tsvoletva;
 				List<double> sprices = new List<double>();
 				List<double> realsprices = new List<double>();
-				txt = stat2.showstatforthesereservesposs(ref sprices, ref realsprices, out tsvoletva, out tsprixdroit, out tsvoles, out tsprice, tmppwsalts_pos, ref tmppwsalts_n, ref tmppwsalts_prices, tmpcaps, true, 0.0f, prc, true, 0);
+				txt = stat2.showstatforthesereservesposs(ref sprices, ref realsprices, out tsvoletva, out tsprixdroit, out tsvoles, out tsprice, reserveposs, ref totalnbs, ref totalamounts, tmpcaps, true, 0.0f, prc, true, 0);
 
 				double tvaddaut = tsprixdroit * cloud.p_shows[cureditstat].dauteur / 100.0;
 
@@ -2464,10 +2464,10 @@ public class mainstatsnewv2 : MonoBehaviour {
 	private string getstatforoneshow(int showpos) {
 		string txt = "";
 
-		List<int> tmppwsalts_pos = new List<int>();
+		List<int> reserveposs = new List<int>();
 
-		List<uint> tmppwsalts_n = new List<uint>();
-		List<double> tmppwsalts_prices = new List<double>();
+		List<uint> totalnbs = new List<uint>();
+		List<double> totalamounts = new List<double>();
 
 		var capa = reservelist.getcapacity(cloud, cloud.p_shows[cureditstat].id);
 
@@ -2475,14 +2475,14 @@ public class mainstatsnewv2 : MonoBehaviour {
 		if (capa.Length > 0) {
 			for (int h = 0; h < tmpcaps.Length; h++) {
 				if (tmpcaps[h].Split(':', StringSplitOptions.None)[0] == "Place") {
-					tmppwsalts_prices.Add(0);
-					tmppwsalts_n.Add(0);
+					totalamounts.Add(0);
+					totalnbs.Add(0);
 				}
 			}
 
 			for (int h = 0; h < cloud.p_reserves.Count; h++) {
 				if (cloud.p_shows[cureditstat].id == cloud.p_reserves[h].showid) {
-					tmppwsalts_pos.Add(cloud.getreserveposfromid(cloud.p_reserves[h].id));
+					reserveposs.Add(cloud.getreserveposfromid(cloud.p_reserves[h].id));
 				}
 			}
 
@@ -2493,7 +2493,7 @@ public class mainstatsnewv2 : MonoBehaviour {
 			double prc = 50;
 			List<double> sprices = new List<double>();
 			List<double> realsprices = new List<double>();
-			txt = stat2.showstatforthesereservesposs(ref sprices, ref realsprices, out tsvoletva, out tsprixdroit, out tsvoles, out tsprice, tmppwsalts_pos, ref tmppwsalts_n, ref tmppwsalts_prices, tmpcaps, true, cloud.p_shows[cureditstat].dauteur, prc, true, 0);
+			txt = stat2.showstatforthesereservesposs(ref sprices, ref realsprices, out tsvoletva, out tsprixdroit, out tsvoles, out tsprice, reserveposs, ref totalnbs, ref totalamounts, tmpcaps, true, cloud.p_shows[cureditstat].dauteur, prc, true, 0);
 
 			txt += "A facturer HT: " + tsvoles.ToString("0.00") + "€\n";
 		}
