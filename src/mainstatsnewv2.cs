@@ -839,11 +839,11 @@ public class mainstatsnewv2 : MonoBehaviour {
 								string[] singlepeoples = cloud.p_shows[i].peoples.Split(';', StringSplitOptions.None);
 								int nnp = 0;
 								for (int bs = 0; bs < singlepeoples.Length; bs++) {
-									string[] singleswhatsapp = singlepeoples[bs].Split(':', StringSplitOptions.None);
+									string[] personfields = singlepeoples[bs].Split(':', StringSplitOptions.None);
 									// A person entry has ':' fields: user id, pay mode code, rate,
 									// role and a flag. Entries with fewer than five fields are
 									// skipped and take no bit.
-									if (singleswhatsapp.Length >= 5) {
+									if (personfields.Length >= 5) {
 										int nchecked = rtoinfos.Length / 3;
 										int thischeck = -1;
 										if (nchecked > 0) {
@@ -866,8 +866,8 @@ public class mainstatsnewv2 : MonoBehaviour {
 
 										//2 : devis reçu (ou contrat signé)
 										if (itemnum == 2) {
-											if (singleswhatsapp[1] == "0" || singleswhatsapp[1] == "5" || singleswhatsapp[1] == "1" || singleswhatsapp[1] == "2") {
-												if (singleswhatsapp[3] == "Comédien" || singleswhatsapp[3] == "Régisseur") {
+											if (personfields[1] == "0" || personfields[1] == "5" || personfields[1] == "1" || personfields[1] == "2") {
+												if (personfields[3] == "Comédien" || personfields[3] == "Régisseur") {
 													checkthisone = true;
 												}
 											}
@@ -875,21 +875,21 @@ public class mainstatsnewv2 : MonoBehaviour {
 
 										//4 : stats envoyées (si pas cachet)
 										if (itemnum == 4) {
-											if (singleswhatsapp[1] == "0" || singleswhatsapp[1] == "5") {
+											if (personfields[1] == "0" || personfields[1] == "5") {
 												checkthisone = true;
 											}
 										}
 
 										//5 : facture reçue (si pas cachet)
 										if (itemnum == 5) {
-											if (singleswhatsapp[1] == "0" || singleswhatsapp[1] == "5" || singleswhatsapp[1] == "1") {
+											if (personfields[1] == "0" || personfields[1] == "5" || personfields[1] == "1") {
 												checkthisone = true;
 											}
 										}
 
 										//6 : paiement effectué
 										if (itemnum == 6) {
-											if (singleswhatsapp[1] == "0" || singleswhatsapp[1] == "5" || singleswhatsapp[1] == "1" || singleswhatsapp[1] == "2") {
+											if (personfields[1] == "0" || personfields[1] == "5" || personfields[1] == "1" || personfields[1] == "2") {
 												checkthisone = true;
 											}
 										}
@@ -897,12 +897,12 @@ public class mainstatsnewv2 : MonoBehaviour {
 										//1 : devis et dispos demandés
 										//3 : dispo ok
 										if (itemnum == 1 || itemnum == 3) {
-											if (singleswhatsapp[3] == "Comédien" || singleswhatsapp[3] == "Régisseur") {
+											if (personfields[3] == "Comédien" || personfields[3] == "Régisseur") {
 												checkthisone = true;
 											}
 											// For 'dispo ok', a person whose fifth field is '1'
 											// counts as checked whatever the mask says.
-											if (itemnum == 3 && singleswhatsapp[4] == "1")
+											if (itemnum == 3 && personfields[4] == "1")
 												specialcache = true;
 										}
 
