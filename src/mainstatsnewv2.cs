@@ -928,7 +928,7 @@ public class mainstatsnewv2 : MonoBehaviour {
 
 						if (mode.Length == 1) {
 							if (mode[0] == 'A' || mode[0] == 'B' || mode[0] == 'a' || mode[0] == 'b') {
-								if (int.TryParse(rtos[j + 3], out int nsemainesdelai)) {
+								if (int.TryParse(rtos[j + 3], out int ndaysdelay)) {
 									int pos = -1;
 									int.TryParse(rtos[j + 4], out pos);
 
@@ -987,8 +987,8 @@ public class mainstatsnewv2 : MonoBehaviour {
 											// its delay: with delay 120, a show 100 days away is
 											// red and one 130 days away is yellow. A delay of 0
 											// never turns red.
-											if (nsemainesdelai != 0) {
-												if (ndaysbeforeshow < nsemainesdelai) {
+											if (ndaysdelay != 0) {
+												if (ndaysbeforeshow < ndaysdelay) {
 													mustbecolor = true;
 												}
 											}
@@ -1009,8 +1009,8 @@ public class mainstatsnewv2 : MonoBehaviour {
 												// An A step turns red once the show is more than the
 												// delay in days past. Delay 3 with the show 5 days
 												// ago gives -5 < -3.
-												if (nsemainesdelai != 0) {
-													if (ndaysbeforeshow < -nsemainesdelai) {
+												if (ndaysdelay != 0) {
+													if (ndaysbeforeshow < -ndaysdelay) {
 														mustbecolor = true;
 													}
 												}
@@ -1967,7 +1967,7 @@ public class mainstatsnewv2 : MonoBehaviour {
 					// step's own state. A second pass after the people loop colours the step row.
 					if (mode.Length == 1) {
 						if (mode[0] == 'A' || mode[0] == 'B' || mode[0] == 'a' || mode[0] == 'b') {
-							if (int.TryParse(rtos[j + 3], out int nsemainesdelai)) {
+							if (int.TryParse(rtos[j + 3], out int ndaysdelay)) {
 								int prevpos = -1;
 								int.TryParse(rtos[j + 4], out prevpos);
 
@@ -2004,8 +2004,8 @@ public class mainstatsnewv2 : MonoBehaviour {
 										col = Color.green;
 									if (hasbeencheck == 0 && curbigstat2 < 8) {
 										bool mustbecolor = false;
-										if (nsemainesdelai != 0) {
-											if (ndaysbeforeshow < nsemainesdelai) {
+										if (ndaysdelay != 0) {
+											if (ndaysbeforeshow < ndaysdelay) {
 												mustbecolor = true;
 											}
 										}
@@ -2020,8 +2020,8 @@ public class mainstatsnewv2 : MonoBehaviour {
 											col = Color.green;
 										if (hasbeencheck == 0 && curbiganswers2 < 8) {
 											bool mustbecolor = false;
-											if (nsemainesdelai != 0) {
-												if (ndaysbeforeshow < -nsemainesdelai) {
+											if (ndaysdelay != 0) {
+												if (ndaysbeforeshow < -ndaysdelay) {
 													mustbecolor = true;
 												}
 											}
@@ -2288,7 +2288,7 @@ public class mainstatsnewv2 : MonoBehaviour {
 
 					if (mode.Length == 1) {
 						if (mode[0] == 'A' || mode[0] == 'B' || mode[0] == 'a' || mode[0] == 'b') {
-							if (int.TryParse(rtos[j + 3], out int nsemainesdelai)) {
+							if (int.TryParse(rtos[j + 3], out int ndaysdelay)) {
 								int prevpos = -1;
 								int.TryParse(rtos[j + 4], out prevpos);
 
@@ -2340,8 +2340,8 @@ public class mainstatsnewv2 : MonoBehaviour {
 									freeze = false;
 									if (hasbeencheck == 0 && curbigstat < 8) {
 										bool mustbecolor = false;
-										if (nsemainesdelai != 0) {
-											if (ndaysbeforeshow < nsemainesdelai) {
+										if (ndaysdelay != 0) {
+											if (ndaysbeforeshow < ndaysdelay) {
 												mustbecolor = true;
 											}
 										}
@@ -2359,8 +2359,8 @@ public class mainstatsnewv2 : MonoBehaviour {
 										freeze = false;
 										if (hasbeencheck == 0 && curbiganswers < 8) {
 											bool mustbecolor = false;
-											if (nsemainesdelai != 0) {
-												if (ndaysbeforeshow < -nsemainesdelai) {
+											if (ndaysdelay != 0) {
+												if (ndaysbeforeshow < -ndaysdelay) {
 													mustbecolor = true;
 												}
 											}
