@@ -400,9 +400,9 @@ public class tools : MonoBehaviour
 
                             if ((cloud.p_shows[i].dt == cloud.p_shows[j].dt)&&(String.Compare(cloud.p_shows[i].showname,cloud.p_shows[j].showname,true)==0))
                             {
-                                int pos1=cloud.p_shows[i].id;
-                                int pos2=cloud.p_shows[j].id;
-                                results.text = results.text + "<color=#ff0000ff>Doublon trouvé [" + cloud.p_shows[i].showname + "] [" + cloud.p_shows[i].dt.ToString() + "]: spectacles:" + pos1.ToString() + " et " + pos2.ToString() + "</color>\r\n";
+                                int id1=cloud.p_shows[i].id;
+                                int id2=cloud.p_shows[j].id;
+                                results.text = results.text + "<color=#ff0000ff>Doublon trouvé [" + cloud.p_shows[i].showname + "] [" + cloud.p_shows[i].dt.ToString() + "]: spectacles:" + id1.ToString() + " et " + id2.ToString() + "</color>\r\n";
                                 errc++;
                             }
 
