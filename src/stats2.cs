@@ -464,9 +464,9 @@ public class stats2 : MonoBehaviour {
                 }
                 // The results are grouped per person and in order of first appearance. Each
                 // person's shows are then listed by rescanning every selected show.
-                for (int _3=0; _3<_auteurids.Count; _3++) {
-                    int pos=cloud.getuserposfromid(_auteurids[_3]);
-                    results.text=results.text+"\n\n<color=black>"+(_3+1)+" "+cloud.p_users[pos].firstname+" "+cloud.p_users[pos].lastname+"</color>";
+                for (int _a=0; _a<_auteurids.Count; _a++) {
+                    int pos=cloud.getuserposfromid(_auteurids[_a]);
+                    results.text=results.text+"\n\n<color=black>"+(_a+1)+" "+cloud.p_users[pos].firstname+" "+cloud.p_users[pos].lastname+"</color>";
                     for (_i=0; _i<showposs.Count; _i++) {
                         int showpos=showposs[_i];
                         if (cloud.p_shows[showpos].peoples.Length==0) {
@@ -482,7 +482,7 @@ public class stats2 : MonoBehaviour {
                             if (!int.TryParse(_people[0],out _id)) {
                                 continue;
                             }
-                            if (_id!=_auteurids[_3]) {
+                            if (_id!=_auteurids[_a]) {
                                 continue;
                             }
                             results.text=results.text+"\n<color=blue>"+cloud.p_shows[showpos].showname+" "+cloud.p_shows[showpos].dt.ToString(new CultureInfo("FR-fr"))+"</color>";
