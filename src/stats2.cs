@@ -219,9 +219,6 @@ public class stats2 : MonoBehaviour {
         }
         cloud.OnSuccess += ongpok;
         cloud.OnError += ongperr;
-        // Unlike the other fetches, the completion handlers here are attached after the request
-        // call returns. A response that fires its callback before they are attached would never
-        // set getgpmok, and the wait below would not end.
         getpeoplesok = 0;
         yield return new WaitUntil(() => cloud.getusers(login.loginowner)>=0);
         yield return new WaitUntil(() => getpeoplesok!=0);
@@ -512,6 +509,9 @@ public class stats2 : MonoBehaviour {
             }
 
             if (type.value==2) {
+                // Unlike the other fetches, the completion handlers here are attached after the
+                // request call returns. A response that fires its callback before they are attached
+                // would never set getgpmok, and the wait below would not end.
                 getgpmok = 0;
                 yield return new WaitUntil(() => cloud.getpms(login.loginowner)>=0);
                 cloud.OnSuccess+=ongpmok;
