@@ -40,8 +40,8 @@ public class mainstatsnewv2 : MonoBehaviour {
 
 		switch (predefdd.value) {
 			case 0:
-				startdatefilter.text = (dtn - new TimeSpan(8, 0, 0, 0)).ToString((IFormatProvider)new System.Globalization.CultureInfo(@"fr-FR"));
-				enddatefilter.text = (dte + new TimeSpan(15, 0, 0, 0)).ToString((IFormatProvider)new System.Globalization.CultureInfo(@"fr-FR"));
+				startdatefilter.text = (dtn - new TimeSpan(8, 0, 0, 0)).ToString(new System.Globalization.CultureInfo(@"fr-FR"));
+				enddatefilter.text = (dte + new TimeSpan(15, 0, 0, 0)).ToString(new System.Globalization.CultureInfo(@"fr-FR"));
 				pleaserefresh = true;
 				break;
 
@@ -55,21 +55,21 @@ public class mainstatsnewv2 : MonoBehaviour {
 					int numberOfDaysSinceWeedStartedAtMonday = dow;
 					int numberOfDaysUntilWeekEnds = 6 - numberOfDaysSinceWeedStartedAtMonday;
 
-					startdatefilter.text = (dtn - new TimeSpan(numberOfDaysSinceWeedStartedAtMonday, 0, 0, 0)).ToString((IFormatProvider)new System.Globalization.CultureInfo(@"fr-FR"));
-					enddatefilter.text = (dte + new TimeSpan(numberOfDaysUntilWeekEnds, 0, 0, 0)).ToString((IFormatProvider)new System.Globalization.CultureInfo(@"fr-FR"));
+					startdatefilter.text = (dtn - new TimeSpan(numberOfDaysSinceWeedStartedAtMonday, 0, 0, 0)).ToString(new System.Globalization.CultureInfo(@"fr-FR"));
+					enddatefilter.text = (dte + new TimeSpan(numberOfDaysUntilWeekEnds, 0, 0, 0)).ToString(new System.Globalization.CultureInfo(@"fr-FR"));
 					pleaserefresh = true;
 				}
 				break;
 
 			case 2:
-				startdatefilter.text = (dtn - new TimeSpan(0, 0, 0, 0)).ToString((IFormatProvider)new System.Globalization.CultureInfo(@"fr-FR"));
-				enddatefilter.text = (dte + new TimeSpan(1, 0, 0, 0)).ToString((IFormatProvider)new System.Globalization.CultureInfo(@"fr-FR"));
+				startdatefilter.text = (dtn - new TimeSpan(0, 0, 0, 0)).ToString(new System.Globalization.CultureInfo(@"fr-FR"));
+				enddatefilter.text = (dte + new TimeSpan(1, 0, 0, 0)).ToString(new System.Globalization.CultureInfo(@"fr-FR"));
 				pleaserefresh = true;
 				break;
 
 			case 3:
-				startdatefilter.text = (dtn - new TimeSpan(8, 0, 0, 0)).ToString((IFormatProvider)new System.Globalization.CultureInfo(@"fr-FR"));
-				enddatefilter.text = (dte + new TimeSpan(15, 0, 0, 0)).ToString((IFormatProvider)new System.Globalization.CultureInfo(@"fr-FR"));
+				startdatefilter.text = (dtn - new TimeSpan(8, 0, 0, 0)).ToString(new System.Globalization.CultureInfo(@"fr-FR"));
+				enddatefilter.text = (dte + new TimeSpan(15, 0, 0, 0)).ToString(new System.Globalization.CultureInfo(@"fr-FR"));
 				pleaserefresh = true;
 				break;
 			case 4: {
@@ -82,22 +82,22 @@ public class mainstatsnewv2 : MonoBehaviour {
 
 					// Subtracting dow − 7 moves forward. On Wednesday the start is today + 5 (next
 					// Monday) and the end is today + 11 (next Sunday).
-					startdatefilter.text = (dtn - new TimeSpan(numberOfDaysSinceWeedStartedAtMonday - 7, 0, 0, 0)).ToString((IFormatProvider)new System.Globalization.CultureInfo(@"fr-FR"));
-					enddatefilter.text = (dte + new TimeSpan(numberOfDaysUntilWeekEnds + 7, 0, 0, 0)).ToString((IFormatProvider)new System.Globalization.CultureInfo(@"fr-FR"));
+					startdatefilter.text = (dtn - new TimeSpan(numberOfDaysSinceWeedStartedAtMonday - 7, 0, 0, 0)).ToString(new System.Globalization.CultureInfo(@"fr-FR"));
+					enddatefilter.text = (dte + new TimeSpan(numberOfDaysUntilWeekEnds + 7, 0, 0, 0)).ToString(new System.Globalization.CultureInfo(@"fr-FR"));
 					pleaserefresh = true;
 				}
 				break;
 
 			case 5:
-				startdatefilter.text = (dtn - new TimeSpan(0, 0, 0, 0)).ToString((IFormatProvider)new System.Globalization.CultureInfo(@"fr-FR"));
-				enddatefilter.text = (dte + new TimeSpan(31, 0, 0, 0)).ToString((IFormatProvider)new System.Globalization.CultureInfo(@"fr-FR"));
+				startdatefilter.text = (dtn - new TimeSpan(0, 0, 0, 0)).ToString(new System.Globalization.CultureInfo(@"fr-FR"));
+				enddatefilter.text = (dte + new TimeSpan(31, 0, 0, 0)).ToString(new System.Globalization.CultureInfo(@"fr-FR"));
 				pleaserefresh = true;
 				break;
 			case 6:
 				// Fixed calendar range, independent of today. It is chosen at start when
 				// login.statdisplay is set.
-				startdatefilter.text = (new DateTime(2024, 06, 27, 0, 0, 0)).ToString((IFormatProvider)new System.Globalization.CultureInfo(@"fr-FR"));
-				enddatefilter.text = (new DateTime(2024, 07, 22, 23, 59, 59)).ToString((IFormatProvider)new System.Globalization.CultureInfo(@"fr-FR"));
+				startdatefilter.text = (new DateTime(2024, 06, 27, 0, 0, 0)).ToString(new System.Globalization.CultureInfo(@"fr-FR"));
+				enddatefilter.text = (new DateTime(2024, 07, 22, 23, 59, 59)).ToString(new System.Globalization.CultureInfo(@"fr-FR"));
 				pleaserefresh = true;
 				break;
 		}
@@ -140,8 +140,8 @@ public class mainstatsnewv2 : MonoBehaviour {
 
 		Screen.sleepTimeout = SleepTimeout.NeverSleep;
 
-		startdatefilter.text = (dtn - new TimeSpan(8, 0, 0, 0)).ToString((IFormatProvider)new System.Globalization.CultureInfo(@"fr-FR"));
-		enddatefilter.text = (dte + new TimeSpan(15, 0, 0, 0)).ToString((IFormatProvider)new System.Globalization.CultureInfo(@"fr-FR"));
+		startdatefilter.text = (dtn - new TimeSpan(8, 0, 0, 0)).ToString(new System.Globalization.CultureInfo(@"fr-FR"));
+		enddatefilter.text = (dte + new TimeSpan(15, 0, 0, 0)).ToString(new System.Globalization.CultureInfo(@"fr-FR"));
 
 		if (login.statdisplay) {
 			predefdd.value = 6;
@@ -839,11 +839,11 @@ public class mainstatsnewv2 : MonoBehaviour {
 								string[] singlepeoples = cloud.p_shows[i].peoples.Split(';', StringSplitOptions.None);
 								int nnp = 0;
 								for (int bs = 0; bs < singlepeoples.Length; bs++) {
-									string[] singleswhatsapp = singlepeoples[bs].Split(':', StringSplitOptions.None);
+									string[] personfields = singlepeoples[bs].Split(':', StringSplitOptions.None);
 									// A person entry has ':' fields: user id, pay mode code, rate,
 									// role and a flag. Entries with fewer than five fields are
 									// skipped and take no bit.
-									if (singleswhatsapp.Length >= 5) {
+									if (personfields.Length >= 5) {
 										int nchecked = rtoinfos.Length / 3;
 										int thischeck = -1;
 										if (nchecked > 0) {
@@ -866,8 +866,8 @@ public class mainstatsnewv2 : MonoBehaviour {
 
 										//2 : devis reçu (ou contrat signé)
 										if (itemnum == 2) {
-											if (singleswhatsapp[1] == "0" || singleswhatsapp[1] == "5" || singleswhatsapp[1] == "1" || singleswhatsapp[1] == "2") {
-												if (singleswhatsapp[3] == "Comédien" || singleswhatsapp[3] == "Régisseur") {
+											if (personfields[1] == "0" || personfields[1] == "5" || personfields[1] == "1" || personfields[1] == "2") {
+												if (personfields[3] == "Comédien" || personfields[3] == "Régisseur") {
 													checkthisone = true;
 												}
 											}
@@ -875,21 +875,21 @@ public class mainstatsnewv2 : MonoBehaviour {
 
 										//4 : stats envoyées (si pas cachet)
 										if (itemnum == 4) {
-											if (singleswhatsapp[1] == "0" || singleswhatsapp[1] == "5") {
+											if (personfields[1] == "0" || personfields[1] == "5") {
 												checkthisone = true;
 											}
 										}
 
 										//5 : facture reçue (si pas cachet)
 										if (itemnum == 5) {
-											if (singleswhatsapp[1] == "0" || singleswhatsapp[1] == "5" || singleswhatsapp[1] == "1") {
+											if (personfields[1] == "0" || personfields[1] == "5" || personfields[1] == "1") {
 												checkthisone = true;
 											}
 										}
 
 										//6 : paiement effectué
 										if (itemnum == 6) {
-											if (singleswhatsapp[1] == "0" || singleswhatsapp[1] == "5" || singleswhatsapp[1] == "1" || singleswhatsapp[1] == "2") {
+											if (personfields[1] == "0" || personfields[1] == "5" || personfields[1] == "1" || personfields[1] == "2") {
 												checkthisone = true;
 											}
 										}
@@ -897,12 +897,12 @@ public class mainstatsnewv2 : MonoBehaviour {
 										//1 : devis et dispos demandés
 										//3 : dispo ok
 										if (itemnum == 1 || itemnum == 3) {
-											if (singleswhatsapp[3] == "Comédien" || singleswhatsapp[3] == "Régisseur") {
+											if (personfields[3] == "Comédien" || personfields[3] == "Régisseur") {
 												checkthisone = true;
 											}
 											// For 'dispo ok', a person whose fifth field is '1'
 											// counts as checked whatever the mask says.
-											if (itemnum == 3 && singleswhatsapp[4] == "1")
+											if (itemnum == 3 && personfields[4] == "1")
 												specialcache = true;
 										}
 
@@ -928,7 +928,7 @@ public class mainstatsnewv2 : MonoBehaviour {
 
 						if (mode.Length == 1) {
 							if (mode[0] == 'A' || mode[0] == 'B' || mode[0] == 'a' || mode[0] == 'b') {
-								if (int.TryParse(rtos[j + 3], out int nsemainesdelai)) {
+								if (int.TryParse(rtos[j + 3], out int ndaysdelay)) {
 									int pos = -1;
 									int.TryParse(rtos[j + 4], out pos);
 
@@ -987,8 +987,8 @@ public class mainstatsnewv2 : MonoBehaviour {
 											// its delay: with delay 120, a show 100 days away is
 											// red and one 130 days away is yellow. A delay of 0
 											// never turns red.
-											if (nsemainesdelai != 0) {
-												if (ndaysbeforeshow < nsemainesdelai) {
+											if (ndaysdelay != 0) {
+												if (ndaysbeforeshow < ndaysdelay) {
 													mustbecolor = true;
 												}
 											}
@@ -1009,8 +1009,8 @@ public class mainstatsnewv2 : MonoBehaviour {
 												// An A step turns red once the show is more than the
 												// delay in days past. Delay 3 with the show 5 days
 												// ago gives -5 < -3.
-												if (nsemainesdelai != 0) {
-													if (ndaysbeforeshow < -nsemainesdelai) {
+												if (ndaysdelay != 0) {
+													if (ndaysbeforeshow < -ndaysdelay) {
 														mustbecolor = true;
 													}
 												}
@@ -1391,7 +1391,7 @@ public class mainstatsnewv2 : MonoBehaviour {
 					// SMS go only for owner 1, to users with ALL or STATS status and a phone, and
 					// only until 10 minutes after the show starts. The flag is set either way.
 					if (cloud.p_shows[cloud.getshowposfromid(showid)].dt + new TimeSpan(0, 10, 0) >= DateTime.Now && login.loginowner == 1)
-						StartCoroutine(sendSms("Alerte surbook " + cloud.p_shows[cloud.getshowposfromid(showid)].showname + " " + cloud.p_shows[cloud.getshowposfromid(showid)].dt.ToString((IFormatProvider)new System.Globalization.CultureInfo(@"fr-FR")), cloud.p_users[i].phone));
+						StartCoroutine(sendSms("Alerte surbook " + cloud.p_shows[cloud.getshowposfromid(showid)].showname + " " + cloud.p_shows[cloud.getshowposfromid(showid)].dt.ToString(new System.Globalization.CultureInfo(@"fr-FR")), cloud.p_users[i].phone));
 				}
 			}
 
@@ -1406,7 +1406,7 @@ public class mainstatsnewv2 : MonoBehaviour {
 			for (int i = 0; i < cloud.p_users.Count; i++) {
 				if (pcloud.checkstatus(cloud.p_users[i].status, "ALL", "STATS") && cloud.p_users[i].phone.Length > 0) {
 					if (cloud.p_shows[cloud.getshowposfromid(showid)].dt + new TimeSpan(0, 10, 0) >= DateTime.Now && login.loginowner == 1)
-						StartCoroutine(sendSms("Alerte remplissage >=90% " + cloud.p_shows[cloud.getshowposfromid(showid)].showname + " " + cloud.p_shows[cloud.getshowposfromid(showid)].dt.ToString((IFormatProvider)new System.Globalization.CultureInfo(@"fr-FR")), cloud.p_users[i].phone));
+						StartCoroutine(sendSms("Alerte remplissage >=90% " + cloud.p_shows[cloud.getshowposfromid(showid)].showname + " " + cloud.p_shows[cloud.getshowposfromid(showid)].dt.ToString(new System.Globalization.CultureInfo(@"fr-FR")), cloud.p_users[i].phone));
 				}
 			}
 
@@ -1641,7 +1641,7 @@ public class mainstatsnewv2 : MonoBehaviour {
 					int thismax = 0;
 					int.TryParse(tmpcaps[h].Split(':', StringSplitOptions.None)[1], out thismax);
 
-					bigtotalnbs[h] += (uint)nbs[h];
+					bigtotalnbs[h] += nbs[h];
 
 					totalnres += nbs[h];
 
@@ -1840,7 +1840,7 @@ public class mainstatsnewv2 : MonoBehaviour {
 	}
 
 	private string getreservetxtinfos(pcloud.p_reserve R) {
-		string txtinfos = R.date.ToString((IFormatProvider)new System.Globalization.CultureInfo(@"fr-FR")) + ":";
+		string txtinfos = R.date.ToString(new System.Globalization.CultureInfo(@"fr-FR")) + ":";
 
 		List<uint> nrs = new List<uint>();
 		List<double> realsprices = new List<double>();
@@ -1867,7 +1867,7 @@ public class mainstatsnewv2 : MonoBehaviour {
 	}
 
 	private string getshowinfos(pcloud.p_show S) {
-		return S.showname + " " + getroominfos(cloud.p_rooms[cloud.getroomposfromid(S.room)]) + " " + S.dt.ToString((IFormatProvider)new System.Globalization.CultureInfo(@"fr-FR"));
+		return S.showname + " " + getroominfos(cloud.p_rooms[cloud.getroomposfromid(S.room)]) + " " + S.dt.ToString(new System.Globalization.CultureInfo(@"fr-FR"));
 	}
 
 	private string getroominfos(pcloud.p_room R) {
@@ -1967,7 +1967,7 @@ public class mainstatsnewv2 : MonoBehaviour {
 					// step's own state. A second pass after the people loop colours the step row.
 					if (mode.Length == 1) {
 						if (mode[0] == 'A' || mode[0] == 'B' || mode[0] == 'a' || mode[0] == 'b') {
-							if (int.TryParse(rtos[j + 3], out int nsemainesdelai)) {
+							if (int.TryParse(rtos[j + 3], out int ndaysdelay)) {
 								int prevpos = -1;
 								int.TryParse(rtos[j + 4], out prevpos);
 
@@ -2004,8 +2004,8 @@ public class mainstatsnewv2 : MonoBehaviour {
 										col = Color.green;
 									if (hasbeencheck == 0 && curbigstat2 < 8) {
 										bool mustbecolor = false;
-										if (nsemainesdelai != 0) {
-											if (ndaysbeforeshow < nsemainesdelai) {
+										if (ndaysdelay != 0) {
+											if (ndaysbeforeshow < ndaysdelay) {
 												mustbecolor = true;
 											}
 										}
@@ -2020,8 +2020,8 @@ public class mainstatsnewv2 : MonoBehaviour {
 											col = Color.green;
 										if (hasbeencheck == 0 && curbiganswers2 < 8) {
 											bool mustbecolor = false;
-											if (nsemainesdelai != 0) {
-												if (ndaysbeforeshow < -nsemainesdelai) {
+											if (ndaysdelay != 0) {
+												if (ndaysbeforeshow < -ndaysdelay) {
 													mustbecolor = true;
 												}
 											}
@@ -2288,7 +2288,7 @@ public class mainstatsnewv2 : MonoBehaviour {
 
 					if (mode.Length == 1) {
 						if (mode[0] == 'A' || mode[0] == 'B' || mode[0] == 'a' || mode[0] == 'b') {
-							if (int.TryParse(rtos[j + 3], out int nsemainesdelai)) {
+							if (int.TryParse(rtos[j + 3], out int ndaysdelay)) {
 								int prevpos = -1;
 								int.TryParse(rtos[j + 4], out prevpos);
 
@@ -2340,8 +2340,8 @@ public class mainstatsnewv2 : MonoBehaviour {
 									freeze = false;
 									if (hasbeencheck == 0 && curbigstat < 8) {
 										bool mustbecolor = false;
-										if (nsemainesdelai != 0) {
-											if (ndaysbeforeshow < nsemainesdelai) {
+										if (ndaysdelay != 0) {
+											if (ndaysbeforeshow < ndaysdelay) {
 												mustbecolor = true;
 											}
 										}
@@ -2359,8 +2359,8 @@ public class mainstatsnewv2 : MonoBehaviour {
 										freeze = false;
 										if (hasbeencheck == 0 && curbiganswers < 8) {
 											bool mustbecolor = false;
-											if (nsemainesdelai != 0) {
-												if (ndaysbeforeshow < -nsemainesdelai) {
+											if (ndaysdelay != 0) {
+												if (ndaysbeforeshow < -ndaysdelay) {
 													mustbecolor = true;
 												}
 											}
@@ -2398,9 +2398,9 @@ public class mainstatsnewv2 : MonoBehaviour {
 	private string getstatforoneperson(double prc, int showpos, int mode = 0) {
 		string txt = "";
 
-		List<int> tmppwsalts_pos = new List<int>();
-		List<uint> tmppwsalts_n = new List<uint>();
-		List<double> tmppwsalts_prices = new List<double>();
+		List<int> reserveposs = new List<int>();
+		List<uint> totalnbs = new List<uint>();
+		List<double> totalamounts = new List<double>();
 
 		var capa = reservelist.getcapacity(cloud, cloud.p_shows[cureditstat].id);
 
@@ -2409,14 +2409,14 @@ public class mainstatsnewv2 : MonoBehaviour {
 			// One counter per 'Place' capacity entry.
 			for (int h = 0; h < tmpcaps.Length; h++) {
 				if (tmpcaps[h].Split(':', StringSplitOptions.None)[0] == "Place") {
-					tmppwsalts_prices.Add(0);
-					tmppwsalts_n.Add(0);
+					totalamounts.Add(0);
+					totalnbs.Add(0);
 				}
 			}
 
 			for (int h = 0; h < cloud.p_reserves.Count; h++) {
 				if (cloud.p_shows[cureditstat].id == cloud.p_reserves[h].showid) {
-					tmppwsalts_pos.Add(cloud.getreserveposfromid(cloud.p_reserves[h].id));
+					reserveposs.Add(cloud.getreserveposfromid(cloud.p_reserves[h].id));
 				}
 			}
 
@@ -2430,7 +2430,7 @@ public class mainstatsnewv2 : MonoBehaviour {
 				List<double> sprices = new List<double>();
 				List<double> realsprices = new List<double>();
 
-				txt = stat2.showstatforthesereservesposs(ref sprices, ref realsprices, out tsvoletva, out tsprixdroit, out tsvoles, out tsprice, tmppwsalts_pos, ref tmppwsalts_n, ref tmppwsalts_prices, tmpcaps, true, cloud.p_shows[cureditstat].dauteur, prc, true, 0);
+				txt = stat2.showstatforthesereservesposs(ref sprices, ref realsprices, out tsvoletva, out tsprixdroit, out tsvoles, out tsprice, reserveposs, ref totalnbs, ref totalamounts, tmpcaps, true, cloud.p_shows[cureditstat].dauteur, prc, true, 0);
 
 				txt += "A facturer HT: " + tsvoles.ToString("0.00") + "x" + (prc * 2.0f).ToString() + "%=" + (tsvoles * (prc * 2.0f) / 100).ToString("0.00") + "€\n";
 			}
@@ -2441,7 +2441,7 @@ public class mainstatsnewv2 : MonoBehaviour {
 				double tsvoletva;
 				List<double> sprices = new List<double>();
 				List<double> realsprices = new List<double>();
-				txt = stat2.showstatforthesereservesposs(ref sprices, ref realsprices, out tsvoletva, out tsprixdroit, out tsvoles, out tsprice, tmppwsalts_pos, ref tmppwsalts_n, ref tmppwsalts_prices, tmpcaps, true, 0.0f, prc, true, 0);
+				txt = stat2.showstatforthesereservesposs(ref sprices, ref realsprices, out tsvoletva, out tsprixdroit, out tsvoles, out tsprice, reserveposs, ref totalnbs, ref totalamounts, tmpcaps, true, 0.0f, prc, true, 0);
 
 				double tvaddaut = tsprixdroit * cloud.p_shows[cureditstat].dauteur / 100.0;
 
@@ -2464,10 +2464,10 @@ public class mainstatsnewv2 : MonoBehaviour {
 	private string getstatforoneshow(int showpos) {
 		string txt = "";
 
-		List<int> tmppwsalts_pos = new List<int>();
+		List<int> reserveposs = new List<int>();
 
-		List<uint> tmppwsalts_n = new List<uint>();
-		List<double> tmppwsalts_prices = new List<double>();
+		List<uint> totalnbs = new List<uint>();
+		List<double> totalamounts = new List<double>();
 
 		var capa = reservelist.getcapacity(cloud, cloud.p_shows[cureditstat].id);
 
@@ -2475,14 +2475,14 @@ public class mainstatsnewv2 : MonoBehaviour {
 		if (capa.Length > 0) {
 			for (int h = 0; h < tmpcaps.Length; h++) {
 				if (tmpcaps[h].Split(':', StringSplitOptions.None)[0] == "Place") {
-					tmppwsalts_prices.Add(0);
-					tmppwsalts_n.Add(0);
+					totalamounts.Add(0);
+					totalnbs.Add(0);
 				}
 			}
 
 			for (int h = 0; h < cloud.p_reserves.Count; h++) {
 				if (cloud.p_shows[cureditstat].id == cloud.p_reserves[h].showid) {
-					tmppwsalts_pos.Add(cloud.getreserveposfromid(cloud.p_reserves[h].id));
+					reserveposs.Add(cloud.getreserveposfromid(cloud.p_reserves[h].id));
 				}
 			}
 
@@ -2490,10 +2490,10 @@ public class mainstatsnewv2 : MonoBehaviour {
 			double tsvoles;
 			double tsprixdroit;
 			double tsprice;
-			double dauteur = 50;
+			double prc = 50;
 			List<double> sprices = new List<double>();
 			List<double> realsprices = new List<double>();
-			txt = stat2.showstatforthesereservesposs(ref sprices, ref realsprices, out tsvoletva, out tsprixdroit, out tsvoles, out tsprice, tmppwsalts_pos, ref tmppwsalts_n, ref tmppwsalts_prices, tmpcaps, true, cloud.p_shows[cureditstat].dauteur, dauteur, true, 0);
+			txt = stat2.showstatforthesereservesposs(ref sprices, ref realsprices, out tsvoletva, out tsprixdroit, out tsvoles, out tsprice, reserveposs, ref totalnbs, ref totalamounts, tmpcaps, true, cloud.p_shows[cureditstat].dauteur, prc, true, 0);
 
 			txt += "A facturer HT: " + tsvoles.ToString("0.00") + "€\n";
 		}
@@ -2686,7 +2686,7 @@ public class mainstatsnewv2 : MonoBehaviour {
 
 				// The whole history is replaced by one triple: the new mask, the current fr-FR
 				// date and the sender.
-				rtoinfos2 = stattotal + "$" + DateTime.Now.ToString((IFormatProvider)new System.Globalization.CultureInfo(@"FR-fr")) + "$" + login.loginemail;
+				rtoinfos2 = stattotal + "$" + DateTime.Now.ToString(new System.Globalization.CultureInfo(@"FR-fr")) + "$" + login.loginemail;
 
 				rtos[j + 5] = rtoinfos2;
 
@@ -2731,7 +2731,7 @@ public class mainstatsnewv2 : MonoBehaviour {
 
 		for (int j = 0; j < rtos.Length; j += 6) {
 			if (int.TryParse(rtos[j], out int npos) && npos == j / 6 + 1 && npos == item + 1) {
-				string rtoinfos2 = (val ? "1" : "0") + "$" + DateTime.Now.ToString((IFormatProvider)new System.Globalization.CultureInfo(@"FR-fr")) + "$" + login.loginemail;
+				string rtoinfos2 = (val ? "1" : "0") + "$" + DateTime.Now.ToString(new System.Globalization.CultureInfo(@"FR-fr")) + "$" + login.loginemail;
 
 				rtos[j + 5] = rtoinfos2;
 
