@@ -593,8 +593,8 @@ public class mainresrvations : MonoBehaviour
         // one for the cancel entry, the new one for the rebook entry.
         if (updateingtvaforashow_phase == 0 || updateingtvaforashow_phase == 2)
         {
-            string[] oldtvalist = showprops.oldprices.Split(';');        
-            string[] newtvalist = showprops.theshow.prices.Split(';');                       
+            string[] oldpricelist = showprops.oldprices.Split(';');        
+            string[] newpricelist = showprops.theshow.prices.Split(';');                       
 
             int i = updateingtvaforashow_resapos;
             {
@@ -625,13 +625,13 @@ public class mainresrvations : MonoBehaviour
                         {
                             // A tariff index beyond either price list is skipped, so the old list
                             // and the new list may differ in length without throwing.
-                            if(tarif >= oldtvalist.Length || tarif >= newtvalist.Length)
+                            if(tarif >= oldpricelist.Length || tarif >= newpricelist.Length)
                             {
                                 continue;
                             }
 
-                            string[] oldp = oldtvalist[tarif].Split(':');
-                            string[] newp = newtvalist[tarif].Split(':');
+                            string[] oldp = oldpricelist[tarif].Split(':');
+                            string[] newp = newpricelist[tarif].Split(':');
 
                             // Field 3 of a ':'-separated price entry is an index into the show's
                             // ';' tva list. Only tickets whose index changed are journaled.
@@ -811,8 +811,8 @@ public class mainresrvations : MonoBehaviour
         {      
 
             bool somethingchanged = false;
-            string[] oldtvalist = showprops.oldprices.Split(';');
-            string[] newtvalist = showprops.theshow.prices.Split(';');
+            string[] oldpricelist = showprops.oldprices.Split(';');
+            string[] newpricelist = showprops.theshow.prices.Split(';');
 
             for (int i = 0; i < cloud.p_reserves.Count; i++)
             {
@@ -833,13 +833,13 @@ public class mainresrvations : MonoBehaviour
 
                         if (reftab.Length <= j || reftab[j] != "1")
                         {
-                            if (tarif >= oldtvalist.Length || tarif >= newtvalist.Length)
+                            if (tarif >= oldpricelist.Length || tarif >= newpricelist.Length)
                             {
                                 continue;
                             }
 
-                            string[] oldp = oldtvalist[tarif].Split(':');
-                            string[] newp = newtvalist[tarif].Split(':');
+                            string[] oldp = oldpricelist[tarif].Split(':');
+                            string[] newp = newpricelist[tarif].Split(':');
 
                             if (oldp[3] != newp[3])
                             {
