@@ -646,24 +646,24 @@ public class mainresrvations : MonoBehaviour
                                     transaction tok;
                                     tok = new transaction();
 
-                                    int newj = -1;
+                                    int tvaindex = -1;
                                     if (updateingtvaforashow_phase == 0)
                                     {
-                                        // A failed parse leaves newj at 0, so an unreadable index
+                                        // A failed parse leaves tvaindex at 0, so an unreadable index
                                         // falls back to the first VAT rate rather than being
                                         // skipped.
-                                        int.TryParse(oldp[3], out newj);
+                                        int.TryParse(oldp[3], out tvaindex);
                                     }
                                     else
                                     {
-                                         int.TryParse(newp[3], out newj);
+                                         int.TryParse(newp[3], out tvaindex);
                                     }
 
                                     string[] stva = cloud.p_shows[currentshowpos].tva.Split(';');
 
-                                    if (newj>=0 && newj < stva.Length)
+                                    if (tvaindex>=0 && tvaindex < stva.Length)
                                     {                             
-                                        double.TryParse(stva[newj].Replace(',', '.'), NumberStyles.Any, CultureInfo.InvariantCulture, out tok.ttva);
+                                        double.TryParse(stva[tvaindex].Replace(',', '.'), NumberStyles.Any, CultureInfo.InvariantCulture, out tok.ttva);
 
                                         // The TTC amount is the ticket's own price, field 1 of
                                         // its tariff entry in the list of this phase.
