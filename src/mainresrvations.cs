@@ -637,11 +637,11 @@ public class mainresrvations : MonoBehaviour
                             // ';' tva list. Only tickets whose index changed are journaled.
                             if (oldp[3] != newp[3])
                             {
-                                int tickteid = -1;
-                                if (int.TryParse(pritab[j], out tickteid))
+                                int ticketid = -1;
+                                if (int.TryParse(pritab[j], out ticketid))
                                 {
 
-                                    ticketsidtochange.Add(tickteid);                                                               
+                                    ticketsidtochange.Add(ticketid);                                                               
 
                                     transaction tok;
                                     tok = new transaction();
