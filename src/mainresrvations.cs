@@ -785,9 +785,9 @@ public class mainresrvations : MonoBehaviour
     /// Result 0 is the confirm button and starts the journal pass. Any other result restores the
     /// old prices and reopens the properties panel, so the user can edit again with the old rates.
     /// </summary>
-    void uopdatetvayesno(int r)
+    void updatetvayesno(int r)
     {
-        dlg.OnDlgResult -= uopdatetvayesno;              
+        dlg.OnDlgResult -= updatetvayesno;              
         if(r == 0)
         {
             updateingtvaforashow_resapos = 0;
@@ -855,7 +855,7 @@ public class mainresrvations : MonoBehaviour
 
             if (somethingchanged)
             {
-                dlg.OnDlgResult += uopdatetvayesno;
+                dlg.OnDlgResult += updatetvayesno;
                 dlg.okcancelbox("Le taux de tva a été modifié pour une ou plusieurs réservations déjà payées. Souhaitez-vous valider cette modification ? Si oui, des opérations seront archivées dans les journaux pour ajuster les mouvements de tvas. Si non, les modification de taux de tva sertont annulées");
                 return;
             }
