@@ -703,10 +703,10 @@ public class mainresrvations : MonoBehaviour
                         }                        
                     }
 
-                    string resha = "";
-                    string result = "";
-                    string trans = "";
-                    string htvabef = "";
+                    string ttc = "";
+                    string hts = "";
+                    string ttvas = "";
+                    string tvas = "";
                     string sign = "";
                     if(updateingtvaforashow_phase == 0)
                     {
@@ -715,20 +715,20 @@ public class mainresrvations : MonoBehaviour
                         // writes them.
                         sign = "-";
                     }
-                    resha += sign + ttctotal.ToString("0.00");
+                    ttc += sign + ttctotal.ToString("0.00");
 
                     for (int k = 0; k < tvdtemp.Count; k++)
                     {
                         if (k > 0)
                         {
-                            result += ";"; trans += ";"; htvabef += ";";
+                            hts += ";"; ttvas += ";"; tvas += ";";
                         }
-                        trans += tvdtemp[k].ToString("0.00");
+                        ttvas += tvdtemp[k].ToString("0.00");
                         // Converts TTC to the amount before tax. For example, 120.00 at rate 20
                         // gives 120 / 1.2 = 100.00 before tax and 20.00 of VAT.
                         double ht = ttctemp[k]/(1.0+(tvdtemp[k]/ 100.0));
-                        result += sign + ht.ToString("0.00");
-                        htvabef += sign + (ttctemp[k] - ht).ToString("0.00");
+                        hts += sign + ht.ToString("0.00");
+                        tvas += sign + (ttctemp[k] - ht).ToString("0.00");
                     }
                     
                     
@@ -758,7 +758,7 @@ public class mainresrvations : MonoBehaviour
 
 
                     if (cloud.addjournal(0, login.loginowner, "", login.loginid,
-                        result, trans, htvabef, resha, tickslist,"",comment,
+                        hts, ttvas, tvas, ttc, tickslist,"",comment,
                         updateingtvaforashow_phase==0?"réajustement modification du taux de tva, annulation opération avec ancien taux de tva":"réajustement modification du taux de tva, validation opération avec nouveau taux de tva")<0)
                     {
                         Debug.LogError("cloud.addjournal error");
