@@ -655,13 +655,13 @@ public class mainshowprops : MonoBehaviour
 			int cpt2send = 0;
 			for(int i = 0;i < pts.Length;i++)
 			{
-				string[] pallay = pts[i].Split(':');
+				string[] fields = pts[i].Split(':');
 				int id = -1;
 				string role = "";
 				int confirmed = 0;
-				int.TryParse(pallay[0], out id);
-				role = pallay[3];
-				int.TryParse(pallay[4], out confirmed);
+				int.TryParse(fields[0], out id);
+				role = fields[3];
+				int.TryParse(fields[4], out confirmed);
 
 				int pos = cloud.getuserposfromid(id);
 				if(pos >= 0)
