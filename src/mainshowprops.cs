@@ -529,14 +529,14 @@ public class mainshowprops : MonoBehaviour
 		// side by side.
 		if(Screen.orientation == ScreenOrientation.Portrait || Screen.orientation == ScreenOrientation.PortraitUpsideDown)
 		{
-			var x = tz.getcanvasxetents(cs.gameObject.GetComponent < Canvas > ());
-			cse = new Vector2(x.x, x.y);
+			var zoomedsize = tz.getcanvasxetents(cs.gameObject.GetComponent < Canvas > ());
+			cse = new Vector2(zoomedsize.x, zoomedsize.y);
 			cs.referenceResolution = new Vector2(cse.x, cse.y);
 		}
 		else
 		{
-			var x = tz.getcanvasxetents(cs.gameObject.GetComponent < Canvas > ());
-			cse = new Vector2(x.x / 2, x.y);
+			var zoomedsize = tz.getcanvasxetents(cs.gameObject.GetComponent < Canvas > ());
+			cse = new Vector2(zoomedsize.x / 2, zoomedsize.y);
 			cs.referenceResolution = new Vector2(cse.x * 2, cse.y);
 		}
 		// Closing is deferred to Update through these counters so unlock callbacks and the create
