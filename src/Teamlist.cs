@@ -52,37 +52,37 @@ public class teamlist : MonoBehaviour
             string s = pirs.ddpeople.options[n].text;
 
 
-            int uid = -1;
+            int userindex = -1;
             // The number after ":::" is the index into cloud.p_users, not the user id. It is
             // appended to each option text in publishpeoples.
             int p = s.IndexOf(":::");
             if (p >= 0)
             {
-                int.TryParse(s.Substring(p+3), out uid);
-                if (uid >= 0)
+                int.TryParse(s.Substring(p+3), out userindex);
+                if (userindex >= 0)
                 {
                     pirs.ddfunction.options = new List<Dropdown.OptionData>();
 
-                    if (pcloud.checkstatus(cloud.p_users[uid].status, new string[] { "ACTOR" }))
+                    if (pcloud.checkstatus(cloud.p_users[userindex].status, new string[] { "ACTOR" }))
                     {
                         Dropdown.OptionData o = new Dropdown.OptionData("Comédien");
                         pirs.ddfunction.options.Add(o);
 
                     } 
                     
-                    if (pcloud.checkstatus(cloud.p_users[uid].status, new string[] { "REGIS" }))
+                    if (pcloud.checkstatus(cloud.p_users[userindex].status, new string[] { "REGIS" }))
                     {
                         Dropdown.OptionData o = new Dropdown.OptionData("Régisseur");
                         pirs.ddfunction.options.Add(o);
 
                     }
-                    if (pcloud.checkstatus(cloud.p_users[uid].status, new string[] { "AUTHOR" }))
+                    if (pcloud.checkstatus(cloud.p_users[userindex].status, new string[] { "AUTHOR" }))
                     {
                         Dropdown.OptionData o = new Dropdown.OptionData("Auteur");
                         pirs.ddfunction.options.Add(o);
 
                     }
-                    if (pcloud.checkstatus(cloud.p_users[uid].status, new string[] { "DIRECTOR" }))
+                    if (pcloud.checkstatus(cloud.p_users[userindex].status, new string[] { "DIRECTOR" }))
                     {
                         Dropdown.OptionData o = new Dropdown.OptionData("Metteur en scène");
                         pirs.ddfunction.options.Add(o);
