@@ -46,9 +46,9 @@ public class catandcapslist : MonoBehaviour
         string[] groups = getuis().Split(';');
         if (groups.Length>pos)
         {
-            List<string> foos = new List<string>(groups);
-            foos.RemoveAt(pos);
-            groups = foos.ToArray();
+            List<string> list = new List<string>(groups);
+            list.RemoveAt(pos);
+            groups = list.ToArray();
             saves = string.Join(';',groups);
             publish(saves);
         }
