@@ -91,9 +91,9 @@ public class tvaslist : MonoBehaviour
         string[] items = s.Split(";");
         for (int i = 0; i < items.Length; i++)
         {
-            GameObject thePad = Instantiate(itemmodel, itemsparent.transform);
-            thePad.SetActive(true);                     // on n'oublie pas de le sortir de l'inactivité
-            tvaitemref ir = thePad.GetComponentInChildren<tvaitemref>();
+            GameObject newitem = Instantiate(itemmodel, itemsparent.transform);
+            newitem.SetActive(true);                     // on n'oublie pas de le sortir de l'inactivité
+            tvaitemref ir = newitem.GetComponentInChildren<tvaitemref>();
             string[] parts=items[i].Split(":");
             ir.pos = i;
             ir.ifatva.text = parts[0];
