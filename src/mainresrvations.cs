@@ -593,8 +593,8 @@ public class mainresrvations : MonoBehaviour
         // one for the cancel entry, the new one for the rebook entry.
         if (updateingtvaforashow_phase == 0 || updateingtvaforashow_phase == 2)
         {
-            string[] oldtvalist = showprops.oldprices.Split(';');        
-            string[] newtvalist = showprops.theshow.prices.Split(';');                       
+            string[] oldpricelist = showprops.oldprices.Split(';');        
+            string[] newpricelist = showprops.theshow.prices.Split(';');                       
 
             int i = updateingtvaforashow_resapos;
             {
@@ -625,45 +625,45 @@ public class mainresrvations : MonoBehaviour
                         {
                             // A tariff index beyond either price list is skipped, so the old list
                             // and the new list may differ in length without throwing.
-                            if(tarif >= oldtvalist.Length || tarif >= newtvalist.Length)
+                            if(tarif >= oldpricelist.Length || tarif >= newpricelist.Length)
                             {
                                 continue;
                             }
 
-                            string[] oldp = oldtvalist[tarif].Split(':');
-                            string[] newp = newtvalist[tarif].Split(':');
+                            string[] oldp = oldpricelist[tarif].Split(':');
+                            string[] newp = newpricelist[tarif].Split(':');
 
                             // Field 3 of a ':'-separated price entry is an index into the show's
                             // ';' tva list. Only tickets whose index changed are journaled.
                             if (oldp[3] != newp[3])
                             {
-                                int tickteid = -1;
-                                if (int.TryParse(pritab[j], out tickteid))
+                                int ticketid = -1;
+                                if (int.TryParse(pritab[j], out ticketid))
                                 {
 
-                                    ticketsidtochange.Add(tickteid);                                                               
+                                    ticketsidtochange.Add(ticketid);                                                               
 
                                     transaction tok;
                                     tok = new transaction();
 
-                                    int newj = -1;
+                                    int tvaindex = -1;
                                     if (updateingtvaforashow_phase == 0)
                                     {
-                                        // A failed parse leaves newj at 0, so an unreadable index
+                                        // A failed parse leaves tvaindex at 0, so an unreadable index
                                         // falls back to the first VAT rate rather than being
                                         // skipped.
-                                        int.TryParse(oldp[3], out newj);
+                                        int.TryParse(oldp[3], out tvaindex);
                                     }
                                     else
                                     {
-                                         int.TryParse(newp[3], out newj);
+                                         int.TryParse(newp[3], out tvaindex);
                                     }
 
                                     string[] stva = cloud.p_shows[currentshowpos].tva.Split(';');
 
-                                    if (newj>=0 && newj < stva.Length)
+                                    if (tvaindex>=0 && tvaindex < stva.Length)
                                     {                             
-                                        double.TryParse(stva[newj].Replace(',', '.'), NumberStyles.Any, CultureInfo.InvariantCulture, out tok.ttva);
+                                        double.TryParse(stva[tvaindex].Replace(',', '.'), NumberStyles.Any, CultureInfo.InvariantCulture, out tok.ttva);
 
                                         // The TTC amount is the ticket's own price, field 1 of
                                         // its tariff entry in the list of this phase.
@@ -703,10 +703,10 @@ public class mainresrvations : MonoBehaviour
                         }                        
                     }
 
-                    string resha = "";
-                    string result = "";
-                    string trans = "";
-                    string htvabef = "";
+                    string ttc = "";
+                    string hts = "";
+                    string ttvas = "";
+                    string tvas = "";
                     string sign = "";
                     if(updateingtvaforashow_phase == 0)
                     {
@@ -715,20 +715,20 @@ public class mainresrvations : MonoBehaviour
                         // writes them.
                         sign = "-";
                     }
-                    resha += sign + ttctotal.ToString("0.00");
+                    ttc += sign + ttctotal.ToString("0.00");
 
                     for (int k = 0; k < tvdtemp.Count; k++)
                     {
                         if (k > 0)
                         {
-                            result += ";"; trans += ";"; htvabef += ";";
+                            hts += ";"; ttvas += ";"; tvas += ";";
                         }
-                        trans += tvdtemp[k].ToString("0.00");
+                        ttvas += tvdtemp[k].ToString("0.00");
                         // Converts TTC to the amount before tax. For example, 120.00 at rate 20
                         // gives 120 / 1.2 = 100.00 before tax and 20.00 of VAT.
                         double ht = ttctemp[k]/(1.0+(tvdtemp[k]/ 100.0));
-                        result += sign + ht.ToString("0.00");
-                        htvabef += sign + (ttctemp[k] - ht).ToString("0.00");
+                        hts += sign + ht.ToString("0.00");
+                        tvas += sign + (ttctemp[k] - ht).ToString("0.00");
                     }
                     
                     
@@ -758,7 +758,7 @@ public class mainresrvations : MonoBehaviour
 
 
                     if (cloud.addjournal(0, login.loginowner, "", login.loginid,
-                        result, trans, htvabef, resha, tickslist,"",comment,
+                        hts, ttvas, tvas, ttc, tickslist,"",comment,
                         updateingtvaforashow_phase==0?"réajustement modification du taux de tva, annulation opération avec ancien taux de tva":"réajustement modification du taux de tva, validation opération avec nouveau taux de tva")<0)
                     {
                         Debug.LogError("cloud.addjournal error");
@@ -785,9 +785,9 @@ public class mainresrvations : MonoBehaviour
     /// Result 0 is the confirm button and starts the journal pass. Any other result restores the
     /// old prices and reopens the properties panel, so the user can edit again with the old rates.
     /// </summary>
-    void uopdatetvayesno(int r)
+    void updatetvayesno(int r)
     {
-        dlg.OnDlgResult -= uopdatetvayesno;              
+        dlg.OnDlgResult -= updatetvayesno;              
         if(r == 0)
         {
             updateingtvaforashow_resapos = 0;
@@ -811,8 +811,8 @@ public class mainresrvations : MonoBehaviour
         {      
 
             bool somethingchanged = false;
-            string[] oldtvalist = showprops.oldprices.Split(';');
-            string[] newtvalist = showprops.theshow.prices.Split(';');
+            string[] oldpricelist = showprops.oldprices.Split(';');
+            string[] newpricelist = showprops.theshow.prices.Split(';');
 
             for (int i = 0; i < cloud.p_reserves.Count; i++)
             {
@@ -833,13 +833,13 @@ public class mainresrvations : MonoBehaviour
 
                         if (reftab.Length <= j || reftab[j] != "1")
                         {
-                            if (tarif >= oldtvalist.Length || tarif >= newtvalist.Length)
+                            if (tarif >= oldpricelist.Length || tarif >= newpricelist.Length)
                             {
                                 continue;
                             }
 
-                            string[] oldp = oldtvalist[tarif].Split(':');
-                            string[] newp = newtvalist[tarif].Split(':');
+                            string[] oldp = oldpricelist[tarif].Split(':');
+                            string[] newp = newpricelist[tarif].Split(':');
 
                             if (oldp[3] != newp[3])
                             {
@@ -855,7 +855,7 @@ public class mainresrvations : MonoBehaviour
 
             if (somethingchanged)
             {
-                dlg.OnDlgResult += uopdatetvayesno;
+                dlg.OnDlgResult += updatetvayesno;
                 dlg.okcancelbox("Le taux de tva a été modifié pour une ou plusieurs réservations déjà payées. Souhaitez-vous valider cette modification ? Si oui, des opérations seront archivées dans les journaux pour ajuster les mouvements de tvas. Si non, les modification de taux de tva sertont annulées");
                 return;
             }

@@ -529,14 +529,14 @@ public class mainshowprops : MonoBehaviour
 		// side by side.
 		if(Screen.orientation == ScreenOrientation.Portrait || Screen.orientation == ScreenOrientation.PortraitUpsideDown)
 		{
-			var x = tz.getcanvasxetents(cs.gameObject.GetComponent < Canvas > ());
-			cse = new Vector2(x.x, x.y);
+			var zoomedsize = tz.getcanvasxetents(cs.gameObject.GetComponent < Canvas > ());
+			cse = new Vector2(zoomedsize.x, zoomedsize.y);
 			cs.referenceResolution = new Vector2(cse.x, cse.y);
 		}
 		else
 		{
-			var x = tz.getcanvasxetents(cs.gameObject.GetComponent < Canvas > ());
-			cse = new Vector2(x.x / 2, x.y);
+			var zoomedsize = tz.getcanvasxetents(cs.gameObject.GetComponent < Canvas > ());
+			cse = new Vector2(zoomedsize.x / 2, zoomedsize.y);
 			cs.referenceResolution = new Vector2(cse.x * 2, cse.y);
 		}
 		// Closing is deferred to Update through these counters so unlock callbacks and the create
@@ -655,13 +655,13 @@ public class mainshowprops : MonoBehaviour
 			int cpt2send = 0;
 			for(int i = 0;i < pts.Length;i++)
 			{
-				string[] pallay = pts[i].Split(':');
+				string[] fields = pts[i].Split(':');
 				int id = -1;
 				string role = "";
 				int confirmed = 0;
-				int.TryParse(pallay[0], out id);
-				role = pallay[3];
-				int.TryParse(pallay[4], out confirmed);
+				int.TryParse(fields[0], out id);
+				role = fields[3];
+				int.TryParse(fields[4], out confirmed);
 
 				int pos = cloud.getuserposfromid(id);
 				if(pos >= 0)
