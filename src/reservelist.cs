@@ -577,24 +577,24 @@ public class reservelist : MonoBehaviour
                 // the percentage is shown against it: 45 of 50 gives 90, in orange. Below 90 it is
                 // green, 99 and above it is red.
                 stats.text += tarifsq[i] - tarifsrefunded[i];
-                int tmper = 0;
-                int.TryParse(cts[i].Split(':')[1], out tmper);
-                if (tmper > 0)
+                int categorylimit = 0;
+                int.TryParse(cts[i].Split(':')[1], out categorylimit);
+                if (categorylimit > 0)
                 {
-                    stats.text += "/" + tmper;
+                    stats.text += "/" + categorylimit;
                 }
                 stats.text += " " + cts[i].Split(':')[0];
-                if (tmper > 0)
+                if (categorylimit > 0)
                 {
                     stats.text += " ";
-                    int tmp45 = (int)(((tarifsq[i]-tarifsrefunded[i]) * 100) / tmper);
-                    if (tmp45 < 90)
+                    int percent = (int)(((tarifsq[i]-tarifsrefunded[i]) * 100) / categorylimit);
+                    if (percent < 90)
                     {
                         stats.text += "<color=#005500>";
                     }
                     else
                     {
-                        if (tmp45 >= 99)
+                        if (percent >= 99)
                         {
                             stats.text += "<color=red>";
                         }
@@ -604,7 +604,7 @@ public class reservelist : MonoBehaviour
                         }
                     }
                     stats.text += "(";
-                    stats.text += tmp45;
+                    stats.text += percent;
                     stats.text += "%)</color>";
                 }
             }
@@ -622,24 +622,24 @@ public class reservelist : MonoBehaviour
                 // booked in that category, refunded ones included. tarifsq[i] is at least the
                 // printed count here, so it is never zero.
                 stats.text += tarifsprinted[i] - tarifsprintedrefunded[i];
-                int tmper = 0;
-                int.TryParse(cts[i].Split(':')[1], out tmper);
-                if (tmper > 0)
+                int categorylimit = 0;
+                int.TryParse(cts[i].Split(':')[1], out categorylimit);
+                if (categorylimit > 0)
                 {
                     stats.text += "/" + tarifsq[i];
                 }
                 stats.text += " " + cts[i].Split(':')[0];
-                if (tmper > 0)
+                if (categorylimit > 0)
                 {
                     stats.text += " ";
-                    int tmp45 = (int)(tarifsprinted[i] * 100 / tarifsq[i]);
-                    if (tmp45 < 90)
+                    int percent = (int)(tarifsprinted[i] * 100 / tarifsq[i]);
+                    if (percent < 90)
                     {
                         stats.text += "<color=#005500>";
                     }
                     else
                     {
-                        if (tmp45 >= 99)
+                        if (percent >= 99)
                         {
                             stats.text += "<color=red>";
                         }
@@ -649,7 +649,7 @@ public class reservelist : MonoBehaviour
                         }
                     }
                     stats.text += "(";
-                    stats.text += tmp45;
+                    stats.text += percent;
                     stats.text += "%)</color>";
                 }
                 if (tarifsrefunded[i]>0)
@@ -683,26 +683,26 @@ public class reservelist : MonoBehaviour
                 else stats.text += "\nScannés : ";
                 first = true;
                 stats.text += tarifsscanned[i];
-                int tmper = 0;
-                int.TryParse(cts[i].Split(':')[1], out tmper);
-                if (tmper > 0)
+                int categorylimit = 0;
+                int.TryParse(cts[i].Split(':')[1], out categorylimit);
+                if (categorylimit > 0)
                 {
                     stats.text += "/" + tarifsq[i];
                 }
                 stats.text += " " + cts[i].Split(':')[0];
-                if (tmper > 0)
+                if (categorylimit > 0)
                 {
                     stats.text += " ";
                     // As with printed, the scanned share is taken against all booked seats in the
                     // category.
-                    int tmp45 = (int)(tarifsscanned[i] * 100 / tarifsq[i]);
-                    if (tmp45 < 90)
+                    int percent = (int)(tarifsscanned[i] * 100 / tarifsq[i]);
+                    if (percent < 90)
                     {
                         stats.text += "<color=#005500>";
                     }
                     else
                     {
-                        if (tmp45 >= 99)
+                        if (percent >= 99)
                         {
                             stats.text += "<color=red>";
                         }
@@ -712,7 +712,7 @@ public class reservelist : MonoBehaviour
                         }
                     }
                     stats.text += "(";
-                    stats.text += tmp45;
+                    stats.text += percent;
                     stats.text += "%)</color>";
 
                 }
